@@ -1,0 +1,7 @@
+namespace ServiceLayer.src.Interface
+{
+    public interface IDashboardService<T>
+    {
+        string GetMenuService();
+    }
+}

@@ -1,0 +1,48 @@
+using System.Linq;
+using Common;
+using DataLayer;
+using Microsoft.AspNetCore.Http;
+
+namespace ServiceLayer
+{
+    public partial class StyleScript : IStyleScript
+    {
+        private readonly DbContextSite _db;
+        private readonly IHelperFile _helperFile;
+        public void CScript()
+        {
+            var head = "function BodyLoad(){ " +
+                       "var ca=decodeURIComponent(document.cookie).split(';');" +
+                       "for(var i=0;i<ca.length;i++){" +
+                       "var c=ca[i];" +
+                       "while(c.charAt(0)==' '){c=c.substring(1);}" +
+                       "if(c.indexOf('EApp = ')==0){" +
+                       "if(c.substring('EApp = '.length,c.length)=='AppV1'){" +
+                       "$('body').addClass('AppM');" +
+                       "}else{$('body').addClass('WebC');}" +
+                       "}else{$('body').addClass('WebC');}" +
+                       "}" +
+                       "}";
+            // With no saved row, the footer files are written with empty content.
+            var foter = "";
+
+            // The row with the highest Id counts as the most recently saved script; when the table
+            // is empty, only the built-in routine is written.
+            var ss = _db.ScriptEditor.OrderByDescending(c => c.Id).FirstOrDefault();
+            if (ss != null)
+            {
+                // Saved scripts go before the built-in routine, separated by a blank line, so the
+                // routine always ends the header file.
+                head = ss.ScriptHead + "\r\n\r\n" + head;
+                foter = ss.ScriptFoter + "\r\n\r\n" + foter;
+            }
+
+            // Each script is written twice, plain and minified.
+            _helperFile.SaveFileText(head, "js", "HScript", ".js");
+            _helperFile.SaveFileStyleScriptUser("/js/Ujquery.min.js", head, "js", "HScript.min.", ".js");
+                       
+            _helperFile.SaveFileText(foter, "js", "FScript", ".js");
+            _helperFile.SaveFileStyleScriptUser("/js/Ujs.min.js", foter, "js", "FScript.min.", ".js");
+        }
+    }
+}

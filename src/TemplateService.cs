@@ -1,0 +1,297 @@
+using DataLayer;
+using Domain;
+using Models.User;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.AspNetCore.Http;
+using Common;
+using Microsoft.EntityFrameworkCore;
+using ServiceLayer.identity;
+
+
+namespace ServiceLayer
+{
+    public partial class TemplateService: ITemplateService
+    {
+        /// <summary>
+        /// Builds one listing card per titled product. Price fields come from the pricing rows, and
+        /// discount fields come from the discount service for this user and the colleague flag.
+        /// When saleFast is nonzero, the card also gets the price options chosen by filter.
+        /// </summary>
+        public IList<PostModel> ProductFillNotPic(IList<Product> productDbL, bool colleague, string titleTypeItem, HttpContext? httpContext = null,int saleFast = 1,string filter = "-FP1")
+        {
+            IList<PostModel> productList = new List<PostModel>();
+
+            // An empty input returns an empty list without looking up the user.
+            if (productDbL.Any())
+            {
+                var userId = _rolesService.UserId(httpContext);
+                foreach (var item in productDbL.Where(c => c.Title != null))
+                {
+                    var model = new PostModel()
+                    {
+                        Category = _db.ProductValues.Where(c => c.ProductId == item.Id && c.ProductSectionFeatures.KeyCategory == true).Select(c => c.Value).ToList(),
+                        Title = HelperStatic.ReplaceTitleTag(item.Title, titleTypeItem,"fOne fs-15"),
+                        Rated = 0,
+                        Id = item.Id,
+                        Section = item.ProductSection.Title,
+                        SectionId = item.ProductSectionId,
+                        SectionLink = "/productsection?id=" + item.ProductSectionId + "&title=" + (item.ProductSection.Title == null ? null : Common.Seo.GenerateSlug(item.ProductSection.Title)),
+                        Price = "",
+                        Discount = _discountService.DiscountProduct(userId, colleague, 3, item.Id),
+                        DiscountSend = _discountService.DiscountShopSend(0, 0, userId, colleague)
+
+                    };
+                    // The discount factor is fetched only when there is no product-level discount,
+                    // so a card carries at most one of the two.
+                    if (model.Discount == null)
+                    {
+                        model.DiscountFactor = _discountService.DiscountFactor(item.Id, userId, colleague);
+                    }
+                    // Products with their own page link there directly. Other products link to the
+                    // first group by Order that lists them. If no group lists the product, Link
+                    // stays unset.
+                    if (item.DedicatedPage == true)
+                    {
+                        model.Link = "/product?id=" + item.Id + "&title=" + item.TitleLink;
+                    }
+                    else
+                    {
+                        // Shoppers and trade partners are matched against different group
+                        // membership lists.
+                        if (!colleague)
+                        {
+                            var groupProdyctItemF22 = _db.GroupProduct.OrderBy(c => c.Order)
+                                .FirstOrDefault(c => c.ProductIdTemp.Any(e => e.ProductId == item.Id));
+                            if (groupProdyctItemF22 != null)
+                            {
+                                model.Link = HelperStatic.GroupProductLink(groupProdyctItemF22.Url,
+                                    groupProdyctItemF22.Id, groupProdyctItemF22.TitleEn, groupProdyctItemF22.Title);
+                            }
+                        }
+                        else
+                        {
+                            var groupProdyctItemF22 = _db.GroupProduct.OrderBy(c => c.Order)
+                                .FirstOrDefault(c =>
+                                    c.ProductIdTempColleague.Any(e => e.ProductId == item.Id));
+                            if (groupProdyctItemF22 != null)
+                            {
+                                model.Link = HelperStatic.GroupProductLink(groupProdyctItemF22.Url,
+                                    groupProdyctItemF22.Id, groupProdyctItemF22.TitleEn, groupProdyctItemF22.Title);
+                            }
+                        }
+                    }
+                    // Seeds the lowest price with a sentinel. If filter is none of -FP1, -FP2 or
+                    // -FP3, this value survives and the check at 160 leaves Price empty.
+                    DiscountTSProduct? discountTsProduct = new DiscountTSProduct()
+                    {
+                        Price = 999999999999999999L
+                    };
+                    // A lowest price is only worked out for products with Status 0. Any other
+                    // status leaves Price as an empty string.
+                    if (item.Status == 0)
+                    {
+                        if (filter == "-FP1" || filter == "-FP2")
+                        {
+                            if (!colleague)
+                            {
+                                IList<DiscountTSProduct> discountTsProductL = new List<DiscountTSProduct>();
+                                foreach (var ite in _db.ProductPricing.Where(c => c.ProductId == item.Id
+                                                && c.Show == true
+                                                && c.Status == 0
+                                                && c.Number > 0))
+                                {
+                                    discountTsProductL.Add(new DiscountTSProduct()
+                                    {
+                                        Price = ite.Pricing,
+                                        PriceId = ite.Id
+                                    });
+                                }
+
+                                // The cheapest qualifying row wins. OrderBy is stable, so on equal
+                                // prices the row that came first from the query is kept.
+                                discountTsProduct = discountTsProductL.OrderBy(c => c.Price)
+                                    .FirstOrDefault();
+                            }
+                            else
+                            {
+                                // Same selection as above, but trade partners are ranked by
+                                // PricingColleague instead of Pricing.
+                                IList<DiscountTSProduct> discountTsProductL = new List<DiscountTSProduct>();
+                                foreach (var ite in _db.ProductPricing.Where(c => c.ProductId == item.Id
+                                                && c.Show == true
+                                                && c.Status == 0
+                                                && c.Number > 0))
+                                {
+                                    discountTsProductL.Add(new DiscountTSProduct()
+                                    {
+                                        Price = ite.PricingColleague,
+                                        PriceId = ite.Id
+                                    });
+                                }
+
+                                discountTsProduct = discountTsProductL.OrderBy(c => c.Price)
+                                    .FirstOrDefault();
+                            }
+                        }
+                        else if (filter == "-FP3")
+                        {
+                            if (!colleague)
+                            {
+                                IList<DiscountTSProduct> priceF1 = new List<DiscountTSProduct>();
+                                foreach (var ite in _db.ProductPricing.Where(c => c.ProductId == item.Id
+                                                && c.Show == true
+                                                && c.Status == 0
+                                                && c.Number > 0))
+                                {
+                                    priceF1.Add(new DiscountTSProduct()
+                                    {
+                                        Price = ite.Pricing,
+                                        PriceId = ite.Id
+                                    });
+                                }
+
+                                discountTsProduct = priceF1.OrderBy(c => c.Price).FirstOrDefault();
+                            }
+                            else
+                            {
+                                IList<DiscountTSProduct> priceF1 = new List<DiscountTSProduct>();
+                                foreach (var ite in _db.ProductPricing.Where(c => c.ProductId == item.Id
+                                                && c.Show == true
+                                                && c.Status == 0
+                                                && c.Number > 0))
+                                {
+                                    priceF1.Add(new DiscountTSProduct()
+                                    {
+                                        Price = ite.PricingColleague,
+                                        PriceId = ite.Id
+                                    });
+                                }
+
+                                discountTsProduct = priceF1.OrderBy(c => c.Price).FirstOrDefault();
+                            }
+
+                        }
+
+
+                        // The lowest price is null when no pricing row is shown, has status 0 and
+                        // has Number above zero. Both null and the untouched sentinel mean no
+                        // price is shown.
+                        if (discountTsProduct != null && discountTsProduct.Price != 999999999999999999L)
+                        {
+                            model.Price = HelperStatic.RialToTomanFormat(discountTsProduct.Price);
+                            if (model.Discount != null)
+                            {
+                                // Looks up the discount for the specific pricing row (PriceId)
+                                // rather than the product. PriceDiscount therefore follows the
+                                // exact row that set the lowest price.
+                                var detailsF1 = _discountService.DiscountProduct(userId, colleague, 3,
+                                    0, discountTsProduct.PriceId);
+                                if (detailsF1 != null)
+                                {
+                                    model.PriceDiscount = _discountService.ProductDetailsDisplay(
+                                        discountTsProduct.Price, detailsF1);
+                                }
+
+                                // A discounted end price is only shown when it differs from the
+                                // base price. This avoids showing the same amount twice.
+                                if (model.PriceDiscount != null &&
+                                    discountTsProduct.Price != model.PriceDiscount?.PriceEnd)
+                                {
+                                    model.PriceEndDiscount = model.PriceDiscount == null
+                                        ? null
+                                        : HelperStatic.RialToTomanFormat(model.PriceDiscount.PriceEnd);
+                                }
+                            }
+                        }
+                    }
+
+                    // When saleFast is 0, the options are skipped and ProductPricing stays null
+                    // rather than an empty list.
+                    if (saleFast != 0)
+                    {
+                        model.ProductPricing = new List<ProductPricingUserModel>();
+                        // This role check reads the current request. It can differ from the
+                        // colleague argument, which drives the discount lookups.
+                        bool colleague2 = _rolesService.IsUserInRole("Colleague", httpContext);
+                        // Pre-sale (-FP3) options are listed even when the product's own Status is
+                        // not 0. The other filters need Status 0.
+                        if (item.Status == 0 || filter == "-FP3")
+                        {
+                            IList<ProductPricing> productPriceDbListF1 = new List<ProductPricing>();
+                            if (filter == "-FP1")
+                            {
+                                // -FP1 lists every shown option whatever its stock or status. -FP2
+                                // keeps only in-stock options with status 0.
+                                productPriceDbListF1 = item.ProductPricing.Where(c => c.Show).OrderBy(c => c.Priority).ToList();
+                            }
+                            else if(filter == "-FP2")
+                            {
+                                productPriceDbListF1 = item.ProductPricing.Where(c => c.Show && c.Number >= 1 && c.Status == 0).OrderBy(c => c.Priority).ToList();
+                            }
+                            else if (filter == "-FP3")
+                            {
+                                productPriceDbListF1 = item.ProductPricing.Where(c => c.Show && c.PreSell == true).OrderBy(c => c.Priority).ToList();
+                            }
+                            foreach (var ite in productPriceDbListF1)
+                            {
+                                var productPricingFF1 = new ProductPricingUserModel()
+                                {
+                                    Id = ite.Id,
+                                    Title = ite.Title,
+                                    Color = ite.Color,
+                                    PreSell = ite.PreSell,
+                                    Status = HelperStatic.StatusReturnString(item.Status)
+                                };
+                                // Only options passing this test get stock and prices; the others
+                                // carry just title, colour and pre-sale flag. Under -FP2 the list
+                                // is already limited to status 0, so every listed option passes.
+                                if (filter == "-FP1" || (filter == "-FP2" && ite.Status == 0) || filter == "-FP3")
+                                {
+                                    productPricingFF1.Number = ite.Number;
+                                    productPricingFF1.Pricing = HelperStatic.RialToTomanFormat(ite.Pricing);
+
+                                    // The trade price is only shown to users in the Colleague
+                                    // role.
+                                    if (colleague2)
+                                    {
+                                        productPricingFF1.PricingColleague =
+                                            HelperStatic.RialToTomanFormat(ite.PricingColleague);
+                                    }
+
+                                    if (model.Discount != null)
+                                    {
+                                        // The base for the discount is the trade price for
+                                        // Colleague-role users and the retail price otherwise.
+                                        var priceTypeFF2 = colleague2 == false ? ite.Pricing : ite.PricingColleague;
+                                        var discountUserModelF2 = _discountService.DiscountProduct(userId, colleague, 3, 0,
+                                            ite.Id);
+                                        if (discountUserModelF2 != null)
+                                        {
+                                            productPricingFF1.PriceDiscount =
+                                                _discountService.ProductDetailsDisplay(priceTypeFF2, discountUserModelF2);
+                                        }
+                                    }
+                                }
+
+                                model.ProductPricing.Add(productPricingFF1);
+                            }
+                        }
+                    }
+
+                
+                    // The average uses integer division. For example, ratings 5, 4 and 4 sum to
+                    // 13, and 13 / 3 gives 4. Rated stays 0 when there are no ratings.
+                    if (_db.ProductRated.Where(c=>c.ProductId == item.Id).ToList().Count>0)
+                    {
+                        var r = item.ProductRated.Aggregate(0, (current, productDbF1) => current + productDbF1.Ratednumber);
+                        model.Rated = r / item.ProductRated.Count;
+                    }
+                    productList.Add(model);
+                }
+            }
+            return productList;
+        }
+
+    }
+}
