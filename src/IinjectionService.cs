@@ -19,7 +19,7 @@ namespace ServiceLayer
         /// <summary>
         /// The time values are nullable and some may be left out.
         /// </summary>
-        CalculationProductionShiftModel CalculationProductionShift(float lastCycle, DateTimeOffset? time, DateTimeOffset? dateTimeEnd, DateTimeOffset? dateTimeStart);
+        CalculationProductionShiftModel CalculationProductionShift(float lastCycle, DateTimeOffset? time, DateTimeOffset? dateTimeStart, DateTimeOffset? dateTimeEnd);
         PiProduction UpdateProduction(PiProduction piProduction, float cycleNominal, int kabite);
         /// <summary>
         /// countLast, nominal cycle time and kabite together update the order's counts.

@@ -100,11 +100,11 @@ namespace ServiceLayer
                     {
                         // The weight-to-count cast truncates toward zero, so a leftover weight
                         // under one piece is dropped.
-                        model.OrderNumber = (int)(orderWeight / piProduct.WeightPiece);
-                        // Dividing by the lighter bound yields more pieces, so the value named Min
-                        // is the larger of the two here.
-                        model.MinOrderNumber = (int)(orderWeight / (piProduct.WeightPiece - (piProduct.WeightPiece * piProduct.WeightPiecePercentageError / 100)));//کمترین تعداد محصول برای سفارش
-                        model.MaxOrderNumber = (int)(orderWeight / (piProduct.WeightPiece + (piProduct.WeightPiece * piProduct.WeightPiecePercentageError / 100)));//بیشترین تعداد محصول برای سفارش
+                        orderNumber = (int)(orderWeight / piProduct.WeightPiece);
+                        model.OrderNumber = orderNumber;
+                        // Dividing by the heavier bound yields fewer pieces, so it gives Min.
+                        model.MinOrderNumber = (int)(orderWeight / (piProduct.WeightPiece + (piProduct.WeightPiece * piProduct.WeightPiecePercentageError / 100)));//کمترین تعداد محصول برای سفارش
+                        model.MaxOrderNumber = (int)(orderWeight / (piProduct.WeightPiece - (piProduct.WeightPiece * piProduct.WeightPiecePercentageError / 100)));//بیشترین تعداد محصول برای سفارش
                         model.OrderMultiplications = (int)Math.Ceiling((decimal)model.OrderNumber / (decimal)piProduct.Kabite);//تعداد ضرب
                         model.TotalWeightPiece = orderWeight;//جمع کل وزن کیف
                     }
@@ -119,19 +119,17 @@ namespace ServiceLayer
                         var totalWeightPassage = model.OrderMultiplications * piProduct.WeightPassage;
                         model.TotalWeightPiece = totalWeightPiece;//جمع کل وزن کیف
                         model.TotalWeightPassage = totalWeightPassage;//جمع کل وزن پاساژ
-                        // The lower piece bound here gives the larger count (Max). Both bounds use
-                        // the lower passage weight.
+                        // The lower piece and passage bounds give the larger count (Max), the
+                        // higher ones the smaller (Min).
                         model.MaxOrderNumber = (int)(orderWeight / (piProduct.WeightPiece - (piProduct.WeightPiece * piProduct.WeightPiecePercentageError / 100) + ((piProduct.WeightPassage / piProduct.Kabite) - ((piProduct.WeightPassage / piProduct.Kabite) * piProduct.WeightPassagePercentageError / 100))));
-                        model.MinOrderNumber = (int)(orderWeight / (piProduct.WeightPiece + (piProduct.WeightPiece * piProduct.WeightPiecePercentageError / 100) + ((piProduct.WeightPassage / piProduct.Kabite) - ((piProduct.WeightPassage / piProduct.Kabite) * piProduct.WeightPassagePercentageError / 100))));
+                        model.MinOrderNumber = (int)(orderWeight / (piProduct.WeightPiece + (piProduct.WeightPiece * piProduct.WeightPiecePercentageError / 100) + ((piProduct.WeightPassage / piProduct.Kabite) + ((piProduct.WeightPassage / piProduct.Kabite) * piProduct.WeightPassagePercentageError / 100))));
                     }
 
                     if (piProductPackaging != null)
                     {
                         if (piProductPackaging.TotalInitialPackage > 0)
                         {
-                            // orderNumber was reassigned above only in the non-milled branch. In
-                            // the milled branch it still holds the caller's value, which may be
-                            // zero.
+                            // orderNumber was reassigned above to the count just computed.
                             model.TotalNumberPackagesInitial = (int)Math.Ceiling((decimal)orderNumber / (decimal)piProductPackaging.TotalInitialPackage);//تعداد بسته بندی اولیه برای سفارش فعلی
                         }
                         if (piProductPackaging.TotalSecondaryPackage > 0)

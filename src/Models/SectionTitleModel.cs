@@ -1,0 +1,8 @@
+namespace Models;
+
+public class SectionTitleModel
+{
+    public int Id { get; set; }
+    public string Title { get; set; }
+    public string TitleLink { get; set; }
+}
