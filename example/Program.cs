@@ -1,12 +1,17 @@
+using System.Security.Claims;
 using Common;
 using DataLayer;
+using Domain;
 using Domain.Pi;
 using Domain.Warehouse;
+using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
+using Models;
 using Models.User;
 using ServiceLayer;
+using Stubs;
 
 namespace Example;
 
@@ -14,6 +19,8 @@ public static class Program
 {
     public static async Task Main()
     {
+        await using var outside = await OutsideServers.StartAsync();
+        outside.UseFromThisProcess();
         var app = Site.Build(Site.ConnectionString("servicelayer_example"));
         using var scope = app.Services.CreateScope();
         var services = scope.ServiceProvider;
@@ -80,6 +87,51 @@ public static class Program
                           $"pallets for 25 packages {injection.OrderRelatedValueTotal(3, 10, 3, piOrder, "پالت چوبی")}, " +
                           $"per production shot {injection.ProductionRelatedValueTotal(2, 10, 9, new PiProduction { ProductionRequestMultiplications = 450 }, "")}, " +
                           $"per shift piece {injection.ProductionShiftRelatedValueTotal(new Models.Pi.ProductionShiftRelatedValueTotalAdminModel { ConsumptionFactorRelativeTo = 8, ConsumptionFactor = 100, Value = 3, ProductionRequestNumber = 960 })}");
+
+        await Users(app, services, db, outside);
+    }
+
+    private static async Task Users(WebApplication app, IServiceProvider services, DbContextSite db, OutsideServers outside)
+    {
+        var sms = new ConnectionsSms { Active = true, DefaultItem = true, Number = "30001234", UserName = "shop", Password = "secret", TextAuto = "shop.local" };
+        var mail = new ConnectionsMail { Active = true, DefaultItem = true, MailAddress = "shop@localhost", Password = "secret", Host = "localhost", Port = outside.SmtpPort, TextAuto = "<div dir=\"rtl\">TextMail</div>" };
+        db.AddRange(sms, mail, new MemberNewsLettersSms { Mobile = "09350000001" }, new MemberNewsLettersMail { Mail = "reader@localhost" });
+        db.SaveChanges();
+        var roles = services.GetRequiredService<IRolesService>();
+        var users = services.GetRequiredService<IUsersService>();
+        var sara = roles.CreateUser("09120000001", "Pass-1234", "Sara", "Ahmadi", "sara@localhost", "0012345678", "");
+        roles.CreateUser("09120000002", "Pass-5678", "Reza", "Karimi", "reza@localhost", "0087654321", "", colleague: true);
+        sara.Administrator = new Administrator { SendSms = true, Shop = true, Product = true, Comment = true };
+        var (endpoint, p256dh, auth) = outside.Subscribe("sara-laptop");
+        db.Add(new UserBrowserNotifications { UserId = sara.Id, Endpoint = endpoint, P256dh = p256dh, Auth = auth });
+        db.SaveChanges();
+        Console.WriteLine($"users: created {roles.User_FnameLnameMobile(sara.Id)}; roles {string.Join(", ", roles.FindUserRolesAsync(sara.Id).Select(c => c.Name))}");
+
+        var browser = new Browser();
+        var login = browser.Request(app.Services, "/login");
+        Console.WriteLine($"sign in with a wrong password: {login.Get<IUsersService>().Login(new LoginModel { UserName = "09120000001", Password = "wrong" }, login)}");
+        login = browser.Request(app.Services, "/login");
+        Console.WriteLine($"sign in: {login.Get<IUsersService>().Login(new LoginModel { UserName = "09120000001", Password = "Pass-1234", ReturnUrl = "/profile" }, login)}");
+        browser.Keep(login);
+        var next = browser.Request(app.Services, "/profile");
+        var result = await next.AuthenticateAsync();
+        next.User = result.Principal;
+        Console.WriteLine($"next request: signed in {result.Succeeded} as {roles.User(next)?.FName}, user id {roles.UserId(next)}, shop role {roles.IsUserInRole(CustomRoles.Shop, next)}, access {string.Join(",", roles.Access(next, (ClaimsIdentity)next.User.Identity))}");
+        Console.WriteLine($"users in role Shop: {string.Join(", ", (await roles.FindUsersInRoleAsync(CustomRoles.Shop)).Select(c => c.Mobile))}");
+
+        Console.WriteLine($"forgot password: {users.ForgotPassword("09120000001")}");
+        var newPassword = outside.Sms.Last(c => c.To == "09120000001").Message.Split("کلمه عبور جدید شما ")[1].Split('\n')[0];
+        login = browser.Request(app.Services, "/login");
+        Console.WriteLine($"sign in with the password from the SMS: {login.Get<IUsersService>().Login(new LoginModel { UserName = "09120000001", Password = newPassword }, login)}");
+        result = await browser.Request(app.Services, "/profile").AuthenticateAsync();
+        Console.WriteLine($"the cookie from before the reset: signed in {result.Succeeded}");
+
+        var numbers = services.GetRequiredService<ISmsMabna>().SendSmsManualConvertNumber("همکاران", true, "09360000003");
+        services.GetRequiredService<ISmsMabna>().SendSmsManual(numbers, "حراج آخر هفته", sms.Id);
+        var addresses = services.GetRequiredService<IMail>().SendMailSendManualConvertMail("مدیران", true, "");
+        Console.WriteLine($"manual mail to {string.Join(", ", addresses)}: {services.GetRequiredService<IMail>().SendMailSendManual(addresses, "خبرنامه", "<p>سلام</p>", mail.Id)}");
+        services.GetRequiredService<INotificationPwa>().SendManual("مدیران", "سفارش جدید", "یک سفارش ثبت شد", "/icon.png", "/admin", "", "مشاهده", "/admin");
+        Console.WriteLine($"stand-ins received {outside.Sms.Count} SMS, {outside.Mail.Count} mails, {outside.Push.Count} pushes; sent rows: {db.SmsSendAuto.Count()} SMS, {db.MailSendAuto.Count()} mails");
     }
 
     private static string Tree(IEnumerable<ProductPageSectionUserModel> model)

@@ -1,4 +1,6 @@
+using Common;
 using DataLayer;
+using Microsoft.AspNetCore.Authentication.Cookies;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Rewrite;
 using Microsoft.EntityFrameworkCore;
@@ -6,6 +8,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Npgsql;
 using ServiceLayer;
+using WebPush;
 
 namespace Example;
 
@@ -28,9 +31,25 @@ public static class Site
         builder.Logging.SetMinimumLevel(LogLevel.Warning);
         builder.Services.AddDbContext<DbContextSite>(options => options.UseNpgsql(connectionString));
         builder.Services.AddDataProtection();
+        builder.Services.AddAuthentication(CookieAuthenticationDefaults.AuthenticationScheme).AddCookie(options =>
+            options.Events.OnValidatePrincipal = context =>
+                context.HttpContext.RequestServices.GetRequiredService<ICookieValidatorService>().ValidateAsync(context));
+        builder.Services.AddScoped<IHelperFile, HelperFile>();
+        builder.Services.AddScoped<ISecurityService, SecurityService>();
+        builder.Services.AddScoped<ISmsMabna, SmsMabna>();
+        builder.Services.AddScoped<IMail, Mail>();
+        builder.Services.AddScoped<INotificationPwa, NotificationPwa>();
+        builder.Services.AddScoped<IRolesService, RolesService>();
+        builder.Services.AddScoped<IUsersService, UsersService>();
+        builder.Services.AddScoped<ICookieValidatorService, CookieValidatorService>();
         builder.Services.AddScoped<IProtectionProvider, ProtectionProvider>();
         builder.Services.AddScoped<IWarehouseService, WarehouseService>();
         builder.Services.AddScoped<IinjectionService, InjectionService>();
+
+        var vapid = VapidHelper.GenerateVapidKeys();
+        GlobalVariables.VAPID_Subject = "mailto:admin@localhost";
+        GlobalVariables.VAPID_PublicKey = vapid.PublicKey;
+        GlobalVariables.VAPID_PrivateKey = vapid.PrivateKey;
 
         var app = builder.Build();
         app.UseRewriter(new RewriteOptions().Add(new RedirectRule()));

@@ -38,9 +38,8 @@ namespace ServiceLayer
                 await handleUnauthorizedRequest(context);
                 return;
             }
-            // FindFirst returns null when the NameIdentifier claim is absent, and reading Value
-            // then throws rather than rejecting the cookie.
-            bool isParsed = int.TryParse(claimsIdentity.FindFirst(ClaimTypes.NameIdentifier).Value, out int userId);
+            // A missing NameIdentifier claim fails the parse, which rejects the cookie.
+            bool isParsed = int.TryParse(claimsIdentity.FindFirst(ClaimTypes.NameIdentifier)?.Value, out int userId);
             if (!isParsed)
             {
                 await handleUnauthorizedRequest(context);

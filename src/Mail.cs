@@ -184,7 +184,7 @@ namespace ServiceLayer
             }
 
             //****اضافه کردن ایمیل های وارد شده جدید
-            var moreMailSplit = moreMail.Split(",");
+            var moreMailSplit = moreMail.Split(",", StringSplitOptions.RemoveEmptyEntries);
             foreach (var item in moreMailSplit)
             {
                 if (models.All(c => c != item))

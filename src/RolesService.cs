@@ -210,8 +210,8 @@ public class RolesService : IRolesService
             SerialNumber = Guid.NewGuid().ToString("N"),
         };
         string key = user.FName + user.LName + GenerateRandom.GenerateOtp("Aans", 5);
-        user.Key = _securityService.Encrypt(key, "<encryption-key>", "<encryption-salt>");
-        user.Password = _securityService.Encrypt(password, key, "<encryption-salt>");
+        user.Key = _securityService.Encrypt(key, "HASH_KEY_PLACEHOLDER", "SALT_PLACEHOLDER");
+        user.Password = _securityService.Encrypt(password, key, "SALT_PLACEHOLDER");
         _db.User.Add(user);
         _db.SaveChanges();
 
@@ -393,7 +393,7 @@ public class RolesService : IRolesService
                 {
                     users.Add(user);
                 }
-                if (roleName == "injection" && user.Administrator.Injection == true)
+                if (roleName == "Injection" && user.Administrator.Injection == true)
                 {
                     users.Add(user);
                 }

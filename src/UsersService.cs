@@ -218,7 +218,7 @@ namespace ServiceLayer
       cookieClaimsIdentity.AddClaim(new Claim("DisplayName", user.FName + " " + user.LName));
       cookieClaimsIdentity.AddClaim(new Claim("Cash", user.Cash.ToString()));
       cookieClaimsIdentity.AddClaim(new Claim(ClaimTypes.SerialNumber, user.SerialNumber));
-      List<RoleModel> roleModels = _rolesService.FindUserRolesAsync(user.Id);
+      IList<RoleModel> roleModels = _rolesService.FindUserRolesAsync(user.Id);
       foreach (var roleModel in roleModels)
       {
         cookieClaimsIdentity.AddClaim(new Claim(ClaimTypes.Role, roleModel.Name));

@@ -1,3 +1,4 @@
+using Domain;
 using Domain.Pi;
 using Domain.Warehouse;
 using Microsoft.EntityFrameworkCore;
@@ -10,6 +11,15 @@ public class DbContextSite : DbContext
     {
     }
 
+    public DbSet<User> User { get; set; }
+    public DbSet<ConnectionsSms> ConnectionsSms { get; set; }
+    public DbSet<SmsSendAuto> SmsSendAuto { get; set; }
+    public DbSet<MemberNewsLettersSms> MemberNewsLettersSms { get; set; }
+    public DbSet<ConnectionsMail> ConnectionsMail { get; set; }
+    public DbSet<MailSendAuto> MailSendAuto { get; set; }
+    public DbSet<MemberNewsLettersMail> MemberNewsLettersMail { get; set; }
+    public DbSet<UserBrowserNotifications> UserBrowserNotifications { get; set; }
+    public DbSet<BrowserNotifications> BrowserNotifications { get; set; }
     public DbSet<WarehouseSection> WarehouseSection { get; set; }
     public DbSet<Warehouse> Warehouse { get; set; }
     public DbSet<ContractingParty> ContractingParty { get; set; }
@@ -20,6 +30,8 @@ public class DbContextSite : DbContext
 
     protected override void OnModelCreating(ModelBuilder modelBuilder)
     {
+        modelBuilder.Entity<User>().HasOne(c => c.Administrator).WithOne().HasForeignKey<Administrator>(c => c.Id);
+        modelBuilder.Entity<User>().HasOne(c => c.Personnel).WithOne().HasForeignKey<Personnel>(c => c.Id);
         modelBuilder.Entity<WarehouseSection>().HasOne(c => c.Parent).WithMany(c => c.Children)
             .HasForeignKey(c => c.ParentId);
     }

@@ -3,6 +3,7 @@ using Example;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
+using Stubs;
 
 namespace ServiceLayer.Tests;
 
@@ -11,11 +12,20 @@ namespace ServiceLayer.Tests;
 /// </summary>
 public sealed class SiteFixture : IDisposable
 {
+    private static readonly Lazy<OutsideServers> SharedOutside = new(() =>
+    {
+        var servers = OutsideServers.StartAsync().GetAwaiter().GetResult();
+        servers.UseFromThisProcess();
+        return servers;
+    });
+
+    public OutsideServers Outside => SharedOutside.Value;
     public WebApplication App { get; }
     public RequestDelegate Pipeline { get; }
 
     public SiteFixture()
     {
+        _ = Outside;
         App = Site.Build(Site.ConnectionString("servicelayer_test_" + Guid.NewGuid().ToString("N")));
         Pipeline = ((IApplicationBuilder)App).Build();
         using var scope = Scope();
@@ -45,6 +55,10 @@ public abstract class SiteTest : IClassFixture<SiteFixture>, IDisposable
     }
 
     protected T Get<T>() => ScopeNow.ServiceProvider.GetRequiredService<T>();
+
+    protected OutsideServers Outside => Site.Outside;
+
+    protected static string NewMobile() => "0912" + Random.Shared.Next(1000000, 9999999);
 
     public void Dispose() => ScopeNow.Dispose();
 }

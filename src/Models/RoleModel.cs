@@ -1,0 +1,6 @@
+namespace Models;
+
+public class RoleModel
+{
+    public string Name { get; set; }
+}
