@@ -89,6 +89,44 @@ public static class Program
                           $"per shift piece {injection.ProductionShiftRelatedValueTotal(new Models.Pi.ProductionShiftRelatedValueTotalAdminModel { ConsumptionFactorRelativeTo = 8, ConsumptionFactor = 100, Value = 3, ProductionRequestNumber = 960 })}");
 
         await Users(app, services, db, outside);
+        Products(services, db);
+    }
+
+    private static void Products(IServiceProvider services, DbContextSite db)
+    {
+        var bags = new ProductSection { Title = "کیف", Show = true, Priority = 1 };
+        var travel = new ProductSection { Title = "Travel", Show = true, Priority = 2, Parent = bags };
+        Product Add(string title, ProductSection section, long price, int number, string picture) => new()
+        {
+            Title = title, TitleLink = title.GenerateSlug(), Tags = "", TextIntro = "", Show = true, ProductSection = section, DateTimeDisplayed = DateTimeOffset.UtcNow,
+            ProductPricing = [new ProductPricing { Title = "Standard", Show = true, Number = number, Pricing = price, PricingColleague = price * 9 / 10 }],
+            ProductPictures = picture == null ? [] : [new ProductPictures { Pictures = picture, Priority = 1 }]
+        };
+        var leather = Add("Leather Bag", bags, 12_500_000, 4, "/img/leather.jpg");
+        var trolley = Add("Trolley Case", travel, 48_000_000, 2, null);
+        db.AddRange(leather, trolley, Add("Canvas Tote", bags, 3_200_000, 0, null));
+        db.Add(new Discount
+        {
+            Type = (int)Discount.TheType.Product, Title = "Yalda night", CodeDiscount = "", Priority = 1, PercentDiscount = 15, MaxAmount = 5_000_000,
+            FromDateTime = DateTimeOffset.UtcNow.AddDays(-1), ToDateTime = DateTimeOffset.UtcNow.AddDays(7), Active = true, AllUser = true, ShowOnHome = true,
+            ShowOnProduct = true, Wonderful = true, Pictures = "", DiscountSection = [new DiscountSection { ProductSection = travel }], DiscountProduct = [new DiscountProduct { Product = leather }]
+        });
+        db.SaveChanges();
+
+        var products = services.GetRequiredService<IProductsService>();
+        var discounts = services.GetRequiredService<IDiscountService>();
+        Console.WriteLine("products in stock, searched for \"BAG\": " + string.Join(", ", products.AllInclude("-FP2", "BAG").Select(c => c.Title)));
+        foreach (var product in products.AllInclude("-FP2", "").ToList())
+        {
+            var price = product.ProductPricing.First().Pricing;
+            var discount = discounts.DiscountProduct(0, false, 0, "", product.Id);
+            var display = discounts.ProductDetailsDisplay(price, discount);
+            Console.WriteLine($"  {product.Title} in {services.GetRequiredService<IProductSectionService>().ProductSectionTitle(product.ProductSectionId, "").Trim()}: " +
+                              $"{price.RialToTomanFormat()} toman, {discount?.Title ?? "no discount"}, pay {display.PriceEnd.RialToTomanFormat()} ({display.PercentDiscountTotal}% off)");
+        }
+        Console.WriteLine("home discount list: " + string.Join(", ", products.DiscountInclude(false, "-FP1", "").Select(c => c.Title)));
+        foreach (var card in products.DiscountWonderfulProduct(new DefaultHttpContext(), 10))
+            Console.WriteLine($"  special offer card: {card.Title ?? "section " + card.Section} {card.ProductPrice} -> {card.ProductPriceDiscount} until {card.ToDateTime}, picture {card.Pictures}");
     }
 
     private static async Task Users(WebApplication app, IServiceProvider services, DbContextSite db, OutsideServers outside)

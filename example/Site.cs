@@ -28,7 +28,7 @@ public static class Site
     public static WebApplication Build(string connectionString)
     {
         var builder = WebApplication.CreateBuilder();
-        builder.Logging.SetMinimumLevel(LogLevel.Warning);
+        builder.Logging.SetMinimumLevel(LogLevel.Warning).AddFilter("Microsoft.EntityFrameworkCore", LogLevel.Error);
         builder.Services.AddDbContext<DbContextSite>(options => options.UseNpgsql(connectionString));
         builder.Services.AddDataProtection();
         builder.Services.AddAuthentication(CookieAuthenticationDefaults.AuthenticationScheme).AddCookie(options =>
@@ -42,10 +42,16 @@ public static class Site
         builder.Services.AddScoped<IRolesService, RolesService>();
         builder.Services.AddScoped<IUsersService, UsersService>();
         builder.Services.AddScoped<ICookieValidatorService, CookieValidatorService>();
+        builder.Services.AddScoped<IProductSectionService, ProductSectionService>();
+        builder.Services.AddScoped<IDiscountService, DiscountService>();
+        builder.Services.AddScoped<IProductsService, ProductsService>();
         builder.Services.AddScoped<IProtectionProvider, ProtectionProvider>();
         builder.Services.AddScoped<IWarehouseService, WarehouseService>();
         builder.Services.AddScoped<IinjectionService, InjectionService>();
 
+        GlobalVariables.SiteName = "فروشگاه نمونه";
+        GlobalVariables.Logo = "/img/logo.png";
+        GlobalVariables.LogoWebP = "/img/logo.webp";
         var vapid = VapidHelper.GenerateVapidKeys();
         GlobalVariables.VAPID_Subject = "mailto:admin@localhost";
         GlobalVariables.VAPID_PublicKey = vapid.PublicKey;

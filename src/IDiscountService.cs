@@ -1,5 +1,4 @@
 using Models.User;
-using DNTPersianUtils.Core;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.AspNetCore.Http;
 

@@ -3,7 +3,6 @@ using Common;
 using DataLayer;
 using Domain;
 using Microsoft.EntityFrameworkCore;
-using ServiceLayer.Interface;
 using Models;
 using Models.User;
 

@@ -34,7 +34,7 @@ namespace ServiceLayer
         {
             // The group must be shown and its display time must already have passed. No match
             // leaves group null, and the next line throws.
-            var group = _db.GroupProduct.Include(c => c.GroupProductRated).FirstOrDefault(c => c.Show && c.Id == id && c.DateTimeDisplayed < DateTimeOffset.Now);
+            var group = _db.GroupProduct.Include(c => c.GroupProductRated).FirstOrDefault(c => c.Show && c.Id == id && c.DateTimeDisplayed < DateTimeOffset.UtcNow);
             var model = new GroupProductUserModel();
             model.Id = group.Id;
             model.Title = group.Title;
@@ -150,11 +150,9 @@ namespace ServiceLayer
 
             // Search text is split on spaces, underscores, dots and hyphens. Each word must match,
             // case-insensitively, in title, tags, intro or any product value, so words are ANDed.
-            // The words themselves are not lowercased, so words with capitals never match the
-            // lowered columns.
             if (!Common.HelperStatic.IsNullOrEmpty(text))
             {
-                var textL = text.Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
+                var textL = text.ToLower().Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
                 foreach (var item in textL)
                 {
                     // Each loop pass adds one more Where. The query stays deferred until the
@@ -225,7 +223,7 @@ namespace ServiceLayer
 
             if (!isNullOrEmpty)
             {
-                var textL = text.Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
+                var textL = text.ToLower().Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
                 foreach (var item in textL)
                 {
                     all = all.Where(c => c.Title.ToLower().Contains(item) || c.Tags.ToLower().Contains(item) || c.TextIntro.ToLower().Contains(item) || (c.ProductValues != null && c.ProductValues.Any(g => g.Value.ToLower().Contains(item))));
@@ -293,7 +291,7 @@ namespace ServiceLayer
 
             if (!Common.HelperStatic.IsNullOrEmpty(text))
             {
-                var textL = text.Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
+                var textL = text.ToLower().Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
                 foreach (var item in textL)
                 {
                     all = all.Where(c => c.Title.ToLower().Contains(item) || c.Tags.ToLower().Contains(item) || c.TextIntro.ToLower().Contains(item) || (c.ProductValues != null && c.ProductValues.Any(g => g.Value.ToLower().Contains(item))));
@@ -361,7 +359,7 @@ namespace ServiceLayer
 
             if (!Common.HelperStatic.IsNullOrEmpty(text))
             {
-                var textL = text.Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
+                var textL = text.ToLower().Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
                 foreach (var item in textL)
                 {
                     all = all.Where(c => c.Title.ToLower().Contains(item) || c.Tags.ToLower().Contains(item) || c.TextIntro.ToLower().Contains(item) || (c.ProductValues != null && c.ProductValues.Any(g => g.Value.ToLower().Contains(item))));
@@ -429,7 +427,7 @@ namespace ServiceLayer
 
             if (!Common.HelperStatic.IsNullOrEmpty(text))
             {
-                var textL = text.Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
+                var textL = text.ToLower().Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
                 foreach (var item in textL)
                 {
                     all = all.Where(c => c.Title.ToLower().Contains(item) || c.Tags.ToLower().Contains(item) || c.TextIntro.ToLower().Contains(item) || (c.ProductValues != null && c.ProductValues.Any(g => g.Value.ToLower().Contains(item))));
@@ -499,7 +497,7 @@ namespace ServiceLayer
 
             if (!Common.HelperStatic.IsNullOrEmpty(text))
             {
-                var textL = text.Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
+                var textL = text.ToLower().Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
                 foreach (var item in textL)
                 {
                     all = all.Where(c => c.Title.ToLower().Contains(item) || c.Tags.ToLower().Contains(item) || c.TextIntro.ToLower().Contains(item) || (c.ProductValues != null && c.ProductValues.Any(g => g.Value.ToLower().Contains(item))));
@@ -571,7 +569,7 @@ namespace ServiceLayer
                 }
                 if (!Common.HelperStatic.IsNullOrEmpty(text))
                 {
-                    var textL = text.Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
+                    var textL = text.ToLower().Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
                     foreach (var item in textL)
                     {
                         all = all.Where(c => c.Title.ToLower().Contains(item) || c.Tags.ToLower().Contains(item) || c.TextIntro.ToLower().Contains(item) || (c.ProductValues != null && c.ProductValues.Any(g => g.Value.ToLower().Contains(item))));
@@ -591,7 +589,7 @@ namespace ServiceLayer
             IQueryable<Product> all = null; DateTimeOffset? now = DateTimeOffset.Now;
             // Active now with both date ends inclusive, flagged for the home page, and ordered by
             // priority.
-            var discountL = _db.Discount.OrderBy(c => c.Priority).Where(c => c.FromDateTime <= now && c.ToDateTime >= now && c.Active == true && c.ShowOnHome == true).OrderBy(c => c.Priority);
+            IQueryable<Discount> discountL = _db.Discount.OrderBy(c => c.Priority).Where(c => c.FromDateTime <= now && c.ToDateTime >= now && c.Active == true && c.ShowOnHome == true).OrderBy(c => c.Priority);
 
             if (colleague)
             {
@@ -606,7 +604,7 @@ namespace ServiceLayer
             IList<int?> discountId = new List<int?>(), discountSectionId = new List<int?>();
             // Enumerating discountL runs the query again. Each discount also sends one query for
             // its visible discounted sections.
-            foreach (var item in discountL)
+            foreach (var item in discountL.ToList())
             {
                 discountId.Add(item.Id);
                 var discountSectionL = _db.DiscountSection.Where(c => c.DiscountId == item.Id && c.ProductSection.Show);
@@ -667,7 +665,7 @@ namespace ServiceLayer
 
             if (!Common.HelperStatic.IsNullOrEmpty(text))
             {
-                var textL = text.Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
+                var textL = text.ToLower().Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
                 foreach (var item in textL)
                 {
                     all = all.Where(c => c.Title.ToLower().Contains(item) || c.Tags.ToLower().Contains(item) || c.TextIntro.ToLower().Contains(item) || (c.ProductValues != null && c.ProductValues.Any(g => g.Value.ToLower().Contains(item))));
@@ -779,7 +777,7 @@ namespace ServiceLayer
                 }
                 if (!Common.HelperStatic.IsNullOrEmpty(text))
                 {
-                    var textL = text.Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
+                    var textL = text.ToLower().Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
                     foreach (var item in textL)
                     {
                         all = all.Where(c => c.Title.ToLower().Contains(item) || c.Tags.ToLower().Contains(item) || c.TextIntro.ToLower().Contains(item) || (c.ProductValues != null && c.ProductValues.Any(g => g.Value.ToLower().Contains(item))));
@@ -816,7 +814,7 @@ namespace ServiceLayer
                     .Where(c => groupProductIdL.Contains(c.Id) && c.Show);
                 if (!Common.HelperStatic.IsNullOrEmpty(text))
                 {
-                    var textL = text.Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
+                    var textL = text.ToLower().Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
                     foreach (var item in textL)
                     {
                         all = all.Where(c => c.Title.ToLower().Contains(item) || c.Tags.ToLower().Contains(item) || c.TextIntro.ToLower().Contains(item));
@@ -880,7 +878,7 @@ namespace ServiceLayer
                 // A product is listed only if it is shown, has Status 0, and has at least one
                 // shown pricing row with Status 0. The section chain is checked separately below.
                 var discountProductL = _db.DiscountProduct.Include(c => c.Product).Where(c => c.DiscountId == item.Id && c.Product.Show == true && c.Product.Status == 0 && c.Product.ProductPricing.Any(d => d.Show == true && d.Status == 0)).OrderByDescending(c => c.Product.DateTimeDisplayed);
-                foreach (var discountProduct in discountProductL)
+                foreach (var discountProduct in discountProductL.ToList())
                 {
                     // Skips products whose section, or one of its ancestors, is hidden according
                     // to the section service. ProductSectionId must be non-null here, because
@@ -987,7 +985,7 @@ namespace ServiceLayer
                 // Section-wide discounts get one card per visible section, without product prices.
                 // Only the discount's own fixed amount and percent are shown.
                 var discountSectionL = _db.DiscountSection.Include(c => c.ProductSection).Where(c => c.DiscountId == item.Id && c.ProductSection.Show).OrderByDescending(c => c.ProductSection.Priority);
-                foreach (var discountSection in discountSectionL)
+                foreach (var discountSection in discountSectionL.ToList())
                 {
                     // Same wall-clock conversion as the product branch. Section entries and
                     // product entries must show the same end-time text for one discount.

@@ -1,4 +1,6 @@
+using System.Globalization;
 using System.Net;
+using System.Text.RegularExpressions;
 
 namespace Common;
 
@@ -33,5 +35,43 @@ public static class HelperStatic
     public static string HtmlDecode(string text)
     {
         return WebUtility.HtmlDecode(text);
+    }
+
+    /// <summary>
+    /// A price in rials as tomans, with thousands separators: 125000 gives "12,500".
+    /// </summary>
+    public static string RialToTomanFormat(this long rial)
+    {
+        return RialToTomanFormat((double)rial);
+    }
+
+    public static string RialToTomanFormat(double rial)
+    {
+        return Math.Round(rial / 10).ToString("#,0", CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>
+    /// The WebP copy's path of a picture: the same name with the .webp extension.
+    /// </summary>
+    public static string RenameWebP(string pictures)
+    {
+        return pictures == null ? null : Path.ChangeExtension(pictures, ".webp");
+    }
+
+    public static string GroupProductLink(string url, int id, string titleEn, string title)
+    {
+        if (!string.IsNullOrEmpty(url))
+            return "/" + url.TrimStart('/');
+        return "/groupproduct?id=" + id + "&title=" + (titleEn ?? title)?.GenerateSlug();
+    }
+
+    public static string DeletTagHtml(string html)
+    {
+        return HtmlDecode(Regex.Replace(html ?? "", "<[^>]*>", " ")).Trim();
+    }
+
+    public static string SubstringTo(string text, int length)
+    {
+        return text == null || text.Length <= length ? text : text[..length];
     }
 }

@@ -20,6 +20,25 @@ public class DbContextSite : DbContext
     public DbSet<MemberNewsLettersMail> MemberNewsLettersMail { get; set; }
     public DbSet<UserBrowserNotifications> UserBrowserNotifications { get; set; }
     public DbSet<BrowserNotifications> BrowserNotifications { get; set; }
+    public DbSet<Product> Product { get; set; }
+    public DbSet<ProductPricing> ProductPricing { get; set; }
+    public DbSet<ProductPictures> ProductPictures { get; set; }
+    public DbSet<ProductSection> ProductSection { get; set; }
+    public DbSet<ProductIdTemp> ProductIdTemp { get; set; }
+    public DbSet<ProductIdTempColleague> ProductIdTempColleague { get; set; }
+    public DbSet<UserFavoriteProduct> UserFavoriteProduct { get; set; }
+    public DbSet<GroupProduct> GroupProduct { get; set; }
+    public DbSet<GroupProductPictures> GroupProductPictures { get; set; }
+    public DbSet<Content> Content { get; set; }
+    public DbSet<Template> Template { get; set; }
+    public DbSet<TemplatePage> TemplatePage { get; set; }
+    public DbSet<Discount> Discount { get; set; }
+    public DbSet<DiscountProduct> DiscountProduct { get; set; }
+    public DbSet<DiscountSection> DiscountSection { get; set; }
+    public DbSet<Shop> Shop { get; set; }
+    public DbSet<ShopFactorDiscount> ShopFactorDiscount { get; set; }
+    public DbSet<ShopSendDiscount> ShopSendDiscount { get; set; }
+    public DbSet<ShopProductDiscount> ShopProductDiscount { get; set; }
     public DbSet<WarehouseSection> WarehouseSection { get; set; }
     public DbSet<Warehouse> Warehouse { get; set; }
     public DbSet<ContractingParty> ContractingParty { get; set; }
@@ -32,6 +51,14 @@ public class DbContextSite : DbContext
     {
         modelBuilder.Entity<User>().HasOne(c => c.Administrator).WithOne().HasForeignKey<Administrator>(c => c.Id);
         modelBuilder.Entity<User>().HasOne(c => c.Personnel).WithOne().HasForeignKey<Personnel>(c => c.Id);
+        modelBuilder.Entity<ProductSection>().HasOne(c => c.Parent).WithMany(c => c.Children).HasForeignKey(c => c.ParentId);
+        modelBuilder.Entity<ProductRelated>().HasOne(c => c.ProductFirst).WithMany(c => c.ProductRelatedFirst).HasForeignKey(c => c.ProductFirstId);
+        modelBuilder.Entity<ProductRelated>().HasOne(c => c.ProductSecond).WithMany(c => c.ProductRelatedSecond).HasForeignKey(c => c.ProductSecondId);
+        modelBuilder.Entity<GroupProductRelated>().HasOne(c => c.GroupProductFirst).WithMany(c => c.GroupProductRelatedFirst).HasForeignKey(c => c.GroupProductFirstId);
+        modelBuilder.Entity<GroupProductRelated>().HasOne(c => c.GroupProductSecond).WithMany(c => c.GroupProductRelatedSecond).HasForeignKey(c => c.GroupProductSecondId);
+        modelBuilder.Entity<Shop>().HasOne(c => c.DiscountFactor).WithOne(c => c.Shop).HasForeignKey<ShopFactorDiscount>(c => c.ShopFactorDiscountId);
+        modelBuilder.Entity<Shop>().HasOne(c => c.DiscountSend).WithOne(c => c.Shop).HasForeignKey<ShopSendDiscount>(c => c.ShopSendDiscountId);
+        modelBuilder.Entity<ShopProduct>().HasOne(c => c.Discount).WithOne(c => c.ShopProduct).HasForeignKey<ShopProductDiscount>(c => c.ShopProductDiscountId);
         modelBuilder.Entity<WarehouseSection>().HasOne(c => c.Parent).WithMany(c => c.Children)
             .HasForeignKey(c => c.ParentId);
     }

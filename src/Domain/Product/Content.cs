@@ -1,0 +1,7 @@
+namespace Domain;
+
+public class Content
+{
+    public int Id { get; set; }
+    public ICollection<ProductContentRelated> ProductContentRelated { get; set; }
+}
