@@ -90,6 +90,35 @@ public static class Program
 
         await Users(app, services, db, outside);
         Products(services, db);
+        Contents(services, db);
+    }
+
+    private static void Contents(IServiceProvider services, DbContextSite db)
+    {
+        var news = new ContentSection { Title = "اخبار", Show = true, ViewHomeScreenFathers = true };
+        var guides = new ContentSection { Title = "Guides", Show = true, ViewHomeScreenFathers = true, Parent = news };
+        var guide = new Content { Title = "Choosing a Travel Bag", Tags = "travel", TextIntro = "", Show = true, Displayed = 40, ContentSection = guides, DateTimeDisplayed = DateTimeOffset.UtcNow.AddDays(-2) };
+        db.AddRange(guide, new Content { Title = "Yalda Sale Opens", Tags = "sale", TextIntro = "", Show = true, Displayed = 12, ContentSection = news, DateTimeDisplayed = DateTimeOffset.UtcNow });
+        db.SaveChanges();
+        var first = new ContentComments { ContentId = guide.Id, FName = "Guest", Text = "Which size fits a laptop?", Show = true, IsNew = true, DateTime = DateTimeOffset.UtcNow.AddHours(-3) };
+        db.AddRange(first, new ContentComments { ContentId = guide.Id, FName = "Bot", Text = "cheap pills", Show = false, IsNew = true, DateTime = DateTimeOffset.UtcNow.AddHours(-2) });
+        db.SaveChanges();
+        var sara = db.User.First(c => c.Mobile == "09120000001");
+        sara.Administrator.Content = true;
+        sara.Administrator.ContentSection = "پشتیبانی";
+        db.Add(new ContentComments { ContentId = guide.Id, ParentId = first.Id, UserId = sara.Id, Admin = true, Text = "The 45 cm one.", Show = true, IsNew = true, DateTime = DateTimeOffset.UtcNow });
+        db.SaveChanges();
+
+        var contents = services.GetRequiredService<IContentService>();
+        var sections = services.GetRequiredService<IContentSectionService>();
+        Console.WriteLine("articles, newest first: " + string.Join(", ", contents.NewInclude("").Select(c => c.Title)));
+        Console.WriteLine("articles in " + news.Title + " searched for \"TRAVEL\": " + string.Join(", ", contents.SectionInclude(news.Id, "TRAVEL").Select(c => c.Title)));
+        Console.WriteLine("home page sections: " + string.Join(", ", sections.SectionFatherHomePage(5).Select(c => $"{c.Title} ({c.ContentSection.Title})")));
+        var comments = services.GetRequiredService<IContentCommentsService>();
+        comments.HttpContext = new DefaultHttpContext();
+        Console.WriteLine("comment thread for a visitor:\n  " + comments.ContentComments(guide.Id).Split("<hr")[0]);
+        comments.HttpContext = new DefaultHttpContext { User = new ClaimsPrincipal(new ClaimsIdentity([new Claim(ClaimTypes.NameIdentifier, sara.Id.ToString())], "Cookies")) };
+        Console.WriteLine("comment thread for a moderator:\n  " + comments.ContentComments(guide.Id).Split("<hr")[0]);
     }
 
     private static void Products(IServiceProvider services, DbContextSite db)

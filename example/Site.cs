@@ -45,6 +45,11 @@ public static class Site
         builder.Services.AddScoped<IProductSectionService, ProductSectionService>();
         builder.Services.AddScoped<IDiscountService, DiscountService>();
         builder.Services.AddScoped<IProductsService, ProductsService>();
+        builder.Services.AddScoped<IContentSectionService, ContentSectionService>();
+        builder.Services.AddScoped<IContentService, ContentService>();
+        builder.Services.AddScoped<IContentCommentsService, ContentCommentsService>();
+        builder.Services.AddScoped<IProductCommentsService, ProductCommentsService>();
+        builder.Services.AddScoped<IGroupProductCommentsService, GroupProductCommentsService>();
         builder.Services.AddScoped<IProtectionProvider, ProtectionProvider>();
         builder.Services.AddScoped<IWarehouseService, WarehouseService>();
         builder.Services.AddScoped<IinjectionService, InjectionService>();

@@ -31,7 +31,7 @@ namespace ServiceLayer
         {
             IList<Content> contentSectionAssigned = new List<Content>();
 
-            foreach (var item in _db.ContentSection.Where(c => c.ViewHomeScreenFathers == true && c.Show == true))
+            foreach (var item in _db.ContentSection.Where(c => c.ViewHomeScreenFathers == true && c.Show == true).ToList())
             {
                 foreach (var contentDb in _db.Content
                     .Include(c => c.ContentValues)

@@ -59,15 +59,12 @@ namespace ServiceLayer
                 // Underscore, dot and hyphen count as word breaks, so "red_car-2" searches for
                 // "red", "car" and "2". Repeated separators yield empty words, and an empty word
                 // matches any non-null field, so it does not narrow the list.
-                string[] SpTsT = text.Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
+                string[] SpTsT = text.ToLower().Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
                 // Each word adds its own Where, so words combine with AND: an item must contain
                 // every word, each in at least one of title, tags, intro or a content value.
                 foreach (string item in SpTsT)
                 {
-                    // Fields are lowered but the word is not, so a word containing capitals can
-                    // only match where the stored text has the same capitals after lowering, which
-                    // it never has for letters that lowercase; search words are expected in lower
-                    // case.
+                    // Fields and words are both lowered, so the match ignores case.
                     entities = entities.Where
                         (c =>
                             c.Title.ToLower().Contains(item)
@@ -109,7 +106,7 @@ namespace ServiceLayer
                .OrderByDescending(c => c.Displayed);
             if (!Common.HelperStatic.IsNullOrEmpty(text))
             {
-                string[] text2 = text.Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
+                string[] text2 = text.ToLower().Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
                 foreach (var item in text2)
                 {
                     entities = entities.Where
@@ -152,7 +149,7 @@ namespace ServiceLayer
                .OrderByDescending(c => c.DateTimeDisplayed);
             if (!Common.HelperStatic.IsNullOrEmpty(text))
             {
-                string[] text2 = text.Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
+                string[] text2 = text.ToLower().Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
                 foreach (var item in text2)
                 {
                     entities = entities.Where
@@ -198,7 +195,7 @@ namespace ServiceLayer
                     );
             if (!Common.HelperStatic.IsNullOrEmpty(text))
             {
-                string[] text2 = text.Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
+                string[] text2 = text.ToLower().Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
                 foreach (var item in text2)
                 {
                     entities = entities.Where
@@ -246,7 +243,7 @@ namespace ServiceLayer
                        );
                 if (!Common.HelperStatic.IsNullOrEmpty(text))
                 {
-                    string[] text2 = text.Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
+                    string[] text2 = text.ToLower().Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
                     foreach (var item in text2)
                     {
                         entities = entities.Where
@@ -346,7 +343,7 @@ namespace ServiceLayer
                        );
                 if (!Common.HelperStatic.IsNullOrEmpty(text))
                 {
-                    string[] text2 = text.Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
+                    string[] text2 = text.ToLower().Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
                     foreach (var item in text2)
                     {
                         entities = entities.Where

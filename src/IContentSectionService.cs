@@ -18,5 +18,7 @@ namespace ServiceLayer
         bool ShowContentSection(int contentSectionId);
         IList<SectionTitleModel> ContentSectionTitleList(int? id, IList<SectionTitleModel> model);
         string ContentSectionTitle(int? id, string title);
+        IList<Domain.Content> SectionFatherHomePage(int take);
+        List<ComboBoxModel> ContentSectionComboBox(int? id);
     }
 }

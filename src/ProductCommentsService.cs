@@ -5,7 +5,6 @@ using DataLayer;
 using Domain;
 using Common;
 using Models;
-using Models.Admin;
 using Models.User;
 using Microsoft.EntityFrameworkCore;
 using System.Linq.Expressions;

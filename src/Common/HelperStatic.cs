@@ -74,4 +74,22 @@ public static class HelperStatic
     {
         return text == null || text.Length <= length ? text : text[..length];
     }
+
+    /// <summary>
+    /// A comment's time in Persian: how long ago within a month, else its Persian calendar date.
+    /// </summary>
+    public static string WaveTime(DateTimeOffset dateTime)
+    {
+        var ago = DateTimeOffset.UtcNow - dateTime;
+        if (ago.TotalMinutes < 1)
+            return "لحظاتی پیش";
+        if (ago.TotalHours < 1)
+            return (int)ago.TotalMinutes + " دقیقه پیش";
+        if (ago.TotalDays < 1)
+            return (int)ago.TotalHours + " ساعت پیش";
+        if (ago.TotalDays < 30)
+            return (int)ago.TotalDays + " روز پیش";
+        var calendar = new PersianCalendar();
+        return $"{calendar.GetYear(dateTime.DateTime)}/{calendar.GetMonth(dateTime.DateTime):00}/{calendar.GetDayOfMonth(dateTime.DateTime):00}";
+    }
 }

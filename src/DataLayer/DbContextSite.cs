@@ -30,6 +30,10 @@ public class DbContextSite : DbContext
     public DbSet<GroupProduct> GroupProduct { get; set; }
     public DbSet<GroupProductPictures> GroupProductPictures { get; set; }
     public DbSet<Content> Content { get; set; }
+    public DbSet<ContentSection> ContentSection { get; set; }
+    public DbSet<ContentComments> ContentComments { get; set; }
+    public DbSet<ProductComments> ProductComments { get; set; }
+    public DbSet<GroupProductComments> GroupProductComments { get; set; }
     public DbSet<Template> Template { get; set; }
     public DbSet<TemplatePage> TemplatePage { get; set; }
     public DbSet<Discount> Discount { get; set; }
@@ -52,6 +56,9 @@ public class DbContextSite : DbContext
         modelBuilder.Entity<User>().HasOne(c => c.Administrator).WithOne().HasForeignKey<Administrator>(c => c.Id);
         modelBuilder.Entity<User>().HasOne(c => c.Personnel).WithOne().HasForeignKey<Personnel>(c => c.Id);
         modelBuilder.Entity<ProductSection>().HasOne(c => c.Parent).WithMany(c => c.Children).HasForeignKey(c => c.ParentId);
+        modelBuilder.Entity<ContentSection>().HasOne(c => c.Parent).WithMany(c => c.Children).HasForeignKey(c => c.ParentId);
+        modelBuilder.Entity<ContentRelated>().HasOne(c => c.ContentFirst).WithMany(c => c.ContentRelatedFirst).HasForeignKey(c => c.ContentFirstId);
+        modelBuilder.Entity<ContentRelated>().HasOne(c => c.ContentSecond).WithMany(c => c.ContentRelatedSecond).HasForeignKey(c => c.ContentSecondId);
         modelBuilder.Entity<ProductRelated>().HasOne(c => c.ProductFirst).WithMany(c => c.ProductRelatedFirst).HasForeignKey(c => c.ProductFirstId);
         modelBuilder.Entity<ProductRelated>().HasOne(c => c.ProductSecond).WithMany(c => c.ProductRelatedSecond).HasForeignKey(c => c.ProductSecondId);
         modelBuilder.Entity<GroupProductRelated>().HasOne(c => c.GroupProductFirst).WithMany(c => c.GroupProductRelatedFirst).HasForeignKey(c => c.GroupProductFirstId);

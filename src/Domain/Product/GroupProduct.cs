@@ -12,6 +12,7 @@ public class GroupProduct
     public bool Show { get; set; }
     public DateTimeOffset? DateTimeDisplayed { get; set; }
     public DateTimeOffset? DateTimeEdit { get; set; }
+    public ICollection<GroupProductContentRelated> GroupProductContentRelated { get; set; }
     public ICollection<GroupProductPictures> GroupProductPictures { get; set; }
     public ICollection<GroupProductRated> GroupProductRated { get; set; }
     public ICollection<GroupProductRelated> GroupProductRelatedFirst { get; set; }

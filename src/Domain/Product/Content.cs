@@ -1,7 +1,0 @@
-namespace Domain;
-
-public class Content
-{
-    public int Id { get; set; }
-    public ICollection<ProductContentRelated> ProductContentRelated { get; set; }
-}
