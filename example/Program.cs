@@ -21,7 +21,8 @@ public static class Program
     {
         await using var outside = await OutsideServers.StartAsync();
         outside.UseFromThisProcess();
-        var app = Site.Build(Site.ConnectionString("servicelayer_example"));
+        var app = Site.Build(Site.ConnectionString("servicelayer_example"),
+            new Dictionary<string, string> { ["Bale:BaseAddress"] = outside.HttpUrl, ["Bale:Token"] = "example-bot" });
         using var scope = app.Services.CreateScope();
         var services = scope.ServiceProvider;
         var db = services.GetRequiredService<DbContextSite>();
@@ -91,6 +92,40 @@ public static class Program
         await Users(app, services, db, outside);
         Products(services, db);
         Contents(services, db);
+        Shop(app, db, outside);
+    }
+
+    private static void Shop(WebApplication app, DbContextSite db, OutsideServers outside)
+    {
+        db.Add(new ShopSettings { TaxRate = 9, SalesStatus = 2, LowStockOrder = 1, TimeInvoiceCancel = 60 });
+        var post = new ShopSend { Title = "Post", CostPerProduct = 20_000, PercentInvoiceAmount = 1, PercentInvoiceAmountMoreThan = 50_000_000 };
+        db.Add(post);
+        db.SaveChanges();
+        db.Add(new ShopSendCost { ShopSendId = post.Id, FromGrams = 0, ToGrams = 10_000, Amount = 350_000 });
+        var sara = db.User.First(c => c.Mobile == "09120000001");
+        db.Add(new NotificationMangmentSettings { UserId = sara.Id, Section = "همه", TimeForm = 0, TimeTo = 2400, Mobile = true, Bale = true, ChatIdBale = "sara-chat" });
+        db.SaveChanges();
+        var prices = db.ProductPricing.Where(c => c.Number > 0).Select(c => c.Id.ToString()).ToArray();
+
+        var browser = new Browser();
+        var request = browser.Request(app.Services, "/cart/add");
+        Console.WriteLine("visitor adds to the cart: " + request.Get<ICart>().Add(request, new AddCartModel { PriceId = prices, Number = ["1", "2"], Discount = [null, null], SalesType = 1 }));
+        browser.Keep(request);
+        request = browser.Request(app.Services, "/cart");
+        var cart = request.Get<ICart>().DisplayDetails(request, false);
+        foreach (var line in cart.DisplayCartListModels)
+            Console.WriteLine($"  {line.Number} x {line.Title}: {line.Price} toman, with discount {line.PricingDiscount ?? line.Price}");
+        Console.WriteLine($"  total {cart.PriceEnd} toman, tax {cart.Taxes}, to pay {cart.FinancialBalance}; cookies kept: {string.Join(", ", browser.Cookies.Keys)}");
+
+        var order = new Shop { UserId = sara.Id, Name = "Sara Ahmadi", Mobile = sara.Mobile, SalesType = 1, ShopSendId = post.Id, DateTimeEdit = DateTimeOffset.UtcNow };
+        db.Add(order);
+        db.SaveChanges();
+        request = browser.Request(app.Services, "/shop/factor");
+        var shop = request.Get<IShopService>().FactorCalculation(order.Id, request);
+        Console.WriteLine($"order {shop.Id}: {shop.ProductCount} items {shop.ProductAmountTotal.RialToTomanFormat()}, shipping {shop.ShopSendCost.RialToTomanFormat()}, " +
+                          $"tax {shop.Taxes.RialToTomanFormat()}, total {shop.ShopAmountTotal.RialToTomanFormat()} toman, status {shop.Status}");
+        request.Get<IShopService>().ShopInformingSellers(shop.Id, shop.Status == 45 ? 50 : shop.Status, shop.Status);
+        Console.WriteLine($"staff told: {db.NotificationMangment.Count()} notice(s), Bale messages received by the stand-in: {outside.Bale.Count}");
     }
 
     private static void Contents(IServiceProvider services, DbContextSite db)

@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Authentication.Cookies;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Rewrite;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Npgsql;
@@ -25,9 +26,10 @@ public static class Site
         return builder.ConnectionString;
     }
 
-    public static WebApplication Build(string connectionString)
+    public static WebApplication Build(string connectionString, IDictionary<string, string> settings = null)
     {
         var builder = WebApplication.CreateBuilder();
+        builder.Configuration.AddInMemoryCollection(settings ?? new Dictionary<string, string>());
         builder.Logging.SetMinimumLevel(LogLevel.Warning).AddFilter("Microsoft.EntityFrameworkCore", LogLevel.Error);
         builder.Services.AddDbContext<DbContextSite>(options => options.UseNpgsql(connectionString));
         builder.Services.AddDataProtection();
@@ -50,6 +52,10 @@ public static class Site
         builder.Services.AddScoped<IContentCommentsService, ContentCommentsService>();
         builder.Services.AddScoped<IProductCommentsService, ProductCommentsService>();
         builder.Services.AddScoped<IGroupProductCommentsService, GroupProductCommentsService>();
+        builder.Services.AddScoped<ISecureCookiesProvider, SecureCookiesProvider>();
+        builder.Services.AddScoped<IBaleApi, BaleApi>();
+        builder.Services.AddScoped<ICart, Cart>();
+        builder.Services.AddScoped<IShopService, ShopService>();
         builder.Services.AddScoped<IProtectionProvider, ProtectionProvider>();
         builder.Services.AddScoped<IWarehouseService, WarehouseService>();
         builder.Services.AddScoped<IinjectionService, InjectionService>();

@@ -280,7 +280,7 @@ public class Cart : ICart
             _secureCookiesProvider.Add(context, "shopDiscountCode", Common.HelperStatic.ReplaceNullText(model.ShopDiscountCode));
             _secureCookiesProvider.Add(context, "dateTimeCart", now.ToUnixTimeSeconds().ToString());
         }
-        else if (userId > 0 && priceIdOld == null || (dateTimeCartDb == null || dateTimeCart != dateTimeCartDb))
+        else if (userId > 0 && (priceIdOld == null || dateTimeCartDb == null || dateTimeCart != dateTimeCartDb))
         {
             CartTemp? a = _db.CartTemp.FirstOrDefault(c => c.UserId == userId);
             if (a != null)

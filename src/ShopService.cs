@@ -340,11 +340,8 @@ namespace ServiceLayer
                             });
                         }
 
-                        // This save happens before Status is set to 70, so the new status of the
-                        // last cancelled order is written only by a later SaveChanges. If nothing
-                        // is saved later, that order never reaches status 70.
-                        _db.SaveChanges();
                         shopDb.Status = 70;
+                        _db.SaveChanges();
                         if (shopSetting.SmsCancelAutomatic)
                         {
                             var sms = "";
@@ -438,8 +435,8 @@ namespace ServiceLayer
             return true;
         }
         /// <summary>
-        /// Says whether stock should be returned. Only colleague orders at status 50 qualify, under
-        /// either deduction setting of 3.
+        /// Says whether stock should be returned at status 50: colleague orders under
+        /// DeductFromStockColleague 3, other orders under DeductFromStock 3.
         /// </summary>
         public bool PlusProductInventoryStatus(int status, bool colleague)
         {
@@ -449,7 +446,7 @@ namespace ServiceLayer
                 return true;
             }
 
-            if (colleague && shopSetting.DeductFromStock == 3 && status == 50)
+            if (!colleague && shopSetting.DeductFromStock == 3 && status == 50)
             {
                 return true;
             }

@@ -92,4 +92,22 @@ public static class HelperStatic
         var calendar = new PersianCalendar();
         return $"{calendar.GetYear(dateTime.DateTime)}/{calendar.GetMonth(dateTime.DateTime):00}/{calendar.GetDayOfMonth(dateTime.DateTime):00}";
     }
+
+    public static string ReplaceNullText(string text)
+    {
+        return text ?? "";
+    }
+
+    public static string ReplaceNullTextToZero(string text)
+    {
+        return string.IsNullOrEmpty(text) ? "0" : text;
+    }
+
+    /// <summary>
+    /// The discount as a percent of the price before it, rounded to 2 decimals.
+    /// </summary>
+    public static double PercentDiscountAll(double price, double priceDiscountAll)
+    {
+        return Math.Round(priceDiscountAll * 100 / price, 2);
+    }
 }

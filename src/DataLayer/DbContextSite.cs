@@ -40,9 +40,20 @@ public class DbContextSite : DbContext
     public DbSet<DiscountProduct> DiscountProduct { get; set; }
     public DbSet<DiscountSection> DiscountSection { get; set; }
     public DbSet<Shop> Shop { get; set; }
+    public DbSet<ShopProduct> ShopProduct { get; set; }
+    public DbSet<ShopSettings> ShopSettings { get; set; }
+    public DbSet<ShopSend> ShopSend { get; set; }
+    public DbSet<ShopSendCost> ShopSendCost { get; set; }
+    public DbSet<ShopSendCostPackaging> ShopSendCostPackaging { get; set; }
+    public DbSet<Services> Services { get; set; }
+    public DbSet<ShopServices> ShopServices { get; set; }
+    public DbSet<CartTemp> CartTemp { get; set; }
+    public DbSet<CartShop> CartShop { get; set; }
+    public DbSet<NotificationMangmentSettings> NotificationMangmentSettings { get; set; }
+    public DbSet<NotificationMangment> NotificationMangment { get; set; }
+    public DbSet<ShopProductDiscount> ShopProductDiscount { get; set; }
     public DbSet<ShopFactorDiscount> ShopFactorDiscount { get; set; }
     public DbSet<ShopSendDiscount> ShopSendDiscount { get; set; }
-    public DbSet<ShopProductDiscount> ShopProductDiscount { get; set; }
     public DbSet<WarehouseSection> WarehouseSection { get; set; }
     public DbSet<Warehouse> Warehouse { get; set; }
     public DbSet<ContractingParty> ContractingParty { get; set; }

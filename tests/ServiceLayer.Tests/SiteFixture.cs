@@ -25,8 +25,8 @@ public sealed class SiteFixture : IDisposable
 
     public SiteFixture()
     {
-        _ = Outside;
-        App = Site.Build(Site.ConnectionString("servicelayer_test_" + Guid.NewGuid().ToString("N")));
+        App = Site.Build(Site.ConnectionString("servicelayer_test_" + Guid.NewGuid().ToString("N")),
+            new Dictionary<string, string> { ["Bale:BaseAddress"] = Outside.HttpUrl, ["Bale:Token"] = "test-bot" });
         Pipeline = ((IApplicationBuilder)App).Build();
         using var scope = Scope();
         scope.ServiceProvider.GetRequiredService<DbContextSite>().Database.EnsureCreated();

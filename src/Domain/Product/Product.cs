@@ -20,7 +20,7 @@ public class Product
     public int? OrderView { get; set; }
     public int? Sold { get; set; }
     public int? Displayed { get; set; }
-    public long? WeightPackaging { get; set; }
+    public long WeightPackaging { get; set; }
     public DateTimeOffset? DateTimeDisplayed { get; set; }
     public int? ProductSectionId { get; set; }
     public ProductSection ProductSection { get; set; }
