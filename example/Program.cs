@@ -6,7 +6,9 @@ using Domain.Pi;
 using Domain.Warehouse;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Models;
 using Models.User;
@@ -93,6 +95,28 @@ public static class Program
         Products(services, db);
         Contents(services, db);
         Shop(app, db, outside);
+        Templates(services, db);
+    }
+
+    private static void Templates(IServiceProvider services, DbContextSite db)
+    {
+        var templates = services.GetRequiredService<ITemplateService>();
+        var products = services.GetRequiredService<IProductsService>().AllInclude("-FP1", "").ToList();
+        foreach (var card in templates.ProductFillSinglePic(products, false, "h3", new DefaultHttpContext(), orderPicture: 2))
+            Console.WriteLine($"product card (one picture): {card.Title} {card.Link} {card.Price} toman, picture {card.Pictures}");
+        foreach (var card in templates.ContentFillSinglePic(db.Content.Include(c => c.ContentSection).ToList(), "h4", 0))
+            Console.WriteLine($"article card (one picture): {card.Title} in {card.Section}, {card.Details}, picture {card.Pictures}");
+        var leather = products.First(c => c.Title == "Leather Bag");
+        Console.WriteLine("pictures in text: " + templates.TemplateTextConvert("<p>Stitched by hand.</p>[pic1]", templates.TemplatePicturesToText(pId: leather.Id), "pic-box"));
+
+        db.Add(new ScriptEditor { ScriptHead = "var shopName = 'نمونه';", ScriptFoter = "console.log('ready');" });
+        db.Add(new StyleEditor { Style = ".card { margin : 0px; }" });
+        db.SaveChanges();
+        var styleScript = services.GetRequiredService<IStyleScript>();
+        styleScript.CScript();
+        styleScript.CStyle();
+        var root = services.GetRequiredService<IWebHostEnvironment>().WebRootPath ?? Path.Combine(Directory.GetCurrentDirectory(), "wwwroot");
+        Console.WriteLine("site files: " + string.Join(", ", Directory.GetFiles(root, "*", SearchOption.AllDirectories).Select(c => Path.GetRelativePath(root, c)).Order()));
     }
 
     private static void Shop(WebApplication app, DbContextSite db, OutsideServers outside)
@@ -132,8 +156,8 @@ public static class Program
     {
         var news = new ContentSection { Title = "اخبار", Show = true, ViewHomeScreenFathers = true };
         var guides = new ContentSection { Title = "Guides", Show = true, ViewHomeScreenFathers = true, Parent = news };
-        var guide = new Content { Title = "Choosing a Travel Bag", Tags = "travel", TextIntro = "", Show = true, Displayed = 40, ContentSection = guides, DateTimeDisplayed = DateTimeOffset.UtcNow.AddDays(-2) };
-        db.AddRange(guide, new Content { Title = "Yalda Sale Opens", Tags = "sale", TextIntro = "", Show = true, Displayed = 12, ContentSection = news, DateTimeDisplayed = DateTimeOffset.UtcNow });
+        var guide = new Content { Title = "Choosing a Travel Bag", TitleShort = "Travel Bags", Tags = "travel", TextIntro = "", Show = true, Displayed = 40, ContentSection = guides, DateTimeDisplayed = DateTimeOffset.UtcNow.AddDays(-2) };
+        db.AddRange(guide, new Content { Title = "Yalda Sale Opens", TitleShort = "Yalda Sale", Tags = "sale", TextIntro = "", Show = true, Displayed = 12, ContentSection = news, DateTimeDisplayed = DateTimeOffset.UtcNow });
         db.SaveChanges();
         var first = new ContentComments { ContentId = guide.Id, FName = "Guest", Text = "Which size fits a laptop?", Show = true, IsNew = true, DateTime = DateTimeOffset.UtcNow.AddHours(-3) };
         db.AddRange(first, new ContentComments { ContentId = guide.Id, FName = "Bot", Text = "cheap pills", Show = false, IsNew = true, DateTime = DateTimeOffset.UtcNow.AddHours(-2) });
@@ -162,7 +186,7 @@ public static class Program
         var travel = new ProductSection { Title = "Travel", Show = true, Priority = 2, Parent = bags };
         Product Add(string title, ProductSection section, long price, int number, string picture) => new()
         {
-            Title = title, TitleLink = title.GenerateSlug(), Tags = "", TextIntro = "", Show = true, ProductSection = section, DateTimeDisplayed = DateTimeOffset.UtcNow,
+            Title = title, TitleLink = title.GenerateSlug(), Tags = "", TextIntro = "", Show = true, DedicatedPage = true, ProductSection = section, DateTimeDisplayed = DateTimeOffset.UtcNow,
             ProductPricing = [new ProductPricing { Title = "Standard", Show = true, Number = number, Pricing = price, PricingColleague = price * 9 / 10 }],
             ProductPictures = picture == null ? [] : [new ProductPictures { Pictures = picture, Priority = 1 }]
         };

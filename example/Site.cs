@@ -56,6 +56,8 @@ public static class Site
         builder.Services.AddScoped<IBaleApi, BaleApi>();
         builder.Services.AddScoped<ICart, Cart>();
         builder.Services.AddScoped<IShopService, ShopService>();
+        builder.Services.AddScoped<ITemplateService, TemplateService>();
+        builder.Services.AddScoped<IStyleScript, StyleScript>();
         builder.Services.AddScoped<IProtectionProvider, ProtectionProvider>();
         builder.Services.AddScoped<IWarehouseService, WarehouseService>();
         builder.Services.AddScoped<IinjectionService, InjectionService>();

@@ -7,8 +7,14 @@ namespace ServiceLayer
 {
     public partial class StyleScript : IStyleScript
     {
-        private readonly DbContextSite _db;
-        private readonly IHelperFile _helperFile;
+        public void CStyle()
+        {
+            // The row with the highest Id holds the site's style, as for the script.
+            var style = _db.StyleEditor.OrderByDescending(c => c.Id).FirstOrDefault()?.Style ?? "";
+            _helperFile.SaveFileText(style, "css", "Style", ".css");
+            _helperFile.SaveFileStyleScriptUser("/css/Ustyle.min.css", style, "css", "Style.min.", ".css");
+        }
+
         public void CScript()
         {
             var head = "function BodyLoad(){ " +

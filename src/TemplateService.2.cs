@@ -221,7 +221,7 @@ namespace ServiceLayer
                     // clamp.
                     if (orderPicture > 0)
                         if (orderPicture >= _db.ProductPictures.Count(c => c.ProductId == item.Id && c.Pictures != null))
-                            pictureOrder = _db.ProductPictures.Count(c => c.ProductId == item.Id && c.Pictures != null) - 1;
+                            pictureOrder = Math.Max(0, _db.ProductPictures.Count(c => c.ProductId == item.Id && c.Pictures != null) - 1);
                     var p = _db.ProductPictures.Where(c => c.ProductId == item.Id && c.Pictures != null).OrderBy(c => c.Priority).Skip(pictureOrder).FirstOrDefault();
   
                     if (p != null)

@@ -2,13 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Common;
-using Common.Admin;
 using DataLayer;
 using Domain;
 using Microsoft.AspNetCore.Http;
 using Models;
-using Models.Content.Schema;
-using Models.DataLayer.Product;
 using Models.User;
 
 namespace ServiceLayer
@@ -318,9 +315,9 @@ namespace ServiceLayer
                         if (orderPicture > _db.ProductPictures.Count(c =>
                                 c.ProductId == item.Id && c.Pictures != null))
                         {
-                            startIndex = _db.ProductPictures.Count(c =>
+                            startIndex = Math.Max(0, _db.ProductPictures.Count(c =>
                                              c.ProductId == item.Id && c.Pictures != null) -
-                                         1;
+                                         1);
                         }
                         else
                         {

@@ -263,7 +263,7 @@ namespace ServiceLayer
                         // orderPicture 5 with 3 pictures gives index 2.
                         if (orderPicture >= _db.ProductPictures.Count(c => c.ProductId == item.Id && c.Pictures != null))
                         {
-                            indexNumberPic = _db.ProductPictures.Count(c => c.ProductId == item.Id && c.Pictures != null) - 1;
+                            indexNumberPic = Math.Max(0, _db.ProductPictures.Count(c => c.ProductId == item.Id && c.Pictures != null) - 1);
                         }
                     }
 

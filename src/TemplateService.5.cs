@@ -3,9 +3,9 @@ using Microsoft.AspNetCore.Http;
 using DataLayer;
 using Models.User;
 using Models;
+using Common;
 using static Common.GlobalVariables;
 using static Common.Seo;
-using static Common.DateConvert;
 using static Common.HelperStatic;
 using Microsoft.EntityFrameworkCore;
 
@@ -257,7 +257,7 @@ public partial class TemplateService : ITemplateService
 					// This clamps a requested picture index past the end to the last picture. With
 					// 3 pictures, orderPicture 5 becomes index 2. Here the index counts from 0.
 					productPicture = orderPicture >= _db.ProductPictures.Count(c => c.ProductId == item.Id && c.Pictures != null)
-					? _db.ProductPictures.Count(c => c.ProductId == item.Id && c.Pictures != null) - 1
+					? Math.Max(0, _db.ProductPictures.Count(c => c.ProductId == item.Id && c.Pictures != null) - 1)
 					: orderPicture;
 				}
 
@@ -354,7 +354,7 @@ public partial class TemplateService : ITemplateService
 					// This uses the same clamping as the product cards, so indexes count from 0
 					// and anything at or beyond the count selects the last picture.
 					groupProductPicture = orderPicture >= _db.GroupProductPictures.Count(c => c.GroupProductId == item.Id && c.Pictures != null)
-					? _db.GroupProductPictures.Count(c => c.GroupProductId == item.Id && c.Pictures != null) - 1
+					? Math.Max(0, _db.GroupProductPictures.Count(c => c.GroupProductId == item.Id && c.Pictures != null) - 1)
 					: orderPicture;
 				}
 				var groupProductPictures = _db.GroupProductPictures.Where(c => c.GroupProductId == item.Id && c.Pictures != null).OrderBy(c => c.Priority)
@@ -413,8 +413,8 @@ public partial class TemplateService : ITemplateService
 					groupProductPicture = orderPicture >
 										  _db.GroupProductPictures.Count(c =>
 										   c.GroupProductId == item.Id && c.Pictures != null)
-					? _db.GroupProductPictures.Count(c =>
-										   c.GroupProductId == item.Id && c.Pictures != null) - 1
+					? Math.Max(0, _db.GroupProductPictures.Count(c =>
+										   c.GroupProductId == item.Id && c.Pictures != null) - 1)
 					: orderPicture - 1;
 				}
 				var groupProductPictures = _db.GroupProductPictures.Where(c => c.GroupProductId == item.Id && c.Pictures != null).OrderBy(c => c.Priority)

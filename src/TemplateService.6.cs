@@ -37,7 +37,7 @@ namespace ServiceLayer
                         // orderPicture of 0 always picks the picture with the lowest Priority.
                         if (orderPicture >= _db.GroupProductPictures.Count(c => c.GroupProductId == item.Id && c.Pictures != null))
                         {
-                            tmpOrderPicture = _db.GroupProductPictures.Count(c => c.GroupProductId == item.Id && c.Pictures != null) - 1;
+                            tmpOrderPicture = Math.Max(0, _db.GroupProductPictures.Count(c => c.GroupProductId == item.Id && c.Pictures != null) - 1);
                         }
                     }
 
@@ -98,7 +98,7 @@ namespace ServiceLayer
                         // pictures and orderPicture 3 give index 2.
                         if (orderPicture >= _db.GroupProductPictures.Count(c => c.GroupProductId == item.Id && c.Pictures != null))
                         {
-                            tmpOrderPicture = _db.GroupProductPictures.Count(c => c.GroupProductId == item.Id && c.Pictures != null) - 1;
+                            tmpOrderPicture = Math.Max(0, _db.GroupProductPictures.Count(c => c.GroupProductId == item.Id && c.Pictures != null) - 1);
                         }
                     }
 
@@ -201,7 +201,7 @@ namespace ServiceLayer
                         // orderPicture 4 gives index 1.
                         if (orderPicture >= _db.ContentPictures.Count(c => c.ContentId == item.Id && c.Pictures != null))
                         {
-                            tmpOrderPicture = _db.ContentPictures.Count(c => c.ContentId == item.Id && c.Pictures != null) - 1;
+                            tmpOrderPicture = Math.Max(0, _db.ContentPictures.Count(c => c.ContentId == item.Id && c.Pictures != null) - 1);
                         }
                     }
 
@@ -265,7 +265,7 @@ namespace ServiceLayer
                         // 1 picks index 0 and 3 picks index 2.
                         if (orderPicture > _db.ContentPictures.Count(c => c.ContentId == item.Id && c.Pictures != null))
                         {
-                            tmpOrderPicture = _db.ContentPictures.Count(c => c.ContentId == item.Id && c.Pictures != null) - 1;
+                            tmpOrderPicture = Math.Max(0, _db.ContentPictures.Count(c => c.ContentId == item.Id && c.Pictures != null) - 1);
                         }
                         else tmpOrderPicture = orderPicture - 1;
                     }
@@ -360,7 +360,7 @@ namespace ServiceLayer
                         // Clamps to the last picture in the same way as ContentFillSinglePic.
                         if (orderPicture >= _db.ContentPictures.Count(c => c.ContentId == item.Id && c.Pictures != null))
                         {
-                            tmpOrderPicture = _db.ContentPictures.Count(c => c.ContentId == item.Id && c.Pictures != null) - 1;
+                            tmpOrderPicture = Math.Max(0, _db.ContentPictures.Count(c => c.ContentId == item.Id && c.Pictures != null) - 1);
                         }
                     }
 

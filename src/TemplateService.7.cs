@@ -46,7 +46,7 @@ namespace ServiceLayer
               orderPicture >= _db.ContentPictures.Count(c => c.ContentId == item.Id && c.Pictures != null)
             )
             {
-              firstPictures = _db.ContentPictures.Count(c => c.ContentId == item.Id && c.Pictures != null) - 1;
+              firstPictures = Math.Max(0, _db.ContentPictures.Count(c => c.ContentId == item.Id && c.Pictures != null) - 1);
             }
           }
 

@@ -6,13 +6,65 @@ using System.Linq;
 using Microsoft.AspNetCore.Http;
 using Common;
 using Microsoft.EntityFrameworkCore;
-using ServiceLayer.identity;
 
 
 namespace ServiceLayer
 {
     public partial class TemplateService: ITemplateService
     {
+        private readonly DbContextSite _db;
+        private readonly IRolesService _rolesService;
+        private readonly IDiscountService _discountService;
+
+        public TemplateService(DbContextSite db, IRolesService rolesService, IDiscountService discountService)
+        {
+            _db = db;
+            HelperStatic.CheckArgumentIsNull(_db, nameof(db));
+            _rolesService = rolesService;
+            HelperStatic.CheckArgumentIsNull(_rolesService, nameof(rolesService));
+            _discountService = discountService;
+            HelperStatic.CheckArgumentIsNull(_discountService, nameof(discountService));
+        }
+
+        public IList<TemplatePicturesModel> TemplatePicturesToText(int gId = 0, int pId = 0, int cId = 0, int tId = 0)
+        {
+            IQueryable<TemplatePicturesModel> pictures;
+            if (gId != 0)
+                pictures = _db.GroupProductPictures.Where(c => c.GroupProductId == gId && (c.Pictures != null || c.Video != null)).OrderBy(c => c.Priority)
+                    .Select(c => new TemplatePicturesModel { Title = c.Title, Pictures = c.Pictures, Video = c.Video });
+            else if (pId != 0)
+                pictures = _db.ProductPictures.Where(c => c.ProductId == pId && (c.Pictures != null || c.Video != null)).OrderBy(c => c.Priority)
+                    .Select(c => new TemplatePicturesModel { Title = c.Title, Pictures = c.Pictures, Video = c.Video });
+            else if (cId != 0)
+                pictures = _db.ContentPictures.Where(c => c.ContentId == cId && (c.Pictures != null || c.Video != null)).OrderBy(c => c.Priority)
+                    .Select(c => new TemplatePicturesModel { Title = c.Title, Pictures = c.Pictures, Video = c.Video });
+            else
+                return new List<TemplatePicturesModel>();
+            var model = pictures.ToList();
+            foreach (var picture in model)
+                picture.PicturesWebP = HelperStatic.RenameWebP(picture.Pictures);
+            return model;
+        }
+
+        /// <summary>
+        /// Each marker [pic1], [pic2]... in the text becomes the picture of that place in the list,
+        /// in a box of the styleClassBox class.
+        /// </summary>
+        public string TemplateTextConvert(string text, IList<TemplatePicturesModel> templatePictures, string styleClassBox)
+        {
+            for (int i = 0; i < templatePictures.Count; i++)
+            {
+                var picture = templatePictures[i];
+                var title = System.Net.WebUtility.HtmlEncode(picture.Title);
+                var box = picture.Video != null
+                    ? $"<div class='{styleClassBox}'><video controls src='{picture.Video}' title='{title}'></video></div>"
+                    : $"<div class='{styleClassBox}'><picture><source srcset='{picture.PicturesWebP}' type='image/webp'><img src='{picture.Pictures}' alt='{title}'></picture></div>";
+                text = text?.Replace($"[pic{i + 1}]", box);
+            }
+
+            return text;
+        }
+
         /// <summary>
         /// Builds one listing card per titled product. Price fields come from the pricing rows, and
         /// discount fields come from the discount service for this user and the colleague flag.

@@ -22,7 +22,7 @@ public static class HelperStatic
         return HttpClient.GetStringAsync(url).GetAwaiter().GetResult();
     }
 
-    public static bool IsNullOrEmpty(this string text)
+    public static bool IsNullOrEmpty(string text)
     {
         return string.IsNullOrEmpty(text);
     }
@@ -40,9 +40,14 @@ public static class HelperStatic
     /// <summary>
     /// A price in rials as tomans, with thousands separators: 125000 gives "12,500".
     /// </summary>
-    public static string RialToTomanFormat(this long rial)
+    public static string RialToTomanFormat(long rial)
     {
         return RialToTomanFormat((double)rial);
+    }
+
+    public static string RialToTomanFormat(long? rial)
+    {
+        return RialToTomanFormat(rial ?? 0);
     }
 
     public static string RialToTomanFormat(double rial)
@@ -62,7 +67,7 @@ public static class HelperStatic
     {
         if (!string.IsNullOrEmpty(url))
             return "/" + url.TrimStart('/');
-        return "/groupproduct?id=" + id + "&title=" + (titleEn ?? title)?.GenerateSlug();
+        return "/groupproduct?id=" + id + "&title=" + Seo.GenerateSlug(titleEn ?? title);
     }
 
     public static string DeletTagHtml(string html)
@@ -109,5 +114,44 @@ public static class HelperStatic
     public static double PercentDiscountAll(double price, double priceDiscountAll)
     {
         return Math.Round(priceDiscountAll * 100 / price, 2);
+    }
+
+    /// <summary>
+    /// A card's title in the heading tag that the template asks for (h2, h3, span...), with its
+    /// class and further attributes; the plain title when no tag is given.
+    /// </summary>
+    public static string ReplaceTitleTag(string title, string titleTypeItem, string cssClass = "", string attributes = "")
+    {
+        if (string.IsNullOrEmpty(titleTypeItem))
+            return WebUtility.HtmlEncode(title);
+        return $"<{titleTypeItem} class='{cssClass}' {attributes}>{WebUtility.HtmlEncode(title)}</{titleTypeItem}>";
+    }
+
+    /// <summary>
+    /// A price row's status in words.
+    /// </summary>
+    public static string StatusReturnString(int status)
+    {
+        return status switch
+        {
+            0 => "موجود",
+            1 => "ناموجود",
+            2 => "توقف فروش",
+            3 => "به زودی",
+            _ => ""
+        };
+    }
+
+    /// <summary>
+    /// A stored post text ready for a card: line breaks as HTML breaks.
+    /// </summary>
+    public static string TextPostReplace(string text)
+    {
+        return (text ?? "").Replace("\r\n", "<br>").Replace("\n", "<br>");
+    }
+
+    public static string RemoveImgText(string html)
+    {
+        return Regex.Replace(html ?? "", "<img[^>]*>", "", RegexOptions.IgnoreCase);
     }
 }

@@ -8,7 +8,7 @@ public static class Seo
     /// A URL slug from a Persian or Latin title: letters and digits lower-cased, every other run of
     /// characters one hyphen.
     /// </summary>
-    public static string GenerateSlug(this string title)
+    public static string GenerateSlug(string title)
     {
         var slug = new StringBuilder();
         foreach (var ch in title.Trim().ToLowerInvariant().Replace('ي', 'ی').Replace('ك', 'ک'))

@@ -35,6 +35,14 @@ public class DbContextSite : DbContext
     public DbSet<ProductComments> ProductComments { get; set; }
     public DbSet<GroupProductComments> GroupProductComments { get; set; }
     public DbSet<Template> Template { get; set; }
+    public DbSet<ScriptEditor> ScriptEditor { get; set; }
+    public DbSet<StyleEditor> StyleEditor { get; set; }
+    public DbSet<ProductValues> ProductValues { get; set; }
+    public DbSet<ProductRated> ProductRated { get; set; }
+    public DbSet<GroupProductRated> GroupProductRated { get; set; }
+    public DbSet<ContentValues> ContentValues { get; set; }
+    public DbSet<ContentPictures> ContentPictures { get; set; }
+    public DbSet<ContentRated> ContentRated { get; set; }
     public DbSet<TemplatePage> TemplatePage { get; set; }
     public DbSet<Discount> Discount { get; set; }
     public DbSet<DiscountProduct> DiscountProduct { get; set; }

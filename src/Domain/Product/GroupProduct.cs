@@ -10,10 +10,13 @@ public class GroupProduct
     public string TextIntro { get; set; }
     public string Text { get; set; }
     public bool Show { get; set; }
+    public int Order { get; set; }
     public DateTimeOffset? DateTimeDisplayed { get; set; }
     public DateTimeOffset? DateTimeEdit { get; set; }
     public ICollection<GroupProductContentRelated> GroupProductContentRelated { get; set; }
     public ICollection<GroupProductPictures> GroupProductPictures { get; set; }
+    public ICollection<ProductIdTemp> ProductIdTemp { get; set; }
+    public ICollection<ProductIdTempColleague> ProductIdTempColleague { get; set; }
     public ICollection<GroupProductRated> GroupProductRated { get; set; }
     public ICollection<GroupProductRelated> GroupProductRelatedFirst { get; set; }
     public ICollection<GroupProductRelated> GroupProductRelatedSecond { get; set; }

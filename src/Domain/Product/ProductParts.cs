@@ -15,6 +15,14 @@ public class ProductValues
     public int Id { get; set; }
     public int? ProductId { get; set; }
     public string Value { get; set; }
+    public int? ProductSectionFeaturesId { get; set; }
+    public ProductSectionFeatures ProductSectionFeatures { get; set; }
+}
+
+public class ProductSectionFeatures
+{
+    public int Id { get; set; }
+    public bool KeyCategory { get; set; }
 }
 
 public class ProductRated

@@ -1,4 +1,4 @@
-// Runs the outside servers' stand-in on its own: dotnet run --project stubs -- [httpPort] [smtpPort]
+// Runs the outside servers' stand-in on its own: dotnet run --project stubs/OutsideServers -- [httpPort] [smtpPort]
 using Stubs;
 
 var servers = await OutsideServers.StartAsync(args.Length > 0 ? int.Parse(args[0]) : 5080, args.Length > 1 ? int.Parse(args[1]) : 2525);
