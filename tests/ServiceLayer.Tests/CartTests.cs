@@ -23,7 +23,7 @@ public class CartTests : SiteTest
     {
         var context = _browser.Request(Site.App.Services, "/cart");
         if (user != null)
-            context.User = new ClaimsPrincipal(new ClaimsIdentity([new Claim(ClaimTypes.NameIdentifier, user.Id.ToString())], "Cookies"));
+            SignedIn(user.Id, context);
         var result = job(context.Get<ICart>(), context);
         _browser.Keep(context);
         return result;

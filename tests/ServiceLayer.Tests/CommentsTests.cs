@@ -8,11 +8,6 @@ public class CommentsTests(SiteFixture site) : SiteTest(site)
 {
     private User _moderator, _reader;
 
-    private HttpContext As(User user) => new DefaultHttpContext
-    {
-        User = new ClaimsPrincipal(user == null ? new ClaimsIdentity() : new ClaimsIdentity([new Claim(ClaimTypes.NameIdentifier, user.Id.ToString())], "Cookies"))
-    };
-
     /// <summary>
     /// A thread: a visible guest comment with a staff reply, and a hidden comment; all new.
     /// </summary>
@@ -71,14 +66,14 @@ public class CommentsTests(SiteFixture site) : SiteTest(site)
         var thread = Thread(() => new ContentComments { ContentId = content.Id });
         var comments = Get<IContentCommentsService>();
 
-        comments.HttpContext = As(null);
+        comments.HttpContext = SignedIn(0);
         AssertVisitorView(comments.ContentComments(content.Id), thread);
         var parts = comments.ContentCommentsAdmin(content.Id).Split('|', 2);
         Assert.Contains("name='name'", parts[1]);
-        comments.HttpContext = As(_reader);
+        comments.HttpContext = SignedIn(_reader.Id);
         Assert.Contains("contentAddComment(this,'" + thread[0].Id + "','Omid Kaveh','omid@localhost')", comments.ContentComments(content.Id));
 
-        comments.HttpContext = As(_moderator);
+        comments.HttpContext = SignedIn(_moderator.Id);
         AssertModeratorView(comments.ContentCommentsAdmin(content.Id), thread);
 
         var first = comments.FirstComment(content.Id);
@@ -95,9 +90,9 @@ public class CommentsTests(SiteFixture site) : SiteTest(site)
         var thread = Thread(() => new ProductComments { ProductId = product.Id });
         var comments = Get<IProductCommentsService>();
 
-        comments.HttpContext = As(_reader);
+        comments.HttpContext = SignedIn(_reader.Id);
         AssertVisitorView(comments.ProductComments(product.Id), thread);
-        comments.HttpContext = As(_moderator);
+        comments.HttpContext = SignedIn(_moderator.Id);
         AssertModeratorView(comments.ProductCommentsAdmin(product.Id), thread);
         Assert.Equal("Great <bag>", comments.FirstComment(product.Id).Text);
     }
@@ -111,9 +106,9 @@ public class CommentsTests(SiteFixture site) : SiteTest(site)
         var thread = Thread(() => new GroupProductComments { GroupProductId = group.Id });
         var comments = Get<IGroupProductCommentsService>();
 
-        comments.HttpContext = As(null);
+        comments.HttpContext = SignedIn(0);
         AssertVisitorView(comments.GroupProductComments(group.Id), thread);
-        comments.HttpContext = As(_moderator);
+        comments.HttpContext = SignedIn(_moderator.Id);
         AssertModeratorView(comments.GroupProductCommentsAdmin(group.Id), thread);
         Assert.Equal("Great <bag>", comments.FirstComment(group.Id).Text);
     }

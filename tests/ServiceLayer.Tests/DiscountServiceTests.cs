@@ -1,6 +1,5 @@
 using System.Security.Claims;
 using Domain;
-using Microsoft.AspNetCore.Http;
 using Models.User;
 
 namespace ServiceLayer.Tests;
@@ -29,9 +28,6 @@ public class DiscountServiceTests(SiteFixture site) : SiteTest(site)
         return user;
     }
 
-    private static HttpContext SignedIn(User user) =>
-        new DefaultHttpContext { User = new ClaimsPrincipal(new ClaimsIdentity([new Claim(ClaimTypes.NameIdentifier, user.Id.ToString())], "Cookies")) };
-
     [Fact]
     public void OrderDiscountPicksLowestPriorityForUserCodeAndRange()
     {
@@ -46,7 +42,7 @@ public class DiscountServiceTests(SiteFixture site) : SiteTest(site)
         var coded = Add(Discount.TheType.Factor, "Coded " + run, 9, d => { d.CodeDiscount = "C" + run; d.MinPrice = 1000; d.MinCount = 2; d.ShowOnProduct = false; });
 
         Assert.Equal("Trade " + run, discounts.DiscountFactor(0, 0, userId: 0, colleague: true).Title);
-        Assert.Equal("Personal " + run, discounts.DiscountFactor(0, 0, SignedIn(user)).Title);
+        Assert.Equal("Personal " + run, discounts.DiscountFactor(0, 0, SignedIn(user.Id)).Title);
         Assert.Equal("Open " + run, discounts.DiscountFactor(1, AddUser().Id, false).Title);
         Assert.Equal("Coded " + run, discounts.DiscountFactor(3, 1001, discountCode: coded.CodeDiscount).Title);
         Assert.Null(discounts.DiscountFactor(2, 1001, discountCode: coded.CodeDiscount));
@@ -85,7 +81,7 @@ public class DiscountServiceTests(SiteFixture site) : SiteTest(site)
 
         Assert.Equal("Post " + run, discounts.DiscountShopSend(method, 1, 501).Title);
         Assert.Equal("Any method " + run, discounts.DiscountShopSend(method, 1, 500).Title);
-        Assert.Equal("Any method " + run, discounts.DiscountShopSend(method + 1, 1, 501, SignedIn(AddUser())).Title);
+        Assert.Equal("Any method " + run, discounts.DiscountShopSend(method + 1, 1, 501, SignedIn(AddUser().Id)).Title);
         Assert.Equal("Post " + run, discounts.DiscountShopSend(1, 0, AddUser().Id, false).Title);
     }
 
@@ -103,7 +99,7 @@ public class DiscountServiceTests(SiteFixture site) : SiteTest(site)
         Assert.Equal("On root section", discounts.DiscountProduct(0, false, 0, "", c.Leather.Id).Title);
         Assert.Equal("Cheap only", discounts.DiscountProduct(AddUser(true).Id, true, 1, c.Leather.Id).Title);
         Assert.Equal("On root section", discounts.DiscountProduct(0, false, 1, 0, c.PriceId(c.Trainer)).Title);
-        Assert.Equal("Bulk", discounts.DiscountProduct(SignedIn(AddUser()), productId: c.Trainer.Id).Title);
+        Assert.Equal("Bulk", discounts.DiscountProduct(SignedIn(AddUser().Id), productId: c.Trainer.Id).Title);
         Assert.Equal("Code", discounts.DiscountProduct(0, "P" + c.Leather.Id, productId: c.Leather.Id).Title);
         Assert.Null(discounts.DiscountProduct(0, false, 0, "", c.Secret.Id));
     }

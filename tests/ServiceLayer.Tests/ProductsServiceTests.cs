@@ -1,16 +1,10 @@
 using System.Security.Claims;
 using Domain;
-using Microsoft.AspNetCore.Http;
 
 namespace ServiceLayer.Tests;
 
 public class ProductsServiceTests(SiteFixture site) : SiteTest(site)
 {
-    private static HttpContext Visitor(int userId = 0) => new DefaultHttpContext
-    {
-        User = new ClaimsPrincipal(userId == 0 ? new ClaimsIdentity() : new ClaimsIdentity([new Claim(ClaimTypes.NameIdentifier, userId.ToString())], "Cookies"))
-    };
-
     private Discount AddDiscount(string title, int priority, double percent = 0, long price = 0, bool wonderful = false, bool justColleague = false)
     {
         var discount = new Discount
@@ -118,13 +112,13 @@ public class ProductsServiceTests(SiteFixture site) : SiteTest(site)
         Db.Add(new Template { Type = 39, Active = true, AdditionalData8 = "-AS0", TemplateRow = new TemplateRow { Active = true, TemplateBlock = new TemplateBlock { Place = -5 } } });
         Db.SaveChanges();
 
-        var model = products.GroupProduct(group.Id, Visitor());
+        var model = products.GroupProduct(group.Id, SignedIn(0));
 
         Assert.Equal(("/groupproduct?id=" + group.Id + "&title=travel-bags", "Strong  bags  for long trips", "/img/g1.jpg"), (model.Url, model.TextIntro, model.Pictures));
         Assert.Equal((3, -5, -6), (model.TemplateBundleConfig.AddressBar, model.TemplateBundleConfig.PlaceHeader, model.TemplateBundleConfig.PlaceFooter));
         Assert.True(model.TemplateBundleConfig.Content);
         Assert.False(model.TemplateBundleConfig.Form);
-        Assert.ThrowsAny<Exception>(() => products.GroupProduct(future.Id, Visitor()));
+        Assert.ThrowsAny<Exception>(() => products.GroupProduct(future.Id, SignedIn(0)));
     }
 
     [Fact]
@@ -141,7 +135,7 @@ public class ProductsServiceTests(SiteFixture site) : SiteTest(site)
         Db.Add(new UserFavoriteProduct { ProductId = c.Leather.Id, UserId = user.Id });
         Db.SaveChanges();
 
-        var cards = products.DiscountWonderfulProduct(Visitor(user.Id), 100).Where(m => m.DiscountTitle == offer.Title).ToList();
+        var cards = products.DiscountWonderfulProduct(SignedIn(user.Id), 100).Where(m => m.DiscountTitle == offer.Title).ToList();
 
         var leather = cards.Single(m => m.ProductId == c.Leather.Id);
         Assert.Equal(("100,000", "90,000", "10,000", 10d), (leather.ProductPrice, leather.ProductPriceDiscount, leather.PriceDiscount, leather.PercentDiscount));
@@ -149,6 +143,6 @@ public class ProductsServiceTests(SiteFixture site) : SiteTest(site)
         var trainer = cards.Single(m => m.ProductId == c.Trainer.Id);
         Assert.Equal(("/img/logo.png", false, c.Sport.Title), (trainer.Pictures, trainer.Favorite, trainer.Section));
         Assert.Single(cards, m => m.ProductId == null && m.SectionId == c.Sport.Id);
-        Assert.Equal(2, products.DiscountWonderfulProduct(Visitor(), 2).Count);
+        Assert.Equal(2, products.DiscountWonderfulProduct(SignedIn(0), 2).Count);
     }
 }

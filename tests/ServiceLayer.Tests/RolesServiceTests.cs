@@ -14,9 +14,6 @@ public class RolesServiceTests(SiteFixture site) : SiteTest(site)
         return user;
     }
 
-    private static HttpContext SignedIn(int userId) =>
-        new DefaultHttpContext { User = new ClaimsPrincipal(new ClaimsIdentity([new Claim(ClaimTypes.NameIdentifier, userId.ToString())], "Cookies")) };
-
     [Fact]
     public void SignedInUserAndNames()
     {

@@ -1,7 +1,6 @@
 using System.Security.Claims;
 using Domain;
 using Example;
-using Microsoft.AspNetCore.Http;
 using Models.User;
 
 namespace ServiceLayer.Tests;
@@ -43,13 +42,6 @@ public class ShopServiceTests : SiteTest
         return user;
     }
 
-    private static HttpContext As(User user, HttpContext context = null)
-    {
-        context ??= new DefaultHttpContext();
-        context.User = new ClaimsPrincipal(new ClaimsIdentity([new Claim(ClaimTypes.NameIdentifier, user.Id.ToString())], "Cookies"));
-        return context;
-    }
-
     [Fact]
     public void ShippingQuoteAddsWeightProductAndInvoiceCostsThenDiscount()
     {
@@ -57,14 +49,14 @@ public class ShopServiceTests : SiteTest
         var send = AddShopSend();
         var user = AddUser();
 
-        var quote = shop.FactorCalculationShopSend(send.Id, 500, 3, 2_000_000, As(user), 0, "");
+        var quote = shop.FactorCalculationShopSend(send.Id, 500, 3, 2_000_000, SignedIn(user.Id), 0, "");
         Assert.Equal((105_000L, 105_000L, "|Default|"), (quote.PriceEndNotDiscount, quote.PriceEnd, quote.CodeDiscount));
-        Assert.Equal(85_000L, shop.FactorCalculationShopSend(send.Id, 2000, 2, 900_000, As(user), 0, "", user.Id, false).PriceEnd);
+        Assert.Equal(85_000L, shop.FactorCalculationShopSend(send.Id, 2000, 2, 900_000, SignedIn(user.Id), 0, "", user.Id, false).PriceEnd);
 
         Db.Add(new Discount { Type = (int)Discount.TheType.ShopSend, Title = "Free-ish", CodeDiscount = "S" + send.Id, PercentDiscount = 20, Active = true, AllUser = true,
             AllProduct = true, FromDateTime = DateTimeOffset.UtcNow.AddDays(-1), ToDateTime = DateTimeOffset.UtcNow.AddDays(1) });
         Db.SaveChanges();
-        var coded = shop.FactorCalculationShopSend(send.Id, 500, 3, 2_000_000, As(user), 0, "S" + send.Id);
+        var coded = shop.FactorCalculationShopSend(send.Id, 500, 3, 2_000_000, SignedIn(user.Id), 0, "S" + send.Id);
         Assert.Equal((105_000L, 84_000L, 21_000L, "S" + send.Id), (coded.PriceEndNotDiscount, coded.PriceEnd, coded.PriceDiscountTotal, coded.CodeDiscount));
     }
 
@@ -86,10 +78,10 @@ public class ShopServiceTests : SiteTest
         Db.SaveChanges();
 
         var browser = new Browser();
-        var add = As(user, browser.Request(Site.App.Services));
+        var add = SignedIn(user.Id, browser.Request(Site.App.Services));
         add.Get<ICart>().Add(add, new AddCartModel { PriceId = [c.PriceId(c.Leather).ToString()], Number = ["2"], Discount = [null], SalesType = 1 });
         browser.Keep(add);
-        var context = As(user, browser.Request(Site.App.Services));
+        var context = SignedIn(user.Id, browser.Request(Site.App.Services));
         var result = context.Get<IShopService>().FactorCalculation(order.Id, context, factorDiscountCode: "F" + c.Leather.Id, servicesId: [wrap.Id], servicesNumber: [2]);
 
         var line = Assert.Single(result.ShopProduct);
@@ -199,8 +191,8 @@ public class ShopServiceTests : SiteTest
         (_settings.ShopSameTime, _settings.ShopSameTimeColleague) = (false, true);
         Db.SaveChanges();
 
-        Assert.True(shop.FactorStatus(As(customer)));
+        Assert.True(shop.FactorStatus(SignedIn(customer.Id)));
         Assert.False(shop.FactorStatus(null, colleague.Id));
-        Assert.False(shop.FactorStatus(As(AddUser())));
+        Assert.False(shop.FactorStatus(SignedIn(AddUser().Id)));
     }
 }

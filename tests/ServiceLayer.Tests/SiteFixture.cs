@@ -1,6 +1,7 @@
 using DataLayer;
 using Example;
 using Microsoft.AspNetCore.Builder;
+using System.Security.Claims;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Stubs;
@@ -57,6 +58,13 @@ public abstract class SiteTest : IClassFixture<SiteFixture>, IDisposable
     protected T Get<T>() => ScopeNow.ServiceProvider.GetRequiredService<T>();
 
     protected OutsideServers Outside => Site.Outside;
+
+    protected static HttpContext SignedIn(int userId, HttpContext context = null)
+    {
+        context ??= new DefaultHttpContext();
+        context.User = new ClaimsPrincipal(userId == 0 ? new ClaimsIdentity() : new ClaimsIdentity([new Claim(ClaimTypes.NameIdentifier, userId.ToString())], "Cookies"));
+        return context;
+    }
 
     protected static string NewMobile() => "0912" + Random.Shared.Next(1000000, 9999999);
 
