@@ -692,7 +692,7 @@ namespace ServiceLayer
                 }
                 else
                 {
-                    foreach (var item in shop.ShopProduct)
+                    foreach (var item in shop.ShopProduct.ToList())
                     {
                         if (cartList != null && cartList.CartValue.All(c => c.PriceId != item.ProductPricingId))
                         {
@@ -702,6 +702,7 @@ namespace ServiceLayer
 
                             _db.ShopProduct.Remove(_db.ShopProduct
                                 .FirstOrDefault(c => c.Id == item.Id));
+                            shop.ShopProduct.Remove(item);
                         }
                     }
                 }

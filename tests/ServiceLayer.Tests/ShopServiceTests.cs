@@ -1,6 +1,7 @@
 using System.Security.Claims;
 using Domain;
 using Example;
+using Microsoft.EntityFrameworkCore;
 using Models.User;
 
 namespace ServiceLayer.Tests;
@@ -71,7 +72,7 @@ public class ShopServiceTests : SiteTest
             FromDateTime = window.From, ToDateTime = window.To });
         var wrap = new Services { Title = "Gift wrap", Active = true, Amount = 20_000 };
         var order = new Shop { UserId = user.Id, Status = 0, SalesType = 1, ShopSend = send, DateTimeEdit = DateTimeOffset.UtcNow,
-            ShopProduct = [new ShopProduct { ProductPricingId = c.PriceId(c.SoldOut), Number = 0, Title = "old line" }] };
+            ShopProduct = [new ShopProduct { ProductPricingId = c.PriceId(c.SoldOut), Number = 1, Price = 300_000, PriceAll = 300_000, Title = "line the cart lacks" }] };
         Db.AddRange(wrap, order);
         Db.SaveChanges();
         c.Leather.WeightPackaging = 400;
@@ -91,6 +92,8 @@ public class ShopServiceTests : SiteTest
         var beforeTax = 1_900_000L + 69_000L + 40_000L;
         Assert.Equal((beforeTax / 10, beforeTax + beforeTax / 10, 45), (result.Taxes, result.ShopAmountTotal, result.Status));
         Assert.Equal(result.ShopAmountTotal, result.FinancialBalance);
+        var stored = Db.Shop.AsNoTracking().Single(s => s.Id == order.Id);
+        Assert.Equal((2, 1_900_000L, 2_000_000L, result.ShopAmountTotal), (stored.ProductCount, stored.ProductAmountTotal, stored.ProductAmountTotalNotDiscount, stored.ShopAmountTotal));
     }
 
     [Fact]
