@@ -2,6 +2,7 @@ using Domain;
 using Domain.Pi;
 using Domain.Warehouse;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 
 namespace DataLayer;
 
@@ -69,6 +70,19 @@ public class DbContextSite : DbContext
     public DbSet<WarehouseOutItemDetails> WarehouseOutItemDetails { get; set; }
     public DbSet<PiProduct> PiProduct { get; set; }
     public DbSet<PiProductPackaging> PiProductPackaging { get; set; }
+
+    protected override void ConfigureConventions(ModelConfigurationBuilder configurationBuilder)
+    {
+        configurationBuilder.Properties<DateTimeOffset>().HaveConversion<UtcDateTimeOffsetConverter>();
+        configurationBuilder.Properties<DateTimeOffset?>().HaveConversion<UtcDateTimeOffsetConverter>();
+    }
+
+    private class UtcDateTimeOffsetConverter : ValueConverter<DateTimeOffset, DateTimeOffset>
+    {
+        public UtcDateTimeOffsetConverter() : base(c => c.ToUniversalTime(), c => c)
+        {
+        }
+    }
 
     protected override void OnModelCreating(ModelBuilder modelBuilder)
     {

@@ -130,6 +130,19 @@ public class DiscountServiceTests(SiteFixture site) : SiteTest(site)
     }
 
     [Fact]
+    public void DatesWithALocalOffsetAreStoredAndComparedAsTheSameInstant()
+    {
+        var tehran = TimeSpan.FromHours(3.5);
+        var from = new DateTimeOffset(2026, 3, 21, 9, 0, 0, tehran);
+        var discount = Add(Discount.TheType.Factor, "Nowruz", 0, d => (d.FromDateTime, d.ToDateTime) = (from, from.AddDays(13)));
+        Db.ChangeTracker.Clear();
+
+        var found = Db.Discount.Single(d => d.Id == discount.Id && d.FromDateTime <= from && d.ToDateTime > from.AddDays(13).AddMinutes(-1));
+        Assert.Equal((from, TimeSpan.Zero), (found.FromDateTime.Value, found.FromDateTime.Value.Offset));
+        Assert.False(Db.Discount.Any(d => d.Id == discount.Id && d.FromDateTime < from));
+    }
+
+    [Fact]
     public void PriceArithmetic()
     {
         var discounts = Get<IDiscountService>();
