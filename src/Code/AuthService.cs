@@ -68,7 +68,7 @@ namespace ServiceLayer.src.Code
 
             string BillCode = string.Empty;
 
-            string[] words = ShopName.Split(' ');
+            string[] words = ShopName.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
             if (words.Count() > 1)
             {

@@ -206,6 +206,7 @@ namespace ServiceLayer.src.Code
             string result = string.Empty;
             if (string.IsNullOrEmpty(SearchStr)) SearchStr = "1=1";
             else SearchStr = SearchStr.Replace("__@__", "%");
+            if (string.IsNullOrEmpty(SortBy)) SortBy = "StockUid";
 
             DbParam[] dbParams = new DbParam[]{
                 new DbParam(SearchStr,typeof(string),SearchStr.Length,"@SearchStr"),
