@@ -56,7 +56,7 @@ namespace ServiceLayer
                     }
 
                     //**SmtpClient: دسترس شبکه
-                    var smtp = new SmtpClient();
+                    using var smtp = new SmtpClient();
                     smtp.UseDefaultCredentials = false;
                     smtp.Credentials = new NetworkCredential(connectionsMail.MailAddress, connectionsMail.Password);
                     smtp.Port = connectionsMail.Port;
@@ -65,7 +65,7 @@ namespace ServiceLayer
                     smtp.EnableSsl = true;
 
                     //***************
-                    var mm = new MailMessage(connectionsMail.MailAddress, toMail)//فرستنده و گیرنده
+                    using var mm = new MailMessage(connectionsMail.MailAddress, toMail)//فرستنده و گیرنده
                     {
                         Subject = title,
                         Body = text,
@@ -124,11 +124,10 @@ namespace ServiceLayer
             try
             {
                 var connectionsMail = _db.ConnectionsMail.FirstOrDefault(c => c.Id == fromMailId);
-                // An unknown fromMailId sends nothing but still returns "t".
                 if (connectionsMail != null)
                 {
                     //**SmtpClient: دسترس شبکه
-                    var smtp = new SmtpClient
+                    using var smtp = new SmtpClient
                     {
                         UseDefaultCredentials = false,
                         Credentials = new NetworkCredential(connectionsMail.MailAddress, connectionsMail.Password),
@@ -143,7 +142,7 @@ namespace ServiceLayer
                     foreach (var item in mailTo)
                     {
                         //***************
-                        var mm = new MailMessage(connectionsMail.MailAddress, item)//فرستنده و گیرنده
+                        using var mm = new MailMessage(connectionsMail.MailAddress, item)//فرستنده و گیرنده
                         {
                             Subject = title,
                             Body = text,
@@ -157,12 +156,11 @@ namespace ServiceLayer
                     }
                 }
 
-                return "t";
+                return connectionsMail != null ? "t" : "f";
             }
             catch (Exception e)
             {
-                // Concatenating the list writes its type name to the log, not the addresses.
-                _helperFile.Log("send mail       ****" + e.Message + "</br>" + mailTo + "</br>" + title + "</br>" + text + "</br></br>", "~/mail.txt");
+                _helperFile.Log("send mail       ****" + e.Message + "</br>" + string.Join(",", mailTo) + "</br>" + title + "</br>" + text + "</br></br>", "~/mail.txt");
                 return "f";
             }
         }

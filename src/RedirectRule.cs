@@ -22,7 +22,7 @@ public class RedirectRule : IRule
                     string urlnew = rdirectrule.UrlNew ?? "";
                     if (rdirectrule.TransferQueryString)
                     {
-                        urlnew += HelperStatic.HtmlDecode($"{request.QueryString}");
+                        urlnew += $"{request.QueryString}";
                     }
 
                     HttpResponse response = context.HttpContext.Response;
@@ -47,6 +47,7 @@ public class RedirectRule : IRule
 
                     context.Result = RuleResult.EndResponse;
                     response.Headers[Microsoft.Net.Http.Headers.HeaderNames.Location] = urlnew;
+                    return;
                 }
             }
         }

@@ -88,7 +88,7 @@ public class RolesService : IRolesService
                 {
                     role.Add(new RoleModel { Name = "Product" });
                 }
-                if (user.Administrator.Developer || user.Administrator.Shop || user.Administrator.Notification || user.Administrator.Product || user.Administrator.Content || user.Administrator.FormMakerGet || user.Administrator.AdminMain || user.Administrator.Admin || user.Administrator.Comment)
+                if (user.Administrator.Developer || user.Administrator.Injection || user.Administrator.Warehouse || user.Administrator.Shop || user.Administrator.Notification || user.Administrator.Product || user.Administrator.Content || user.Administrator.FormMakerGet || user.Administrator.AdminMain || user.Administrator.Admin || user.Administrator.Comment)
                 {
                     role.Add(new RoleModel { Name = "Mangment" });
                 }
@@ -403,7 +403,7 @@ public class RolesService : IRolesService
                 }
                 if (roleName == "Mangment")
                 {
-                    if (user.Administrator.Developer || user.Administrator.Injection || user.Administrator.Warehouse || user.Administrator.Product || user.Administrator.Content || user.Administrator.FormMakerGet || user.Administrator.Comment || user.Administrator.Shop || user.Administrator.AdminMain || user.Administrator.Admin)
+                    if (user.Administrator.Developer || user.Administrator.Injection || user.Administrator.Warehouse || user.Administrator.Product || user.Administrator.Content || user.Administrator.Notification || user.Administrator.FormMakerGet || user.Administrator.Comment || user.Administrator.Shop || user.Administrator.AdminMain || user.Administrator.Admin)
                     {
                         users.Add(user);
                     }

@@ -27,9 +27,10 @@ namespace ServiceLayer
             if (connectSms != null)
             {
                 HelperStatic.WebApiGet("http://smswbs.ir/tools/urlservice/newsend/?username=" + Uri.EscapeDataString(connectSms.UserName ?? "") + "&password=" + Uri.EscapeDataString(connectSms.Password ?? "") + "&from=" + Uri.EscapeDataString(connectSms.Number ?? "") + "&to=" + Uri.EscapeDataString(toNumber ?? "") + "&message=" + Uri.EscapeDataString(text + "\n" + connectSms.TextAuto));
+                SmsSendAuto newSms = null;
                 try
                 {
-                    SmsSendAuto newSms = new SmsSendAuto
+                    newSms = new SmsSendAuto
                     {
                         DateTime = DateTime.Now,
                         FromNumber = connectSms.Number,
@@ -49,6 +50,7 @@ namespace ServiceLayer
                 }
                 catch (Exception)
                 {
+                    _db.Entry(newSms).State = EntityState.Detached;
                     _db.SmsSendAuto.Add(new SmsSendAuto
                     {
                         DateTime = DateTime.Now,
@@ -92,7 +94,7 @@ namespace ServiceLayer
                     toNumber.Add(model.Mobile);
                 }
             }
-            foreach (string item in morePhoneNumbers.Split(","))
+            foreach (string item in morePhoneNumbers.Split(",", StringSplitOptions.RemoveEmptyEntries))
             {
                 if (toNumber.All(c => c != item))
                 {

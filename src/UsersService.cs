@@ -140,7 +140,7 @@ namespace ServiceLayer
       if ((user == null) || user.Active == false)
       {
         // wrong result
-        httpContext.SignOutAsync(CookieAuthenticationDefaults.AuthenticationScheme);
+        httpContext.SignOutAsync(CookieAuthenticationDefaults.AuthenticationScheme).GetAwaiter().GetResult();
 
         if (user.Id == 0)
         {
@@ -159,7 +159,7 @@ namespace ServiceLayer
             IsPersistent = true,
             IssuedUtc = DateTimeOffset.UtcNow,
             ExpiresUtc = DateTimeOffset.UtcNow.AddDays(loginCookieExpirationDays)
-          });
+          }).GetAwaiter().GetResult();
         UpdateUserLastActivityDateAsync(user.Id);
         if (user.Administrator != null)
         {

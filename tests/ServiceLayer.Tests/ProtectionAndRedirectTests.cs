@@ -33,6 +33,20 @@ public class ProtectionAndRedirectTests(SiteFixture site) : SiteTest(site)
     }
 
     [Fact]
+    public async Task FirstMatchingRuleDecidesTheRedirect()
+    {
+        GlobalVariables.RedirectRule =
+        [
+            new RedirectRuleModel { UrlOld = ["/old"], UrlNew = "/first", TransferCode = 301 },
+            new RedirectRuleModel { UrlOld = ["/section"], UrlNew = "/second", TransferCode = 302 }
+        ];
+        var context = await Send("/section/old", "");
+
+        Assert.Equal(301, context.Response.StatusCode);
+        Assert.Equal("/first", context.Response.Headers.Location.ToString());
+    }
+
+    [Fact]
     public async Task RuleMatchesOnTheDecodedQueryAndOtherRequestsPassOn()
     {
         GlobalVariables.RedirectRule = [new RedirectRuleModel { UrlOld = ["/p?name=a b"], UrlNew = "/q", TransferCode = 301 }];

@@ -44,6 +44,7 @@ public class RolesServiceTests(SiteFixture site) : SiteTest(site)
         async Task<int[]> InRole(string role) => [.. (await roles.FindUsersInRoleAsync(role)).Select(c => c.Id).Where(c => c >= writer.Id).Order()];
 
         Assert.Equal(["CommentContent", "Content", "Mangment"], roles.FindUserRolesAsync(writer.Id).Select(c => c.Name));
+        Assert.Equal(["Mangment", "Injection"], roles.FindUserRolesAsync(injector.Id).Select(c => c.Name));
         Assert.Equal(["Colleague"], roles.FindUserRolesAsync(colleague.Id).Select(c => c.Name));
         Assert.True(roles.IsUserInRole(CustomRoles.CommentContent, SignedIn(writer.Id)));
         Assert.False(roles.IsUserInRole(CustomRoles.CommentProduct, userId: writer.Id));
