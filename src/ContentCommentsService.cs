@@ -121,11 +121,11 @@ namespace ServiceLayer
                               "</div>";
 
                 // The result is two HTML pieces joined by "|": the thread with the new-comment
-                // area, then the start of a reply form. Callers must split on the first "|", so
-                // neither piece may contain that character ahead of the separator.
-                return comment1 + "|" + "<div class='wave-comment add-comment'>" +
+                // area, then the start of a reply form. Callers must split on the first "|"; a
+                // "|" in the thread is written as &#124; so it cannot be taken for the separator.
+                return comment1.Replace("|", "&#124;") + "|" + "<div class='wave-comment add-comment'>" +
                        "<input type='text' class='sender-name-input'  disabled='disabled' placeholder='لطفا نام خود را وارد نمایید.' value='" + WebUtility.HtmlEncode(db1.FName + " " + db1.LName) + "' >" +
-                       "<input class='sender-Email-input'  placeholder='لطفا ایمیل خود را وارد نمایید(به عموم نمایش داده نخواهد شد)'  data-val='true  type='email'  disabled='disabled'  value='" + WebUtility.HtmlEncode(db1.Mail) + "' " +
+                       "<input class='sender-Email-input'  placeholder='لطفا ایمیل خود را وارد نمایید(به عموم نمایش داده نخواهد شد)'  data-val='true'  type='email'  disabled='disabled'  value='" + WebUtility.HtmlEncode(db1.Mail) + "' " +
                        "data-val-regex-pattern='.+@@.+\\..+'>" +
                             "<textarea class='comment-input' contenteditable='true' tabindex='0' role='textbox' aria-multiline='true' placeholder='لطفا نظر خود را بنویسید!'></textarea>";
 
@@ -147,7 +147,7 @@ namespace ServiceLayer
             // Anonymous variant of the two-part result: the thread plus an empty new-comment form,
             // then "|" and an unfilled reply form. The reply piece is returned with its wrapping
             // div left open.
-            return comment1 + "|" + "<div class='wave-comment add-comment'>" +
+            return comment1.Replace("|", "&#124;") + "|" + "<div class='wave-comment add-comment'>" +
                    "<input type='text' name='name' class='sender-name-input' placeholder='لطفا نام خود را وارد نمایید.'>" +
                    "<input type='email' name='email' onblur='MailNotyError(\"sender-Email-input2\")' id='sender-Email-input2' class='sender-Email-input' placeholder='لطفا ایمیل خود را وارد نمایید(به عموم نمایش داده نخواهد شد)'>" +
                         "<textarea class='comment-input' contenteditable='true' tabindex='0' role='textbox' aria-multiline='true' placeholder='لطفا نظر خود را بنویسید!'></textarea>";

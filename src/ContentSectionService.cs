@@ -119,6 +119,8 @@ namespace ServiceLayer
             if (id != 0 && id != null)
             {
                 var ContentSectionDb = _db.ContentSection.Include(c => c.Parent).FirstOrDefault(x => x.Id == id);
+                if (ContentSectionDb == null)
+                    return model;
                 // The list is seeded with the starting id by ShowContentSection, so the id is only
                 // added when absent; the ParentId check below also stops the walk if a parent is
                 // already listed, which ends a loop in the parent chain instead of recursing
@@ -148,10 +150,13 @@ namespace ServiceLayer
             var ContentSectionDbLisr = _db.ContentSection.ToList();
             if (id != null)
             {
-                // The section being edited and all its visible descendants are removed from the
-                // choices, so a section cannot be offered as its own parent or under its own
-                // subtree.
-                foreach (var item in ContentSectionChildren(id, new List<int?>() { id.Value }))
+                // The section being edited and all its descendants, hidden or not, are removed
+                // from the choices, so a section cannot be offered as its own parent or under its
+                // own subtree.
+                var ids = new List<int?>() { id.Value };
+                for (var i = 0; i < ids.Count; i++)
+                    ids.AddRange(ContentSectionDbLisr.Where(c => c.ParentId == ids[i]).Select(c => (int?)c.Id));
+                foreach (var item in ids)
                 {
                     var ContentSectionDb = ContentSectionDbLisr.FirstOrDefault(c => c.Id == item);
                     if (ContentSectionDb != null) ContentSectionDbLisr.Remove(ContentSectionDb);
@@ -174,9 +179,9 @@ namespace ServiceLayer
                     foreach (var item2 in Title)
                     {
                         if (ComboBoxModel.Title == "")
-                            ComboBoxModel.Title = item2;
+                            ComboBoxModel.Title = item2.Trim();
                         else
-                            ComboBoxModel.Title = item2 + " > " + ComboBoxModel.Title;
+                            ComboBoxModel.Title = item2.Trim() + " > " + ComboBoxModel.Title;
                     }
 
                 model.Add(ComboBoxModel);

@@ -121,12 +121,12 @@ namespace ServiceLayer
                     "<textarea class='comment-input send' placeholder='لطفا نظر خود را بنویسید!'></textarea><div onclick=\"groupProductAddSubmit(this, '0'); return false;\" class='btn btn-primary btn-rounded btn-h-2 btn-v-2 font-weight-bold text-0 comment-send btn btn-success w-50 center'>ارسال</div></div></div>";
                 var firstComment = "<div class='wave-comment add-comment'>" +
                     "<input type='text' class='sender-name-input' placeholder='لطفا نام خود را وارد نمایید.' disabled='disabled' value='" + WebUtility.HtmlEncode(userAdmin.FName + " " + userAdmin.LName) + "' >" +
-                    "<input class='sender-Email-input'  placeholder='لطفا ایمیل خود را وارد نمایید(به عموم نمایش داده نخواهد شد)'  data-val='true  type='email'  disabled='disabled'  value='" + WebUtility.HtmlEncode(userAdmin.Mail) + "' data-val-regex-pattern='.+@@.+\\..+'>" +
+                    "<input class='sender-Email-input'  placeholder='لطفا ایمیل خود را وارد نمایید(به عموم نمایش داده نخواهد شد)'  data-val='true'  type='email'  disabled='disabled'  value='" + WebUtility.HtmlEncode(userAdmin.Mail) + "' data-val-regex-pattern='.+@@.+\\..+'>" +
                     "<textarea class='comment-input' contenteditable='true' tabindex='0' role='textbox' aria-multiline='true' placeholder='لطفا نظر خود را بنویسید!'></textarea>";
                 // The result is two fragments joined by '|'. The first is the comment list plus
                 // the main form. The second is an unclosed reply-form template, which has no
                 // submit button.
-                return comments + "|" + firstComment;
+                return comments.Replace("|", "&#124;") + "|" + firstComment;
 
             }
             else
@@ -141,7 +141,7 @@ namespace ServiceLayer
                     "<input type='text' name='name' class='sender-name-input' placeholder='لطفا نام خود را وارد نمایید.'>" +
                     "<input type='email' name='email' onblur='MailNotyError(\"sender-Email-input2\")' id='sender-Email-input2' class='sender-Email-input' placeholder='لطفا ایمیل خود را وارد نمایید(به عموم نمایش داده نخواهد شد)'>" +
                     "<textarea class='comment-input' contenteditable='true' tabindex='0' role='textbox' aria-multiline='true' placeholder='لطفا نظر خود را بنویسید!'></textarea>";
-                return comments + "|" + firstComment;
+                return comments.Replace("|", "&#124;") + "|" + firstComment;
             }
         }
 

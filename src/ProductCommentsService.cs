@@ -90,12 +90,13 @@ namespace ServiceLayer
                                "<div class='comment-area'><input type='text' class='sender-name-input' placeholder='لطفا نام خود را وارد نمایید.' disabled='disabled'  value='"+ WebUtility.HtmlEncode(user1.FName +" "+ user1.LName)  + "'><input type='email' class='sender-Email-input'  placeholder='لطفا ایمیل خود را وارد نمایید(به عموم نمایش داده نخواهد شد)'  data-val='true'  disabled='disabled' value='" + WebUtility.HtmlEncode(user1.Mail) + "' data-val-regex-pattern='.+@@.+\\..+'>" +
                                "<textarea class='comment-input send' placeholder='لطفا نظر خود را بنویسید!'></textarea>" +
                                "<div onclick=\"productAddSubmit(this, '0'); return false;\" class='comment-send btn btn-success w-50 center'>ارسال</div></div></div>";
-                var adddiv="<div class='wave-comment add-comment'><input type='text' class='sender-name-input' placeholder='لطفا نام خود را وارد نمایید.' disabled='disabled' value='" + WebUtility.HtmlEncode(user1.FName + " " + user1.LName) + "' ><input class='sender-Email-input'  placeholder='لطفا ایمیل خود را وارد نمایید(به عموم نمایش داده نخواهد شد)'  data-val='true  type='email'  disabled='disabled'  value='" + WebUtility.HtmlEncode(user1.Mail) + "' data-val-regex-pattern='.+@@.+\\..+'>" +
+                var adddiv="<div class='wave-comment add-comment'><input type='text' class='sender-name-input' placeholder='لطفا نام خود را وارد نمایید.' disabled='disabled' value='" + WebUtility.HtmlEncode(user1.FName + " " + user1.LName) + "' ><input class='sender-Email-input'  placeholder='لطفا ایمیل خود را وارد نمایید(به عموم نمایش داده نخواهد شد)'  data-val='true'  type='email'  disabled='disabled'  value='" + WebUtility.HtmlEncode(user1.Mail) + "' data-val-regex-pattern='.+@@.+\\..+'>" +
                            "<textarea class='comment-input' contenteditable='true' tabindex='0' role='textbox' aria-multiline='true' placeholder='لطفا نظر خود را بنویسید!'></textarea>";
                 // The result is two fragments joined by "|". The first is the thread plus the
                 // new-comment form. The second is the reply form template for a signed-in user.
-                // Any caller must split on the first separator, not on the last.
-                return allComments + "|" + adddiv;
+                // Any caller must split on the first separator, not on the last; a "|" in the
+                // thread is written as &#124;.
+                return allComments.Replace("|", "&#124;") + "|" + adddiv;
 
 
             }
@@ -112,7 +113,7 @@ namespace ServiceLayer
             // This is the anonymous counterpart of the return on line 88. The reply template here
             // has editable name and e-mail fields and uses a different input id from the main
             // form.
-            return allComments+"|"+addDiv ;
+            return allComments.Replace("|", "&#124;")+"|"+addDiv ;
         }
         public override string ProductComments(int id)
         {

@@ -58,6 +58,8 @@ public class ProductSectionService : IProductSectionService
             if (id != 0 && id != null)
             {
                 var productSectionDb = _db.ProductSection.Include(c => c.Parent).FirstOrDefault(x => x.Id == id);
+                if (productSectionDb == null)
+                    return model;
                 // Ids already in the list are neither added again nor followed upward, which ends
                 // the walk if the parent chain loops back on itself.
                 if (model.All(c => c != productSectionDb.Id))
@@ -80,10 +82,11 @@ public class ProductSectionService : IProductSectionService
             var productSectionDb = _db.ProductSection.ToList();
             if (id != null)
             {
-                // The chosen section and its visible descendants are dropped from the choices;
-                // descendants under a hidden section are not found by this walk and so stay in the
-                // list.
-                var ps = ProductSectionChildren(id, new List<int?>() { id.Value });
+                // The chosen section and all its descendants, hidden or not, are dropped from the
+                // choices.
+                var ps = new List<int?>() { id.Value };
+                for (var i = 0; i < ps.Count; i++)
+                    ps.AddRange(productSectionDb.Where(c => c.ParentId == ps[i]).Select(c => (int?)c.Id));
                 foreach (var item in ps)
                 {
                     var products = productSectionDb.FirstOrDefault(c => c.Id == item);
@@ -107,9 +110,9 @@ public class ProductSectionService : IProductSectionService
                     foreach (var a in titleMinus)
                     {
                         if (sectionAddModel.Title == "")
-                            sectionAddModel.Title = a;
+                            sectionAddModel.Title = a.Trim();
                         else
-                            sectionAddModel.Title = a + " > " + sectionAddModel.Title;
+                            sectionAddModel.Title = a.Trim() + " > " + sectionAddModel.Title;
                     }
 
                 model.Add(sectionAddModel);

@@ -33,8 +33,10 @@ namespace ServiceLayer
         public GroupProductUserModel GroupProduct(int id, HttpContext httpContext)
         {
             // The group must be shown and its display time must already have passed. No match
-            // leaves group null, and the next line throws.
+            // returns null.
             var group = _db.GroupProduct.Include(c => c.GroupProductRated).FirstOrDefault(c => c.Show && c.Id == id && c.DateTimeDisplayed < DateTimeOffset.UtcNow);
+            if (group == null)
+                return null;
             var model = new GroupProductUserModel();
             model.Id = group.Id;
             model.Title = group.Title;
@@ -370,15 +372,15 @@ namespace ServiceLayer
         }
 
         /// <summary>
-        /// Newest-products list. It is ordered by OrderView like AllInclude and applies the same
-        /// filters.
+        /// Newest-products list, newest display time first. It applies the same filters as
+        /// AllInclude.
         /// </summary>
         public IQueryable<Product> NewInclude(string filter, string text)
         {
             IQueryable<Product> all = null;
             if (filter == "-FP1")
             {
-                all = _db.Product.Include(c => c.ProductRated).Include(c => c.ProductPictures).Include(c => c.ProductValues).Include(c => c.ProductSection).Include(c => c.ProductPricing).OrderByDescending(c => c.OrderView)
+                all = _db.Product.Include(c => c.ProductRated).Include(c => c.ProductPictures).Include(c => c.ProductValues).Include(c => c.ProductSection).Include(c => c.ProductPricing).OrderByDescending(c => c.DateTimeDisplayed)
                     .Where(c => c.Show && c.ProductSection.Show
                      && ((c.ProductSection.Parent != null && c.ProductSection.Parent.Show &&
                       ((c.ProductSection.Parent.Parent != null && c.ProductSection.Parent.Parent.Show &&
@@ -394,7 +396,7 @@ namespace ServiceLayer
             }
             else if (filter == "-FP2")
             {
-                all = _db.Product.Include(c => c.ProductRated).Include(c => c.ProductPictures).Include(c => c.ProductValues).Include(c => c.ProductSection).Include(c => c.ProductPricing).OrderByDescending(c => c.OrderView)
+                all = _db.Product.Include(c => c.ProductRated).Include(c => c.ProductPictures).Include(c => c.ProductValues).Include(c => c.ProductSection).Include(c => c.ProductPricing).OrderByDescending(c => c.DateTimeDisplayed)
                     .Where(c => c.Show && c.ProductSection.Show
                      && ((c.ProductSection.Parent != null && c.ProductSection.Parent.Show &&
                       ((c.ProductSection.Parent.Parent != null && c.ProductSection.Parent.Parent.Show &&
@@ -410,7 +412,7 @@ namespace ServiceLayer
             }
             else
             {
-                all = _db.Product.Include(c => c.ProductRated).Include(c => c.ProductPictures).Include(c => c.ProductValues).Include(c => c.ProductSection).Include(c => c.ProductPricing).OrderByDescending(c => c.OrderView)
+                all = _db.Product.Include(c => c.ProductRated).Include(c => c.ProductPictures).Include(c => c.ProductValues).Include(c => c.ProductSection).Include(c => c.ProductPricing).OrderByDescending(c => c.DateTimeDisplayed)
                     .Where(c => c.Show && c.ProductSection.Show
                      && ((c.ProductSection.Parent != null && c.ProductSection.Parent.Show &&
                       ((c.ProductSection.Parent.Parent != null && c.ProductSection.Parent.Parent.Show &&

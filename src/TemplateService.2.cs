@@ -75,7 +75,8 @@ namespace ServiceLayer
                     var reId = new DiscountTSProduct { Price = 999999999999999999 };
 
                     // Only products with status 0 get a cheapest price. The list considers
-                    // variants that are shown, have status 0 and have a stock number above zero.
+                    // variants that are shown, have status 0 and have a stock number above zero,
+                    // or under -FP3 the shown pre-sale ones.
                     if (item.Status == 0)
                     {
                         if (filter == "-FP1" || filter == "-FP2")
@@ -109,7 +110,7 @@ namespace ServiceLayer
                             if (!colleague)
                             {
                                 IList<DiscountTSProduct> re = new List<DiscountTSProduct>();
-                                foreach (var price in _db.ProductPricing.Where(c => c.ProductId == item.Id && c.Show == true && c.Status == 0 && c.Number > 0))
+                                foreach (var price in _db.ProductPricing.Where(c => c.ProductId == item.Id && c.Show == true && c.PreSell))
                                 {
                                     re.Add(new DiscountTSProduct { Price = price.Pricing, PriceId = price.Id });
                                 }
@@ -118,7 +119,7 @@ namespace ServiceLayer
                             else
                             {
                                 IList<DiscountTSProduct> re = new List<DiscountTSProduct>();
-                                foreach (var price in _db.ProductPricing.Where(c => c.ProductId == item.Id && c.Show == true && c.Status == 0 && c.Number > 0))
+                                foreach (var price in _db.ProductPricing.Where(c => c.ProductId == item.Id && c.Show == true && c.PreSell))
                                 {
                                     re.Add(new DiscountTSProduct { Price = price.PricingColleague, PriceId = price.Id });
                                 }
@@ -183,7 +184,7 @@ namespace ServiceLayer
                                     Title = a.Title,
                                     Color = a.Color,
                                     PreSell = a.PreSell,
-                                    Status = Common.HelperStatic.StatusReturnString(item.Status),
+                                    Status = Common.HelperStatic.StatusReturnString(a.Status),
                                 };
                                 // Variants outside this condition are added with title, colour and
                                 // status only. They get no stock number and no prices.

@@ -99,10 +99,9 @@ namespace ServiceLayer
                     // status Price stays an empty string.
                     if (item.Status == 0)
                     {
-                        // The -FP1/-FP2 branch and the -FP3 branch run the same query, so the
-                        // cheapest candidate is always a shown, active, in-stock variant, whatever
-                        // the filter. With any other filter value the sentinel price stays and no
-                        // price is shown.
+                        // The -FP1/-FP2 branch takes the cheapest shown, active, in-stock variant,
+                        // and the -FP3 branch the cheapest shown pre-sale one. With any other
+                        // filter value the sentinel price stays and no price is shown.
                         if (filter == "-FP1" || filter == "-FP2")
                         {
                             if (!colleague)
@@ -151,8 +150,7 @@ namespace ServiceLayer
                             {
                                 IList<DiscountTSProduct> tt = new List<DiscountTSProduct>();
                                 foreach (var pricingC in _db.ProductPricing.Where(c =>
-                                             c.ProductId == item.Id && c.Show == true && c.Status == 0 &&
-                                             c.Number > 0))
+                                             c.ProductId == item.Id && c.Show == true && c.PreSell))
                                 {
                                     tt.Add(new DiscountTSProduct
                                     {
@@ -168,8 +166,7 @@ namespace ServiceLayer
                             {
                                 IList<DiscountTSProduct> tt = new List<DiscountTSProduct>();
                                 foreach (var pricingC in _db.ProductPricing.Where(c =>
-                                             c.ProductId == item.Id && c.Show == true && c.Status == 0 &&
-                                             c.Number > 0))
+                                             c.ProductId == item.Id && c.Show == true && c.PreSell))
                                 {
                                     tt.Add(new DiscountTSProduct
                                     {
@@ -257,7 +254,7 @@ namespace ServiceLayer
                                     Color = productPrice.Color,
                                     PreSell = productPrice.PreSell,
                                     //وضعیت
-                                    Status = HelperStatic.StatusReturnString(item.Status),
+                                    Status = HelperStatic.StatusReturnString(productPrice.Status),
                                 };
 
                                 // Under -FP2 every listed variant already has status 0, so this

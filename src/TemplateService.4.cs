@@ -119,7 +119,7 @@ namespace ServiceLayer
                             if (!colleague)
                             {
                                 IList<DiscountTSProduct> list = new List<DiscountTSProduct>();
-                                foreach (var pr in _db.ProductPricing.Where(c => c.ProductId == item.Id && c.Show && c.Status == 0 && c.Number > 0))
+                                foreach (var pr in _db.ProductPricing.Where(c => c.ProductId == item.Id && c.Show && c.PreSell))
                                 {
                                     list.Add(new DiscountTSProduct { Price = pr.Pricing, PriceId = pr.Id });
                                 }
@@ -129,7 +129,7 @@ namespace ServiceLayer
                             else
                             {
                                 IList<DiscountTSProduct> list = new List<DiscountTSProduct>();
-                                foreach (var pr in _db.ProductPricing.Where(c => c.ProductId == item.Id && c.Show && c.Status == 0 && c.Number > 0))
+                                foreach (var pr in _db.ProductPricing.Where(c => c.ProductId == item.Id && c.Show && c.PreSell))
                                 {
                                     list.Add(new DiscountTSProduct { Price = pr.PricingColleague, PriceId = pr.Id });
                                 }
@@ -215,7 +215,7 @@ namespace ServiceLayer
                                     Title = productPricing.Title,
                                     Color = productPricing.Color,
                                     PreSell = productPricing.PreSell,
-                                    Status = item.Status.StatusReturnString()
+                                    Status = productPricing.Status.StatusReturnString()
                                 };
 
                                 // Under -FP2 the list is already limited to Status 0, so every

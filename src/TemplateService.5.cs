@@ -124,7 +124,7 @@ public partial class TemplateService : ITemplateService
 						{
 							IList<DiscountTSProduct> productPricing = new List<DiscountTSProduct>();
 							foreach (var productPricingValue in
-								_db.ProductPricing.Where(c => c.ProductId == item.Id && c.Show == true && c.Status == 0 && c.Number > 0))
+								_db.ProductPricing.Where(c => c.ProductId == item.Id && c.Show == true && c.PreSell))
 							{
 								productPricing.Add(new DiscountTSProduct
 								{
@@ -137,7 +137,7 @@ public partial class TemplateService : ITemplateService
 						else
 						{
 							IList<DiscountTSProduct> productPricing = new List<DiscountTSProduct>();
-							foreach (var productPricingValue in _db.ProductPricing.Where(c => c.ProductId == item.Id && c.Show == true && c.Status == 0 && c.Number > 0))
+							foreach (var productPricingValue in _db.ProductPricing.Where(c => c.ProductId == item.Id && c.Show == true && c.PreSell))
 							{
 								productPricing.Add(new DiscountTSProduct() { Price = productPricingValue.PricingColleague, PriceId = productPricingValue.Id });
 							}
@@ -145,7 +145,8 @@ public partial class TemplateService : ITemplateService
 						}
 					}
 					
-					// A price is shown only when an in-stock, visible, active variant exists.
+					// A price is shown only when an in-stock, visible, active variant exists, or
+					// under -FP3 a visible presale one.
 					// Otherwise Price stays an empty string and no discount prices are set.
 					if (productPricingMin != null && productPricingMin.Price != 999999999999999999)
 					{
@@ -209,7 +210,7 @@ public partial class TemplateService : ITemplateService
 								Title = category.Title,
 								Color = category.Color,
 								PreSell = category.PreSell,
-								Status = StatusReturnString(item.Status)
+								Status = StatusReturnString(category.Status)
 							};
 							// Under -FP2, only variants with status 0 get a stock number, prices
 							// and discount. Other variants are still listed, but only with title,

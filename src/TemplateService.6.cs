@@ -146,7 +146,7 @@ namespace ServiceLayer
                     tmpTemplateD.Category = _db.ContentValues.Where(c => c.ContentId == item.Id && c.ContentSectionFeatures.KeyCategory).Select(c => c.Value).ToList();
                     tmpTemplateD.Link = "/content?id=" + item.Id + "&title=" + item.TitleLink;
                     // The short title is shown, and the full Title goes into a tooltip attribute.
-                    tmpTemplateD.Title = HelperStatic.ReplaceTitleTag(item.TitleShort, titleTypeItem,"fOne fs-15","data-toggle='tooltip' title='"+item.Title+"'");
+                    tmpTemplateD.Title = HelperStatic.ReplaceTitleTag(item.TitleShort, titleTypeItem,"fOne fs-15","data-toggle='tooltip' title='"+System.Net.WebUtility.HtmlEncode(item.Title)+"'");
                     tmpTemplateD.Rated = 0;
                     tmpTemplateD.Id = item.Id;
 
@@ -184,7 +184,7 @@ namespace ServiceLayer
                     var tmpTemplateD = new PostModel();
                     tmpTemplateD.Category = _db.ContentValues.Where(c => c.ContentId == item.Id && c.ContentSectionFeatures.KeyCategory).Select(c => c.Value).ToList();
                     tmpTemplateD.Link = "/content?id=" + item.Id + "&title=" + item.TitleLink;
-                    tmpTemplateD.Title = HelperStatic.ReplaceTitleTag(item.TitleShort, titleTypeItem, "fOne fs-15", "data-toggle='tooltip' title='" + item.Title + "'");
+                    tmpTemplateD.Title = HelperStatic.ReplaceTitleTag(item.TitleShort, titleTypeItem, "fOne fs-15", "data-toggle='tooltip' title='" + System.Net.WebUtility.HtmlEncode(item.Title) + "'");
                     tmpTemplateD.Rated = 0;
                     tmpTemplateD.Id = item.Id;
 
@@ -245,7 +245,7 @@ namespace ServiceLayer
                     var tmpTemplateD = new PostModel();
                     tmpTemplateD.Category = _db.ContentValues.Where(c => c.ContentId == item.Id && c.ContentSectionFeatures.KeyCategory).Select(c => c.Value).ToList();
                     tmpTemplateD.Link = "/content?id=" + item.Id + "&title=" + item.TitleLink;
-                    tmpTemplateD.Title = HelperStatic.ReplaceTitleTag(item.TitleShort, titleTypeItem, "fOne fs-15", "data-toggle='tooltip' title='" + item.Title + "'");
+                    tmpTemplateD.Title = HelperStatic.ReplaceTitleTag(item.TitleShort, titleTypeItem, "fOne fs-15", "data-toggle='tooltip' title='" + System.Net.WebUtility.HtmlEncode(item.Title) + "'");
                     tmpTemplateD.Rated = 0;
                     tmpTemplateD.Id = item.Id;
 
@@ -346,7 +346,7 @@ namespace ServiceLayer
                     tmpTemplateD.Category = _db.ContentValues.Where(c => c.ContentId == item.Id && c.ContentSectionFeatures.KeyCategory).Select(c => c.Value).ToList();
                     tmpTemplateD.Details = item.TextIntro;
                     tmpTemplateD.Link = "/content?id=" + item.Id + "&title=" + item.TitleLink;
-                    tmpTemplateD.Title = HelperStatic.ReplaceTitleTag(item.TitleShort, titleTypeItem, "fOne fs-15", "data-toggle='tooltip' title='" + item.Title + "'");
+                    tmpTemplateD.Title = HelperStatic.ReplaceTitleTag(item.TitleShort, titleTypeItem, "fOne fs-15", "data-toggle='tooltip' title='" + System.Net.WebUtility.HtmlEncode(item.Title) + "'");
                     tmpTemplateD.Rated = 0;
                     tmpTemplateD.Id = item.Id;
 

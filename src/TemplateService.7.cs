@@ -31,7 +31,7 @@ namespace ServiceLayer
             Details = HelperStatic.RemoveImgText(HelperStatic.TextPostReplace(item.Text)),
             Link = "/content?id=" + item.Id + "&title=" + item.TitleLink,
             Title = HelperStatic.ReplaceTitleTag(item.TitleShort, titleTypeItem, "fOne fs-15",
-              "data-toggle='tooltip' title='" + item.Title + "'"),
+              "data-toggle='tooltip' title='" + System.Net.WebUtility.HtmlEncode(item.Title) + "'"),
             Rated = 0,
             Id = item.Id,
             Section = item.ContentSection.Title,

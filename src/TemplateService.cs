@@ -193,8 +193,7 @@ namespace ServiceLayer
                                 IList<DiscountTSProduct> priceF1 = new List<DiscountTSProduct>();
                                 foreach (var ite in _db.ProductPricing.Where(c => c.ProductId == item.Id
                                                 && c.Show == true
-                                                && c.Status == 0
-                                                && c.Number > 0))
+                                                && c.PreSell))
                                 {
                                     priceF1.Add(new DiscountTSProduct()
                                     {
@@ -210,8 +209,7 @@ namespace ServiceLayer
                                 IList<DiscountTSProduct> priceF1 = new List<DiscountTSProduct>();
                                 foreach (var ite in _db.ProductPricing.Where(c => c.ProductId == item.Id
                                                 && c.Show == true
-                                                && c.Status == 0
-                                                && c.Number > 0))
+                                                && c.PreSell))
                                 {
                                     priceF1.Add(new DiscountTSProduct()
                                     {
@@ -227,8 +225,8 @@ namespace ServiceLayer
 
 
                         // The lowest price is null when no pricing row is shown, has status 0 and
-                        // has Number above zero. Both null and the untouched sentinel mean no
-                        // price is shown.
+                        // has Number above zero (under -FP3: is shown and pre-sale). Both null and
+                        // the untouched sentinel mean no price is shown.
                         if (discountTsProduct != null && discountTsProduct.Price != 999999999999999999L)
                         {
                             model.Price = HelperStatic.RialToTomanFormat(discountTsProduct.Price);
@@ -293,7 +291,7 @@ namespace ServiceLayer
                                     Title = ite.Title,
                                     Color = ite.Color,
                                     PreSell = ite.PreSell,
-                                    Status = HelperStatic.StatusReturnString(item.Status)
+                                    Status = HelperStatic.StatusReturnString(ite.Status)
                                 };
                                 // Only options passing this test get stock and prices; the others
                                 // carry just title, colour and pre-sale flag. Under -FP2 the list

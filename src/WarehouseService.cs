@@ -60,9 +60,10 @@ namespace ServiceLayer
             {
                 var warehouseSectionDb = _db.WarehouseSection.Include(c => c.Parent)
                     .FirstOrDefault(x => x.Id == id);
+                if (warehouseSectionDb == null)
+                    return model;
                 // Only the first visit to a section is added, and recursion stops once the parent
-                // is already in the list, so a cycle in ParentId cannot loop forever. A missing id
-                // throws here, because the found row is used without a null check.
+                // is already in the list, so a cycle in ParentId cannot loop forever.
                 if (model.All(c => c != warehouseSectionDb.Id))
                     model.Add(warehouseSectionDb.Id);
                 if (warehouseSectionDb.ParentId != null &&
@@ -76,10 +77,13 @@ namespace ServiceLayer
         {
             IList<ComboBoxModel> model = new List<ComboBoxModel>();
             var warehouseSectionDbL = _db.WarehouseSection.ToList();
-            // The chosen section and its visible subtree are taken out, so a section cannot be
-            // offered as its own parent or put under its own descendant.
+            // The chosen section and its whole subtree, hidden or not, are taken out, so a section
+            // cannot be offered as its own parent or put under its own descendant.
+            var ids = new List<int?> { id };
+            for (var i = 0; id != null && i < ids.Count; i++)
+                ids.AddRange(warehouseSectionDbL.Where(c => c.ParentId == ids[i]).Select(c => (int?)c.Id));
             if (id != null)
-                foreach (var item in WarehouseSectionChildren(id, new List<int?> { id.Value }))
+                foreach (var item in ids)
                 {
                     var warehouseSectionDb = warehouseSectionDbL.FirstOrDefault(c => c.Id == item);
                     if (warehouseSectionDb != null) warehouseSectionDbL.Remove(warehouseSectionDb);
@@ -100,9 +104,9 @@ namespace ServiceLayer
                 if (modelTitle != null)
                     foreach (var title in modelTitle)
                         if (modelL.Title == "")
-                            modelL.Title = title;
+                            modelL.Title = title.Trim();
                         else
-                            modelL.Title = title + " > " + modelL.Title;
+                            modelL.Title = title.Trim() + " > " + modelL.Title;
                 model.Add(modelL);
             }
 

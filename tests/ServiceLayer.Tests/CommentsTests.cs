@@ -25,7 +25,7 @@ public class CommentsTests(SiteFixture site) : SiteTest(site)
         Db.AddRange(first, hidden);
         Db.SaveChanges();
         var reply = make();
-        (reply.Text, reply.ParentId, reply.UserId, reply.Admin, reply.Show, reply.IsNew, reply.DateTime) = ("Thank you", first.Id, _moderator.Id, true, true, true, DateTimeOffset.UtcNow);
+        (reply.Text, reply.ParentId, reply.UserId, reply.Admin, reply.Show, reply.IsNew, reply.DateTime) = ("Thank you | see the size chart", first.Id, _moderator.Id, true, true, true, DateTimeOffset.UtcNow);
         Db.Add(reply);
         Db.SaveChanges();
         return [first, hidden, reply];
@@ -54,6 +54,7 @@ public class CommentsTests(SiteFixture site) : SiteTest(site)
         Assert.Contains("class='Delet'", html);
         Assert.Contains("Show ShowN", html);
         Assert.Contains("value='Mina Rahimi'", html);
+        Assert.StartsWith("<div class='wave-comment add-comment'>", html.Split('|', 2)[1]);
         Assert.All(thread, c => Assert.False(Reloaded(c).IsNew));
     }
 

@@ -81,6 +81,7 @@ public class ContentServiceTests(SiteFixture site) : SiteTest(site)
 
         Assert.True(sections.ShowContentSection(_tech.Id));
         Assert.False(sections.ShowContentSection(_sub.Id));
+        Assert.True(sections.ShowContentSection(_sub.Id * 1000));
         Assert.Equal([_tech.Id], sections.ContentSectionChildren(_news.Id, []));
         Assert.Equal([_tech.Id, _news.Id], sections.ContentSectionParentId(_tech.Id, [_tech.Id]));
         Assert.Equal([_news.Title, _tech.Title], sections.ContentSectionTitleList(_tech.Id, []).Select(c => c.Title));
@@ -92,6 +93,7 @@ public class ContentServiceTests(SiteFixture site) : SiteTest(site)
         var box = sections.ContentSectionComboBox(_news.Id);
         Assert.DoesNotContain(box, c => c.Id == _news.Id || c.Id == _tech.Id);
         Assert.Equal($"{_hidden.Title} > {_sub.Title}", string.Join(" > ", box.Single(c => c.Id == _sub.Id).Title.Split('>').Select(c => c.Trim())));
+        Assert.DoesNotContain(sections.ContentSectionComboBox(_hidden.Id), c => c.Id == _sub.Id);
 
         var tree = sections.FillContentSection([], [_news.Id, _tech.Id], [_tech.Id], [_news], []);
         Assert.True(Assert.Single(Assert.Single(tree).Section).Filter);

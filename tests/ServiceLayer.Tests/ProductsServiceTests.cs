@@ -29,7 +29,7 @@ public class ProductsServiceTests(SiteFixture site) : SiteTest(site)
         Assert.Equal([c.Leather.Id], c.Mine(products.SuggestionInclude("-FP1", "")));
         Assert.Equal([c.Trainer.Id, c.Leather.Id, c.SoldOut.Id], c.Mine(products.MoreSoldInclude("-FP1", "")));
         Assert.Equal([c.Leather.Id, c.Trainer.Id, c.SoldOut.Id], c.Mine(products.MoreDisplayedInclude("-FP1", "")));
-        Assert.Equal([c.Leather.Id, c.Trainer.Id, c.SoldOut.Id], c.Mine(products.NewInclude("-FP1", "")));
+        Assert.Equal([c.SoldOut.Id, c.Trainer.Id, c.Leather.Id], c.Mine(products.NewInclude("-FP1", "")));
         Assert.Equal([c.Leather.Id, c.Trainer.Id, c.SoldOut.Id], c.Mine(products.SectionInclude(c.Bags.Id, "-FP1", "")));
         Assert.Equal([c.Trainer.Id], c.Mine(products.SectionInclude(c.Sport.Id, "-FP1", "")));
         Assert.Null(products.SectionInclude(c.Hidden.Id, "-FP1", ""));
@@ -118,7 +118,7 @@ public class ProductsServiceTests(SiteFixture site) : SiteTest(site)
         Assert.Equal((3, -5, -6), (model.TemplateBundleConfig.AddressBar, model.TemplateBundleConfig.PlaceHeader, model.TemplateBundleConfig.PlaceFooter));
         Assert.True(model.TemplateBundleConfig.Content);
         Assert.False(model.TemplateBundleConfig.Form);
-        Assert.ThrowsAny<Exception>(() => products.GroupProduct(future.Id, SignedIn(0)));
+        Assert.Null(products.GroupProduct(future.Id, SignedIn(0)));
     }
 
     [Fact]

@@ -50,6 +50,29 @@ public class TemplateServiceTests(SiteFixture site) : SiteTest(site)
     }
 
     [Fact]
+    public void PriceOptionsShowTheirOwnStatusAndPreSaleCardsTakeThePreSalePrice()
+    {
+        var c = new Catalog(Db);
+        c.Leather.ProductPricing.Add(new ProductPricing { Title = "Large", Show = true, Priority = 1, Status = 1, Pricing = 1_200_000 });
+        Db.SaveChanges();
+        var templates = Get<ITemplateService>();
+        var layouts = new Func<string, IList<PostModel>>[]
+        {
+            filter => templates.ProductFillNotPic(Products(c), false, "", new DefaultHttpContext(), filter: filter),
+            filter => templates.ProductFillSinglePic(Products(c), false, "", new DefaultHttpContext(), filter: filter),
+            filter => templates.ProductFillMultiPic(Products(c), false, "", new DefaultHttpContext(), filter: filter),
+            filter => templates.ProductFillTextIntro(Products(c), false, "", new DefaultHttpContext(), filter: filter),
+            filter => templates.ProductFillTextLong(Products(c), false, "", new DefaultHttpContext(), filter: filter)
+        };
+
+        foreach (var layout in layouts)
+        {
+            Assert.Equal(["موجود", "ناموجود"], layout("-FP1").Single(m => m.Id == c.Leather.Id).ProductPricing.Select(p => p.Status));
+            Assert.Equal("40,000", layout("-FP3").Single(m => m.Id == c.Trainer.Id).Price);
+        }
+    }
+
+    [Fact]
     public void GroupAndArticleCardsInEveryLayout()
     {
         var templates = Get<ITemplateService>();
@@ -57,7 +80,7 @@ public class TemplateServiceTests(SiteFixture site) : SiteTest(site)
         var withPictures = new GroupProduct { Title = "Travel Set", TitleEn = "Travel Set", Text = "<p>Pack light</p><img src='/a.jpg'>", TextIntro = "Pack light", Show = true,
             GroupProductPictures = [new GroupProductPictures { Pictures = "/img/set-1.jpg", Priority = 1 }, new GroupProductPictures { Pictures = "/img/set-2.jpg", Priority = 2 }] };
         var bare = new GroupProduct { Title = "Bare Set", Url = "bare-set", Text = "", TextIntro = "", Show = true };
-        var article = new Content { Title = "Packing Guide", TitleShort = "Packing", TitleLink = "packing-guide", Text = "line one\nline two<img src='/b.jpg'>", TextIntro = "How to pack",
+        var article = new Content { Title = "Tom's Packing Guide", TitleShort = "Packing", TitleLink = "packing-guide", Text = "line one\nline two<img src='/b.jpg'>", TextIntro = "How to pack",
             Show = true, ContentSection = section, DateTimeDisplayed = new DateTimeOffset(2026, 12, 14, 10, 0, 0, TimeSpan.Zero),
             ContentPictures = [new ContentPictures { Pictures = "/img/guide.jpg", Priority = 1 }] };
         var plain = new Content { Title = "No Pictures", TitleShort = "None", Text = "", TextIntro = "", Show = true, ContentSection = section };
@@ -87,6 +110,7 @@ public class TemplateServiceTests(SiteFixture site) : SiteTest(site)
             Assert.Equal(2, cards.Count);
             Assert.Equal(section.Title, cards[0].Section);
             Assert.Contains("Packing", cards[0].Title);
+            Assert.Contains("title='Tom&#39;s Packing Guide'", cards[0].Title);
         }
         Assert.Equal("دوشنبه 23 آذر 1405", templates.ContentFillSinglePic(contents, "", 2)[0].Details);
         Assert.Equal("How to pack", templates.ContentFillTextIntro(contents, "", 2)[0].Details);

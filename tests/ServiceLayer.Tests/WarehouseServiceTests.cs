@@ -25,6 +25,7 @@ public class WarehouseServiceTests(SiteFixture site) : SiteTest(site)
 
         Assert.True(warehouse.ShowWarehouseSection(_shelf.Id));
         Assert.False(warehouse.ShowWarehouseSection(_deep.Id));
+        Assert.True(warehouse.ShowWarehouseSection(_deep.Id * 1000));
         Assert.Equal([_room.Id, _shelf.Id], warehouse.WarehouseSectionChildren(_store.Id, []));
         Assert.Empty(warehouse.WarehouseSectionChildren(0, []));
         Assert.Equal([_shelf.Id, _room.Id, _store.Id], warehouse.WarehouseSectionParentId(_shelf.Id, [_shelf.Id]));
@@ -41,6 +42,8 @@ public class WarehouseServiceTests(SiteFixture site) : SiteTest(site)
         Assert.Equal("Store", box.Single(c => c.Id == _store.Id).Title);
         Assert.DoesNotContain(box, c => c.Id == _room.Id || c.Id == _shelf.Id);
         Assert.Equal(box.Select(c => c.Title).Order(), box.Select(c => c.Title));
+        Assert.DoesNotContain(warehouse.WarehouseSectionComboBox(_store.Id), c => c.Id == _hidden.Id || c.Id == _deep.Id);
+        Assert.DoesNotContain(warehouse.WarehouseSectionComboBox(_hidden.Id), c => c.Id == _deep.Id);
     }
 
     [Fact]
