@@ -378,7 +378,7 @@ public class Cart : ICart
                         if (discountModel != null)
                         {
                             long totalDiscountNumber = _discountService.ProductDetailsTotalLong(pricingInt, discountModel, numberInt);
-                            if (pricingInt != totalDiscountNumber)
+                            if (totalPrice != totalDiscountNumber)
                             {
                                 total = total + totalDiscountNumber;
                                 productFinal.PricingDiscount = Common.HelperStatic.RialToTomanFormat(totalDiscountNumber);
@@ -416,7 +416,7 @@ public class Cart : ICart
             }
 
             DiscountUserModel? discountModel = null;
-            if (shopId == 0 || (shop != null && (shop.DiscountFactor == null || shopDiscountCode == "" || shop.DiscountFactor?.CodeDiscount != shopDiscountCode)))
+            if (shopId == 0 || (shop == null || (shop.DiscountFactor == null || shopDiscountCode == "" || shop.DiscountFactor?.CodeDiscount != shopDiscountCode)))
             {
                 discountModel = _discountService.DiscountFactor(display.Number, total, shopId, shopDiscountCode, userId, colleague);
             }

@@ -89,10 +89,9 @@ namespace ServiceLayer
 
             #endregion
             IList<Discount> discountsSelected = new List<Discount>();
-            // A Disposable discount is kept only if this user has no order that used the same
-            // code. It is also kept when that order is the current shopId, or when the order's
-            // status is at or below SubmissionPayment or at or above Deleted, meaning not yet paid
-            // or discarded. Anonymous users (userId 0) skip this check.
+            // A Disposable discount is kept only if none of this user's other orders (not the
+            // current shopId) that used the same code is paid and kept, meaning its status is
+            // above SubmissionPayment and below Deleted. Anonymous users (userId 0) skip this check.
             if (userId != 0)
             {
                 foreach (var item in discounts)
@@ -104,7 +103,8 @@ namespace ServiceLayer
                     {
                         shopDb = _db.Shop.FirstOrDefault(c =>
                             c.UserId == userId && c.DiscountFactor != null &&
-                            c.DiscountFactor.CodeDiscount == item.CodeDiscount);
+                            c.DiscountFactor.CodeDiscount == item.CodeDiscount && c.Id != shopId &&
+                            c.Status > (int) Shop.TheStatus.SubmissionPayment && c.Status < (int) Shop.TheStatus.Deleted);
                     }
 
                     if (shopDb == null || shopDb.Id == 0 || shopDb.Id == shopId || shopDb.Status >= (int) Shop.TheStatus.Deleted ||
@@ -266,7 +266,8 @@ namespace ServiceLayer
                     {
                         shopDb = _db.Shop.FirstOrDefault(c =>
                             c.UserId == userId && c.DiscountSend != null &&
-                            c.DiscountSend.CodeDiscount == item.CodeDiscount);
+                            c.DiscountSend.CodeDiscount == item.CodeDiscount && c.Id != shopId &&
+                            c.Status > (int) Shop.TheStatus.SubmissionPayment && c.Status < (int) Shop.TheStatus.Deleted);
                     }
 
                     if (shopDb == null || shopDb.Id == 0 || shopDb.Id == shopId || shopDb.Status >= (int) Shop.TheStatus.Deleted ||
@@ -474,8 +475,7 @@ namespace ServiceLayer
 
 
             if (productDbF == null) return null;
-            // ProductSectionId is read with .Value, so a product without a section throws here.
-            if (!_productSectionService.ShowProductSection(productDbF.ProductSectionId.Value)) return null;
+            if (productDbF.ProductSectionId == null || !_productSectionService.ShowProductSection(productDbF.ProductSectionId.Value)) return null;
             var productSectionParentId =
                 _productSectionService.ProductSectionParentId(productDbF.ProductSectionId, new List<int>());
             var date = DateTimeOffset.Now;
@@ -494,7 +494,7 @@ namespace ServiceLayer
                 {
                     foreach (var d in _db.Discount.Where(c => c.Type == (int) Discount.TheType.Product && c.FromDateTime <= date && c.ToDateTime >= date &&
                                                               c.Active == true && (c.AllUser == true || c.DiscountUser.Any(e => e.UserId == userId))
-                                                              && c.DiscountSection.Any(f => f.ProductSectionId == item)).OrderBy(c => c.Priority))
+                                                              && c.ShowOnProduct && c.DiscountSection.Any(f => f.ProductSectionId == item)).OrderBy(c => c.Priority))
                     {
                         discounts.Add(d);
                     }
@@ -578,7 +578,8 @@ namespace ServiceLayer
                     if (item.Disposable)
                     {
                         shopDb = _db.Shop.FirstOrDefault(c => c.UserId == userId && c.ShopProduct.Any(ed =>
-                            ed.Discount.CodeDiscount == item.CodeDiscount));
+                            ed.Discount.CodeDiscount == item.CodeDiscount) && c.Id != shopId &&
+                            c.Status > (int) Shop.TheStatus.SubmissionPayment && c.Status < (int) Shop.TheStatus.Deleted);
                     }
 
                     if (shopDb == null || shopDb.Id == 0 || shopDb.Id == shopId || shopDb.Status >= (int) Shop.TheStatus.Deleted ||
@@ -678,8 +679,7 @@ namespace ServiceLayer
 
         /// <summary>
         /// A percent discount takes precedence, and a fixed one is ignored when a percent is set.
-        /// The fixed amount is multiplied by number, but only a single unit's amount is compared
-        /// with pricing.
+        /// The fixed amount is multiplied by number, and a result below zero is shown as 0.
         /// </summary>
         public string PricingDiscount(double percentDiscount, long priceDiscount, long pricing, int number = 1)
         {
@@ -691,7 +691,7 @@ namespace ServiceLayer
 
             if (priceDiscount > 0)
             {
-                if (priceDiscount > pricing)
+                if (priceDiscount * number > pricing)
                 {
                     return Common.HelperStatic.RialToTomanFormat(0);
                 }
@@ -709,7 +709,7 @@ namespace ServiceLayer
 
             if (priceDiscount > 0)
             {
-                if (priceDiscount > pricing)
+                if (priceDiscount * number > pricing)
                 {
                     return 0;
                 }
@@ -811,13 +811,14 @@ namespace ServiceLayer
         }
         
         /// <summary>
-        /// Returns the undiscounted unit price when the discount does not apply. The null check on
-        /// the discount result happens before any MaxNumber logic.
+        /// Returns the undiscounted price of all units (price itself in factor mode) when the
+        /// discount does not apply. The null check on the discount result happens before any
+        /// MaxNumber logic.
         /// </summary>
         public long ProductDetailsTotalLong(long price, DiscountUserModel discount, int count = 1, bool factor = false)
         {
             var priceFirst = ProductDetails(price, discount, count, factor);
-            if (priceFirst == null) return price;
+            if (priceFirst == null) return factor ? price : price * count;
 
             long priceEndAll;
             if (factor)

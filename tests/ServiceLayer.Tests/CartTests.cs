@@ -103,6 +103,29 @@ public class CartTests : SiteTest
     }
 
     [Fact]
+    public void HalfPriceOnTwoUnitsIsKeptInTheTotal()
+    {
+        var c = new Catalog(Db);
+        Db.Add(new Discount { Type = (int)Discount.TheType.Product, Title = "Half", CodeDiscount = "", PercentDiscount = 50, Active = true, AllUser = true, ShowOnProduct = true,
+            FromDateTime = DateTimeOffset.UtcNow.AddDays(-1), ToDateTime = DateTimeOffset.UtcNow.AddDays(1), DiscountProduct = [new DiscountProduct { ProductId = c.Leather.Id }] });
+        Db.SaveChanges();
+
+        Call((cart, context) => cart.Add(context, Add(c.PriceId(c.Leather), 2)));
+        Assert.Equal(1_000_000L, Call((cart, context) => cart.Display(context, false)).PriceEndLong);
+    }
+
+    [Fact]
+    public void CartWhoseOrderIsGoneStillDisplays()
+    {
+        var c = new Catalog(Db);
+        var model = Add(c.PriceId(c.Leather), 1);
+        model.ShopId = int.MaxValue;
+
+        Call((cart, context) => cart.Add(context, model));
+        Assert.Equal(1_000_000L, Call((cart, context) => cart.Display(context, false)).PriceEndLong);
+    }
+
+    [Fact]
     public void LastInvoiceIdIsRememberedUntilRemoved()
     {
         Assert.Equal(0, Call((cart, context) => cart.ValueFactorIdLast(context)));

@@ -71,6 +71,28 @@ public class DiscountServiceTests(SiteFixture site) : SiteTest(site)
     }
 
     [Fact]
+    public void DisposableCodeIsRefusedWhenAnUnpaidOrderUsedItBeforeThePaidOne()
+    {
+        var c = new Catalog(Db);
+        var discounts = Get<IDiscountService>();
+        var user = AddUser();
+        var code = "TWICE" + user.Id;
+        Add(Discount.TheType.Factor, "Once", 0, d => { d.CodeDiscount = code; d.Disposable = true; d.ShowOnProduct = false; });
+        Add(Discount.TheType.ShopSend, "Ship once", 0, d => { d.CodeDiscount = code; d.Disposable = true; d.ShowOnProduct = false; d.AllProduct = true; });
+        Add(Discount.TheType.Product, "Line once", 0, d => { d.CodeDiscount = code; d.Disposable = true; d.ShowOnProduct = false; d.DiscountProduct = [new DiscountProduct { ProductId = c.Leather.Id }]; });
+        foreach (var status in new[] { 0, 50 })
+        {
+            Db.Add(new Shop { UserId = user.Id, Status = status, DiscountFactor = new ShopFactorDiscount { CodeDiscount = code }, DiscountSend = new ShopSendDiscount { CodeDiscount = code },
+                ShopProduct = [new ShopProduct { Discount = new ShopProductDiscount { CodeDiscount = code } }] });
+            Db.SaveChanges();
+        }
+
+        Assert.Null(discounts.DiscountFactor(1, 10, discountCode: code, userId: user.Id));
+        Assert.Null(discounts.DiscountShopSend(4, 1, 10, discountCode: code, userId: user.Id));
+        Assert.Null(discounts.DiscountProduct(0, code, user.Id, productId: c.Leather.Id));
+    }
+
+    [Fact]
     public void ShippingDiscountMatchesTheShippingMethodAndRange()
     {
         var discounts = Get<IDiscountService>();
@@ -102,6 +124,20 @@ public class DiscountServiceTests(SiteFixture site) : SiteTest(site)
         Assert.Equal("Bulk", discounts.DiscountProduct(SignedIn(AddUser().Id), productId: c.Trainer.Id).Title);
         Assert.Equal("Code", discounts.DiscountProduct(0, "P" + c.Leather.Id, productId: c.Leather.Id).Title);
         Assert.Null(discounts.DiscountProduct(0, false, 0, "", c.Secret.Id));
+    }
+
+    [Fact]
+    public void ProductDiscountLeavesOutCodeOnlySectionDiscountsAndProductsWithoutASection()
+    {
+        var c = new Catalog(Db);
+        var discounts = Get<IDiscountService>();
+        Add(Discount.TheType.Product, "Section code", 0, d => { d.CodeDiscount = "S" + c.Root.Id; d.ShowOnProduct = false; d.DiscountSection = [new DiscountSection { ProductSectionId = c.Root.Id }]; });
+        var loose = new Product { Title = "Loose", TitleLink = "loose", Tags = "", TextIntro = "", Show = true, ProductPricing = [new ProductPricing { Title = "Standard", Show = true, Pricing = 1000 }] };
+        Db.Add(loose);
+        Db.SaveChanges();
+
+        Assert.Null(discounts.DiscountProduct(0, false, 0, "", c.Leather.Id));
+        Assert.Null(discounts.DiscountProduct(0, false, 0, "", loose.Id));
     }
 
     [Fact]
@@ -165,5 +201,14 @@ public class DiscountServiceTests(SiteFixture site) : SiteTest(site)
         Assert.Equal(800L, discounts.PricingDiscountLong(0, 100, 1000, 2));
         Assert.Equal(80 + 800 / 0.9 - 800, discounts.PriceDiscountAll(720, 80, 10), 6);
         Assert.Equal(12.5d, discounts.PercentDiscountAll(800, 100));
+    }
+
+    [Fact]
+    public void UndiscountedTotalsCoverEveryUnitAndFixedDiscountsStopAtZero()
+    {
+        var discounts = Get<IDiscountService>();
+
+        Assert.Equal(3000L, discounts.ProductDetailsTotalLong(1000, new DiscountUserModel { PercentDiscount = 10, MinCount = 5 }, 3));
+        Assert.Equal(0L, discounts.PricingDiscountLong(0, 600, 1000, 2));
     }
 }
