@@ -173,27 +173,29 @@ namespace ServiceLayer
             }
             model.ShiftTime = (float)(totalMin / 60);
             // 60 / lastCycle is cycles per minute only if lastCycle is in seconds. Example: 30 s
-            // cycle over 480 minutes gives 2 * 480 = 960. A lastCycle of zero produces infinity
-            // before the cast.
-            model.NumberProductionStandard = (int)((60 / lastCycle) * totalMin);
+            // cycle over 480 minutes gives 2 * 480 = 960. Without a positive lastCycle it stays 0.
+            if (lastCycle > 0)
+            {
+                model.NumberProductionStandard = (int)((60 / lastCycle) * totalMin);
+            }
             return model;
         }
 
         //**بروزرسانی محاسبات تولید ها
         public PiProduction UpdateProduction(PiProduction piProduction, float cycleNominal, int kabite)
         {
-            // Remaining pieces subtract completed shots times Kabite. Remaining shots use integer
-            // division, so a partial final shot is dropped.
+            // Remaining pieces subtract completed shots times Kabite. Requested shots are rounded
+            // up, so a partial final shot counts as a whole one.
             piProduction.RemainderNumber = piProduction.ProductionRequestNumber - (piProduction.CountLast * kabite);
-            piProduction.RemainderMultiplications = (piProduction.ProductionRequestNumber / kabite) - piProduction.CountLast;
+            piProduction.RemainderMultiplications = (int)Math.Ceiling((decimal)piProduction.ProductionRequestNumber / (decimal)kabite) - piProduction.CountLast;
             if (piProduction.LastCycle > 0)
             {
                 // 3600 / cycle in seconds gives shots per hour. Example: 40 s gives 90 per hour,
                 // so 450 remaining shots take 5 hours.
                 piProduction.PerHourProduction = 3600 / piProduction.LastCycle;//تعداد در ساعت
-                // The total and remaining hours use the same formula on the same remaining shots,
-                // so they always match.
-                piProduction.TotalHoursProduction = piProduction.RemainderMultiplications / piProduction.PerHourProduction;//کل ساعت
+                // Total hours cover every requested shot (remaining plus done); remaining hours
+                // cover the remaining shots only.
+                piProduction.TotalHoursProduction = (piProduction.RemainderMultiplications + piProduction.CountLast) / piProduction.PerHourProduction;//کل ساعت
                 piProduction.TotalDaysProduction = piProduction.TotalHoursProduction / 24;//کل روز
                 if (piProduction.DateTimeStart.HasValue)
                 {
@@ -212,7 +214,7 @@ namespace ServiceLayer
             if (cycleNominal > 0)
             {
                 piProduction.PerHourProductionNominal = 3600 / cycleNominal;//تعداد در ساعت ایده ال
-                piProduction.TotalHoursProductionNominal = piProduction.RemainderMultiplications / piProduction.PerHourProductionNominal;//کل ساعت ایده ال
+                piProduction.TotalHoursProductionNominal = (piProduction.RemainderMultiplications + piProduction.CountLast) / piProduction.PerHourProductionNominal;//کل ساعت ایده ال
                 piProduction.TotalDaysProductionNominal = piProduction.TotalHoursProductionNominal / 24;//کل روز ایده ال
                 if (piProduction.DateTimeStart.HasValue)
                 {

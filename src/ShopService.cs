@@ -652,8 +652,8 @@ namespace ServiceLayer
             Models.User.CartListModel cartList = cart.Value(httpContext);
 
             // On payment, cart entries are only added for lines the cart lacks; nothing is
-            // removed, so the stored order lines survive even if the cart is empty or missing. If
-            // the cart is null no lines are added, and the loop below then has nothing to walk.
+            // removed, so the stored order lines survive even if the cart is empty. Cart.Value
+            // never returns null: a request without cart cookies gives an empty list.
             if (peyment)
             {
                 foreach (var item in shop.ShopProduct)

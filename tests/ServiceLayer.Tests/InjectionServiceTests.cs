@@ -66,10 +66,10 @@ public class InjectionServiceTests(SiteFixture site) : SiteTest(site)
         var start = new DateTimeOffset(2026, 12, 14, 8, 0, 0, TimeSpan.Zero);
 
         var production = injection.UpdateProduction(new PiProduction { ProductionRequestNumber = 1800, CountLast = 90, LastCycle = 40, DateTimeStart = start }, 30, 4);
-        Assert.Equal((1440, 360, 90f, 4f), (production.RemainderNumber, production.RemainderMultiplications, production.PerHourProduction, production.TotalHoursProduction));
-        Assert.Equal(start.AddHours(4), production.DateTimeEndScheduledRemaining);
-        Assert.Equal((120f, 3f), (production.PerHourProductionNominal, production.TotalHoursProductionNominal));
-        Assert.Equal(start.AddHours(3), production.DateTimeEndScheduledNominal);
+        Assert.Equal((1440, 360, 90f, 5f, 4f), (production.RemainderNumber, production.RemainderMultiplications, production.PerHourProduction, production.TotalHoursProduction, production.TotalHoursProductionRemaining));
+        Assert.Equal((start.AddHours(5), start.AddHours(4)), (production.DateTimeEndScheduled, production.DateTimeEndScheduledRemaining));
+        Assert.Equal((120f, 3.75f, 3f), (production.PerHourProductionNominal, production.TotalHoursProductionNominal, production.TotalHoursProductionNominalRemaining));
+        Assert.Equal(start.AddHours(3.75), production.DateTimeEndScheduledNominal);
 
         var order = new PiOrder { RemainderNumber = 1000, RemainderMultiplications = 250, LastCycle = 36 };
         injection.UpdateOrder(order, 70, 0, 4);
