@@ -84,8 +84,8 @@ public static class Program
         Console.WriteLine($"shift 08:00-16:00 at 30 s: {shift.ShiftTime} h, {shift.NumberProductionStandard} shots");
         var production = injection.UpdateProduction(new PiProduction { ProductionRequestNumber = 1800, CountLast = 90, LastCycle = 40, DateTimeStart = start }, 30, 4);
         Console.WriteLine($"production: {production.RemainderNumber} pieces, {production.RemainderMultiplications} shots left, {production.TotalHoursProduction} h, ends {production.DateTimeEndScheduled:u}, nominal {production.TotalHoursProductionNominal} h");
-        var piOrder = injection.UpdateOrder(new PiOrder { RemainderNumber = 1000, RemainderMultiplications = 250, LastCycle = 36, TotalNumberPackagesInitial = 25 }, 70, 0, 4);
-        Console.WriteLine($"order progress: {piOrder.RemainderNumber} pieces, {piOrder.RemainderMultiplications} shots left, {piOrder.TotalHoursProduction} h");
+        var piOrder = injection.UpdateOrder(new PiOrder { OrderMultiplications = 250, RemainderNumber = 1000, RemainderMultiplications = 250, LastCycle = 36, TotalNumberPackagesInitial = 25 }, 70, 0, 4);
+        Console.WriteLine($"order progress: {piOrder.RemainderNumber} pieces, {piOrder.RemainderMultiplications} shots left, {piOrder.TotalHoursProduction} h in all, {piOrder.TotalHoursProductionRemaining} h left");
         Console.WriteLine($"material: per order weight 2% {injection.OrderRelatedValueTotal(1, 2, 1, new PiOrder { OrderWeight = 1000 }, "")}, " +
                           $"pallets for 25 packages {injection.OrderRelatedValueTotal(3, 10, 3, piOrder, "پالت چوبی")}, " +
                           $"per production shot {injection.ProductionRelatedValueTotal(2, 10, 9, new PiProduction { ProductionRequestMultiplications = 450 }, "")}, " +

@@ -242,7 +242,7 @@ namespace ServiceLayer
             if (piOrder.LastCycle > 0)
             {
                 piOrder.PerHourProduction = 3600 / piOrder.LastCycle;//تعداد در ساعت
-                piOrder.TotalHoursProduction = piOrder.RemainderMultiplications / piOrder.PerHourProduction;//کل ساعت
+                piOrder.TotalHoursProduction = piOrder.OrderMultiplications / piOrder.PerHourProduction;//کل ساعت
                 piOrder.TotalDaysProduction = piOrder.TotalHoursProduction / 24;//کل روز
                 if (piOrder.DateTimeStart.HasValue)
                 {
@@ -258,7 +258,7 @@ namespace ServiceLayer
             if (cycleNominal > 0)
             {
                 piOrder.PerHourProductionNominal = 3600 / cycleNominal;//تعداد در ساعت نامی
-                piOrder.TotalHoursProductionNominal = piOrder.RemainderMultiplications / piOrder.PerHourProductionNominal;//کل ساعت نامی
+                piOrder.TotalHoursProductionNominal = piOrder.OrderMultiplications / piOrder.PerHourProductionNominal;//کل ساعت نامی
                 piOrder.TotalDaysProductionNominal = piOrder.TotalHoursProductionNominal / 24;//کل روز نامی
                 if (piOrder.DateTimeStart.HasValue)
                 {

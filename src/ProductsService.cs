@@ -883,9 +883,8 @@ namespace ServiceLayer
                 foreach (var discountProduct in discountProductL.ToList())
                 {
                     // Skips products whose section, or one of its ancestors, is hidden according
-                    // to the section service. ProductSectionId must be non-null here, because
-                    // .Value throws otherwise.
-                    if (_productSectionService.ShowProductSection(discountProduct.Product.ProductSectionId.Value))
+                    // to the section service, and products without a section.
+                    if (discountProduct.Product.ProductSectionId != null && _productSectionService.ShowProductSection(discountProduct.Product.ProductSectionId.Value))
                     {
                         // Rebuilds the end time as wall-clock time in the discount's own stored
                         // offset. For example, 20:30 at +03:30 gives UTC 17:00, which plus 210

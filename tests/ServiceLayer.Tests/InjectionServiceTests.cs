@@ -71,10 +71,10 @@ public class InjectionServiceTests(SiteFixture site) : SiteTest(site)
         Assert.Equal((120f, 3.75f, 3f), (production.PerHourProductionNominal, production.TotalHoursProductionNominal, production.TotalHoursProductionNominalRemaining));
         Assert.Equal(start.AddHours(3.75), production.DateTimeEndScheduledNominal);
 
-        var order = new PiOrder { RemainderNumber = 1000, RemainderMultiplications = 250, LastCycle = 36 };
+        var order = new PiOrder { OrderMultiplications = 250, RemainderNumber = 1000, RemainderMultiplications = 250, LastCycle = 36 };
         injection.UpdateOrder(order, 70, 0, 4);
         injection.UpdateOrder(order, 30, 0, 4);
-        Assert.Equal((600, 150, 1.5f, 0f), (order.RemainderNumber, order.RemainderMultiplications, order.TotalHoursProduction, order.PerHourProductionNominal));
+        Assert.Equal((600, 150, 2.5f, 1.5f, 0f), (order.RemainderNumber, order.RemainderMultiplications, order.TotalHoursProduction, order.TotalHoursProductionRemaining, order.PerHourProductionNominal));
         Assert.Null(order.DateTimeEndScheduled);
     }
 

@@ -129,7 +129,8 @@ public class ProductsServiceTests(SiteFixture site) : SiteTest(site)
         var user = new User { Mobile = NewMobile(), Active = true };
         Db.Add(user);
         var offer = AddDiscount("Big offer " + c.Leather.Id, 1, 10, wonderful: true);
-        offer.DiscountProduct = [new DiscountProduct { ProductId = c.Leather.Id }, new DiscountProduct { ProductId = c.Trainer.Id }];
+        var loose = new Product { Title = "Loose", TitleLink = "loose", Tags = "", TextIntro = "", Show = true, ProductPricing = [new ProductPricing { Title = "Standard", Show = true, Pricing = 1000 }] };
+        offer.DiscountProduct = [new DiscountProduct { ProductId = c.Leather.Id }, new DiscountProduct { ProductId = c.Trainer.Id }, new DiscountProduct { Product = loose }];
         offer.DiscountSection = [new DiscountSection { ProductSectionId = c.Sport.Id }];
         Db.SaveChanges();
         Db.Add(new UserFavoriteProduct { ProductId = c.Leather.Id, UserId = user.Id });
@@ -143,6 +144,7 @@ public class ProductsServiceTests(SiteFixture site) : SiteTest(site)
         var trainer = cards.Single(m => m.ProductId == c.Trainer.Id);
         Assert.Equal(("/img/logo.png", false, c.Sport.Title), (trainer.Pictures, trainer.Favorite, trainer.Section));
         Assert.Single(cards, m => m.ProductId == null && m.SectionId == c.Sport.Id);
+        Assert.DoesNotContain(cards, m => m.ProductId == loose.Id);
         Assert.Equal(2, products.DiscountWonderfulProduct(SignedIn(0), 2).Count);
     }
 }
