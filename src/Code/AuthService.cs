@@ -99,8 +99,7 @@ namespace ServiceLayer.src.Code
 
 
             string script = "CREATE TABLE SAMPLEDYNAMICTABLE(RowIndex int, Data Varchar(50))";
-            string result = db.RunSqlScript(script);
-            return result;
+            return db.RunSqlScript(script);
         }
 
         public string ShopSigupService(ShopRegistrationModal shopRegistrationModal)

@@ -132,9 +132,7 @@ namespace ServiceLayer.src.Code
 
         public string CheckMobileExists(string MobileNo)
         {
-            string result = null;
-
-            return result;
+            return null;
         }
     }
 }

@@ -24,9 +24,9 @@ namespace ServiceLayer.src.Code
             registrationModel = context.GetCurrentUser("userdetail") as RegistrationModel;
         }
 
-        private string InVoiceNumber()
+        private string InvoiceNumber()
         {
-            string InVoiceNumber = "";
+            string invoiceNumber = "";
 
             string HardCodeForBillNo = context.AppSettingValue("BillingCodeCount");
 
@@ -41,26 +41,26 @@ namespace ServiceLayer.src.Code
 
             if (total != null && total != "")
             {
-                int NumOfLoginCount = total.Length;
+                int totalLength = total.Length;
                 if (string.IsNullOrEmpty(HardCodeForBillNo)) HardCodeForBillNo = "100000";
                 int HardCodeLength = HardCodeForBillNo.Length;
-                int CalculateTotal = 0;
-                if (HardCodeForBillNo.Length > NumOfLoginCount)
+                int paddingLength = 0;
+                if (HardCodeForBillNo.Length > totalLength)
                 {
-                    int DifferenceCount = HardCodeLength - NumOfLoginCount;
-                    CalculateTotal = HardCodeForBillNo.Substring(0, DifferenceCount).Length;
+                    int DifferenceCount = HardCodeLength - totalLength;
+                    paddingLength = HardCodeForBillNo.Substring(0, DifferenceCount).Length;
                 }
-                int HalfVar = 0;
-                string Varnum = "";
-                while (HalfVar < CalculateTotal)
+                int zeroCount = 0;
+                string zeroPadding = "";
+                while (zeroCount < paddingLength)
                 {
-                    Varnum += "0";
-                    HalfVar++;
+                    zeroPadding += "0";
+                    zeroCount++;
                 }
-                InVoiceNumber = registrationModel.InVoiceNo + Varnum + total;
+                invoiceNumber = registrationModel.InVoiceNo + zeroPadding + total;
             }
-            if (string.IsNullOrEmpty(InVoiceNumber)) InVoiceNumber = DateTime.Now.Ticks.ToString();
-            return InVoiceNumber;
+            if (string.IsNullOrEmpty(invoiceNumber)) invoiceNumber = DateTime.Now.Ticks.ToString();
+            return invoiceNumber;
         }
 
         public string InsertSoldItemService(UserSoldItem userSoldItem)
@@ -71,7 +71,7 @@ namespace ServiceLayer.src.Code
 
             if (userSoldItem.registrationModel != null)
             {
-                string BillNo = InVoiceNumber();
+                string BillNo = InvoiceNumber();
 
                 reader = context.ConvertToDataSet<BulkInsertSoldItemRecords>(userSoldItem.soldItemRecords, null);
 

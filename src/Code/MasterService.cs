@@ -104,13 +104,11 @@ namespace ServiceLayer.src.Code
         }
         public string AddUpdateNewRoleService(NewRolesModal newRolesModal)
         {
-            var response = "";  
             DbParam[] dbParams = {
                 new DbParam(newRolesModal.PageNames, typeof(string), "@PageNames"),
                 new DbParam(newRolesModal.RoleName, typeof(string), "@RoleName"),
             };
-            response = db.ExecuteNonQuery("sp_AddUpdateNewRole", dbParams, true);
-            return response;
+            return db.ExecuteNonQuery("sp_AddUpdateNewRole", dbParams, true);
         }
 
     }

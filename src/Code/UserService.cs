@@ -26,8 +26,6 @@ namespace ServiceLayer.src.Code
         }
         public string Register(RegistrationModel _registrationModel)
         {
-            string response = null;
-
             DbParam[] dbParams = {
                 new DbParam( _registrationModel.UserUid,typeof(Guid),"@UserUid"),
                 new DbParam(_registrationModel.RoleUid,typeof(long),"@AccessUid"),
@@ -47,8 +45,7 @@ namespace ServiceLayer.src.Code
                 new DbParam(registrationModel.ShopUid,typeof(Guid),"@ShopUid"),
 
                 };
-            response = db.ExecuteNonQuery("sp_Users_InsUpd", dbParams, true);
-            return response;
+            return db.ExecuteNonQuery("sp_Users_InsUpd", dbParams, true);
         }
         public string FetchRecordService(string SearchStr, string SortBy, int PageIndex, int PageSize)
         {

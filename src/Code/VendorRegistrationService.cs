@@ -87,7 +87,7 @@ namespace ServiceLayer.src.Code
             if (!(PageSize > 0))
                 PageSize = 10;
 
-            string item = null;
+            string result = null;
 
             DbParam[] dbParams = {
                 new DbParam(SearchStr,typeof(string),"@SearchStr"),
@@ -103,12 +103,12 @@ namespace ServiceLayer.src.Code
             {
                 ds.Tables[0].TableName = "Record";
                 ds.Tables[1].TableName = "RecordCount";
-                item = Newtonsoft.Json.JsonConvert.SerializeObject(ds);
+                result = Newtonsoft.Json.JsonConvert.SerializeObject(ds);
 
             }
-            else { item = Newtonsoft.Json.JsonConvert.SerializeObject(new System.Collections.Generic.List<string>()); }
+            else { result = Newtonsoft.Json.JsonConvert.SerializeObject(new System.Collections.Generic.List<string>()); }
 
-            return item;
+            return result;
         }
 
         public string CheckMobileExists(string MobileNo) { return null; }
