@@ -148,7 +148,7 @@ public static class Program
         var shop = request.Get<IShopService>().FactorCalculation(order.Id, request);
         Console.WriteLine($"order {shop.Id}: {shop.ProductCount} items {shop.ProductAmountTotal.RialToTomanFormat()}, shipping {shop.ShopSendCost.RialToTomanFormat()}, " +
                           $"tax {shop.Taxes.RialToTomanFormat()}, total {shop.ShopAmountTotal.RialToTomanFormat()} toman, status {shop.Status}");
-        request.Get<IShopService>().ShopInformingSellers(shop.Id, shop.Status == 45 ? 50 : shop.Status, shop.Status);
+        request.Get<IShopService>().ShopInformingSellers(shop.Id, shop.Status == (int)Domain.Shop.TheStatus.SubmissionPayment ? 50 : shop.Status, shop.Status);
         Console.WriteLine($"staff told: {db.NotificationMangment.Count()} notice(s), Bale messages received by the stand-in: {outside.Bale.Count}");
     }
 

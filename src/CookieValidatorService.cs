@@ -45,8 +45,8 @@ namespace ServiceLayer
                 await handleUnauthorizedRequest(context);
                 return;
             }
-            User user1 = _usersService.FindUserAsync(userId);
-            if (user1 == null || user1.SerialNumber != securityStampClaim.Value || !user1.Active)
+            User user = _usersService.FindUserAsync(userId);
+            if (user == null || user.SerialNumber != securityStampClaim.Value || !user.Active)
             {
                 await handleUnauthorizedRequest(context);
                 return;

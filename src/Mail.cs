@@ -65,7 +65,7 @@ namespace ServiceLayer
                     smtp.EnableSsl = true;
 
                     //***************
-                    using var mm = new MailMessage(connectionsMail.MailAddress, toMail)//فرستنده و گیرنده
+                    using var mailMessage = new MailMessage(connectionsMail.MailAddress, toMail)//فرستنده و گیرنده
                     {
                         Subject = title,
                         Body = text,
@@ -75,7 +75,7 @@ namespace ServiceLayer
                     };
 
                     //***************
-                    smtp.Send(mm);//ارسال ایمیل 
+                    smtp.Send(mailMessage);//ارسال ایمیل 
 
                     //**ثبت ایمیل های خودکاری که ارسال می شوند در سرور
                     var model = new MailSendAuto { DateTime = DateTimeOffset.Now, From = connectionsMail.MailAddress, To = toMail, Text = text };
@@ -142,7 +142,7 @@ namespace ServiceLayer
                     foreach (var item in mailTo)
                     {
                         //***************
-                        using var mm = new MailMessage(connectionsMail.MailAddress, item)//فرستنده و گیرنده
+                        using var mailMessage = new MailMessage(connectionsMail.MailAddress, item)//فرستنده و گیرنده
                         {
                             Subject = title,
                             Body = text,
@@ -152,7 +152,7 @@ namespace ServiceLayer
                         };
 
                         //***************
-                        smtp.Send(mm);//ارسال ایمیل 
+                        smtp.Send(mailMessage);//ارسال ایمیل 
                     }
                 }
 
@@ -170,14 +170,14 @@ namespace ServiceLayer
         {
             // The result keeps the order of first appearance with duplicates removed. Newsletter
             // addresses themselves are not deduplicated against one another.
-            IList<string> models = new List<string>();
+            IList<string> addresses = new List<string>();
 
             //****اگر عضو های خبرنامه انتخاب شده باشند همگی به لیست ایمیل ها اضافه می شوند
             if (memberNewsLettersMail)
             {
                 foreach (var item in _db.MemberNewsLettersMail.AsNoTracking())
                 {
-                    models.Add(item.Mail);
+                    addresses.Add(item.Mail);
                 }
             }
 
@@ -185,9 +185,9 @@ namespace ServiceLayer
             var moreMailSplit = moreMail.Split(",", StringSplitOptions.RemoveEmptyEntries);
             foreach (var item in moreMailSplit)
             {
-                if (models.All(c => c != item))
+                if (addresses.All(c => c != item))
                 {
-                    models.Add(item);
+                    addresses.Add(item);
                 }
             }
 
@@ -200,9 +200,9 @@ namespace ServiceLayer
                 {
                     foreach (var item in _db.User.AsNoTracking().Where(c => c.Mail != null && c.Mail != ""))
                     {
-                        if (models.All(c => c != item.Mail))
+                        if (addresses.All(c => c != item.Mail))
                         {
-                            models.Add(item.Mail);
+                            addresses.Add(item.Mail);
                         }
                     }
                 }
@@ -214,9 +214,9 @@ namespace ServiceLayer
                         // administrator flags is set.
                         foreach (var item in _db.User.AsNoTracking().Where(c => c.Mail != null && c.Mail != "" && (c.Administrator.Notification || c.Administrator.Developer || c.Administrator.Shop || c.Administrator.Product || c.Administrator.Content || c.Administrator.FormMakerGet || c.Administrator.AdminMain || c.Administrator.Admin || c.Administrator.Comment)))
                         {
-                            if (models.All(c => c != item.Mail))
+                            if (addresses.All(c => c != item.Mail))
                             {
-                                models.Add(item.Mail);
+                                addresses.Add(item.Mail);
                             }
                         }
                     }
@@ -224,16 +224,16 @@ namespace ServiceLayer
                     {
                         foreach (var item in _db.User.AsNoTracking().Where(c => c.Mail != null && c.Mail != "" && c.Colleague))
                         {
-                            if (models.All(c => c != item.Mail))
+                            if (addresses.All(c => c != item.Mail))
                             {
-                                models.Add(item.Mail);
+                                addresses.Add(item.Mail);
                             }
                         }
                     }
                 }
             }
 
-            return models.ToArray();
+            return addresses.ToArray();
         }
 
     }

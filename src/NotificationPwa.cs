@@ -37,7 +37,7 @@ public class NotificationPwa : INotificationPwa
         var subject = GlobalVariables.VAPID_Subject;
         var publicKey = GlobalVariables.VAPID_PublicKey;
         var privateKey = GlobalVariables.VAPID_PrivateKey;
-        var not = new SendNotificationModel
+        var notification = new SendNotificationModel
         {
             title = title,
             text = text,
@@ -47,16 +47,16 @@ public class NotificationPwa : INotificationPwa
             textbtn = textbtn,
             urlbtn = urlbtn
         };
-        var push = new VapidDetails(subject, publicKey, privateKey);
+        var vapidDetails = new VapidDetails(subject, publicKey, privateKey);
         var pushClient = new WebPushClient();
         foreach (var item in _db.UserBrowserNotifications.Where(c => c.UserId == userId))
         {
-            var li = new PushSubscription(item.Endpoint, item.P256dh, item.Auth);
+            var subscription = new PushSubscription(item.Endpoint, item.P256dh, item.Auth);
             try
             {
                 // The payload is the model serialized as compact JSON, rebuilt for each
                 // subscription.
-                pushClient.SendNotification(li, not.ToJson(Formatting.None), push);
+                pushClient.SendNotification(subscription, notification.ToJson(Formatting.None), vapidDetails);
             }
             catch (Exception )
             {
@@ -73,7 +73,7 @@ public class NotificationPwa : INotificationPwa
         var subject = GlobalVariables.VAPID_Subject;
         var publicKey = GlobalVariables.VAPID_PublicKey;
         var privateKey = GlobalVariables.VAPID_PrivateKey;
-        var not = new SendNotificationModel
+        var notification = new SendNotificationModel
         {
             title = title,
             text = text,
@@ -83,7 +83,7 @@ public class NotificationPwa : INotificationPwa
             textbtn = textbtn,
             urlbtn = urlbtn
         };
-        var push = new VapidDetails(subject, publicKey, privateKey);
+        var vapidDetails = new VapidDetails(subject, publicKey, privateKey);
         // Each audience check below matches by substring, so one toUser string can name several
         // groups and each matched group is sent to in turn, in the order of the checks. A
         // subscription in more than one matched group receives the notification once per group.
@@ -99,13 +99,13 @@ public class NotificationPwa : INotificationPwa
                 // members are left out here and in every member group below.
                 foreach (var item in _db.UserBrowserNotifications.AsNoTracking().Where(c => c.User.Active))
                 {
-                    var li = new PushSubscription(item.Endpoint, item.P256dh, item.Auth);
+                    var subscription = new PushSubscription(item.Endpoint, item.P256dh, item.Auth);
                     // A failed delivery, such as an expired or revoked endpoint, is swallowed so
                     // that one bad subscription does not stop the rest of the loop. Nothing is
                     // logged and the row is kept.
                     try
                     {
-                        pushClient.SendNotification(li, not.ToJson(Formatting.None), push);
+                        pushClient.SendNotification(subscription, notification.ToJson(Formatting.None), vapidDetails);
                     }
                     catch (Exception )
                     {
@@ -114,10 +114,10 @@ public class NotificationPwa : INotificationPwa
 
                 foreach (var item in _db.BrowserNotifications.AsNoTracking())
                 {
-                    var li = new PushSubscription(item.Endpoint, item.P256dh, item.Auth);
+                    var subscription = new PushSubscription(item.Endpoint, item.P256dh, item.Auth);
                     try
                     {
-                        pushClient.SendNotification(li, not.ToJson(Formatting.None), push);
+                        pushClient.SendNotification(subscription, notification.ToJson(Formatting.None), vapidDetails);
                     }
                     catch (Exception )
                     {
@@ -130,10 +130,10 @@ public class NotificationPwa : INotificationPwa
                 {
                     foreach (var item in _db.UserBrowserNotifications.AsNoTracking().Where(c => c.User.Active))
                     {
-                        var li = new PushSubscription(item.Endpoint, item.P256dh, item.Auth);
+                        var subscription = new PushSubscription(item.Endpoint, item.P256dh, item.Auth);
                         try
                         {
-                            pushClient.SendNotification(li, not.ToJson(Formatting.None), push);
+                            pushClient.SendNotification(subscription, notification.ToJson(Formatting.None), vapidDetails);
                         }
                         catch (Exception )
                         {
@@ -156,10 +156,10 @@ public class NotificationPwa : INotificationPwa
                                  (c.User.Active && c.User.Administrator.Admin) ||
                                  (c.User.Active && c.User.Administrator.Comment)))
                     {
-                        var ps = new PushSubscription(item.Endpoint, item.P256dh, item.Auth);
+                        var subscription = new PushSubscription(item.Endpoint, item.P256dh, item.Auth);
                         try
                         {
-                            pushClient.SendNotification(ps, not.ToJson(Formatting.None), push);
+                            pushClient.SendNotification(subscription, notification.ToJson(Formatting.None), vapidDetails);
                         }
                         catch (Exception )
                         {
@@ -172,10 +172,10 @@ public class NotificationPwa : INotificationPwa
                     foreach (var item in _db.UserBrowserNotifications
                                  .AsNoTracking().Where(c => (c.User.Colleague && c.User.Active)))
                     {
-                        var ps = new PushSubscription(item.Endpoint, item.P256dh, item.Auth);
+                        var subscription = new PushSubscription(item.Endpoint, item.P256dh, item.Auth);
                         try
                         {
-                            pushClient.SendNotification(ps, not.ToJson(Formatting.None), push);
+                            pushClient.SendNotification(subscription, notification.ToJson(Formatting.None), vapidDetails);
                         }
                         catch (Exception)
                         {
@@ -190,10 +190,10 @@ public class NotificationPwa : INotificationPwa
                     foreach (var item in _db.UserBrowserNotifications
                                  .AsNoTracking().Where(c => (c.User.Colleague == false && c.User.Active)))
                     {
-                        var ps = new PushSubscription(item.Endpoint, item.P256dh, item.Auth);
+                        var subscription = new PushSubscription(item.Endpoint, item.P256dh, item.Auth);
                         try
                         {
-                            pushClient.SendNotification(ps, not.ToJson(Formatting.None), push);
+                            pushClient.SendNotification(subscription, notification.ToJson(Formatting.None), vapidDetails);
                         }
                         catch (Exception)
                         {
@@ -207,10 +207,10 @@ public class NotificationPwa : INotificationPwa
                     foreach (var item in _db.BrowserNotifications
                                  .AsNoTracking())
                     {
-                        var ps = new PushSubscription(item.Endpoint, item.P256dh, item.Auth);
+                        var subscription = new PushSubscription(item.Endpoint, item.P256dh, item.Auth);
                         try
                         {
-                            pushClient.SendNotification(ps, not.ToJson(Formatting.None), push);
+                            pushClient.SendNotification(subscription, notification.ToJson(Formatting.None), vapidDetails);
                         }
                         catch (Exception)
                         {

@@ -12,21 +12,20 @@ public class RedirectRule : IRule
     public void ApplyRule(RewriteContext context)
     {
         var request = context.HttpContext.Request;
-        var redirectRule = GlobalVariables.RedirectRule;
-        foreach (RedirectRuleModel rdirectrule in redirectRule)
+        foreach (RedirectRuleModel rule in GlobalVariables.RedirectRule)
         {
-            foreach (string urlold in rdirectrule.UrlOld)
+            foreach (string urlOld in rule.UrlOld)
             {
-                if ((request.Path.Value + HelperStatic.UrlDecode($"{request.QueryString}")).Contains(urlold))
+                if ((request.Path.Value + HelperStatic.UrlDecode($"{request.QueryString}")).Contains(urlOld))
                 {
-                    string urlnew = rdirectrule.UrlNew ?? "";
-                    if (rdirectrule.TransferQueryString)
+                    string urlNew = rule.UrlNew ?? "";
+                    if (rule.TransferQueryString)
                     {
-                        urlnew += $"{request.QueryString}";
+                        urlNew += $"{request.QueryString}";
                     }
 
                     HttpResponse response = context.HttpContext.Response;
-                    switch (rdirectrule.TransferCode)
+                    switch (rule.TransferCode)
                     {
                         case 301:
                             response.StatusCode = StatusCodes.Status301MovedPermanently;
@@ -41,12 +40,12 @@ public class RedirectRule : IRule
                             response.StatusCode = StatusCodes.Status410Gone;
                             break;
                         case 451:
-                            response.StatusCode = 451;
+                            response.StatusCode = StatusCodes.Status451UnavailableForLegalReasons;
                             break;
                     }
 
                     context.Result = RuleResult.EndResponse;
-                    response.Headers[Microsoft.Net.Http.Headers.HeaderNames.Location] = urlnew;
+                    response.Headers[Microsoft.Net.Http.Headers.HeaderNames.Location] = urlNew;
                     return;
                 }
             }

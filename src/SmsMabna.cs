@@ -18,7 +18,6 @@ namespace ServiceLayer
 
         public string SendSmsAuto(string toNumber, string text, int userId = 0, int shopId = 0, string fromNumber = "")
         {
-            string returnString = "";
             ConnectionsSms connectSms = _db.ConnectionsSms.FirstOrDefault(c => c.Active && c.DefaultItem);
             if (fromNumber != "")
             {
@@ -62,13 +61,12 @@ namespace ServiceLayer
                 }
             }
 
-            return returnString;
+            return "";
 
         }
 
         public string SendSmsManual(IList<string> toNumber, string text, int fromNumberId)
         {
-            string returnString = "";
             ConnectionsSms connectSms = _db.ConnectionsSms.FirstOrDefault(c => c.Id == fromNumberId);
             if (connectSms != null)
             {
@@ -81,7 +79,7 @@ namespace ServiceLayer
                 }
             }
 
-            return returnString;
+            return "";
         }
 
         public IList<string> SendSmsManualConvertNumber(string toUser, bool memberNewsLettersSms, string morePhoneNumbers)
@@ -141,63 +139,63 @@ namespace ServiceLayer
             return toNumber.ToArray();
         }
 
-        private string DesribtionErroeCode(string code)
+        private string DescriptionErrorCode(string code)
         {
-            string retuenString = "";
+            string description = "";
             switch (code)
             {
                 case "0":
-                    retuenString = "اجرا موفق درخواست";
+                    description = "اجرا موفق درخواست";
                     break;
                 case "1":
-                    retuenString = "کاربر شناسایی نشد";
+                    description = "کاربر شناسایی نشد";
                     break;
                 case "2":
-                    retuenString = "تعداد شماره ها بیشتر از 60 عدد میباشد";
+                    description = "تعداد شماره ها بیشتر از 60 عدد میباشد";
                     break;
                 case "3":
-                    retuenString = "خطای ارسال(شرح  در زمان بروز خطا)";
+                    description = "خطای ارسال(شرح  در زمان بروز خطا)";
                     break;
                 case "4":
-                    retuenString = "تعداد پارامترها یکسان نیست";
+                    description = "تعداد پارامترها یکسان نیست";
                     break;
                 case "5":
-                    retuenString = "شماره ارسال متعلق به شما نیست";
+                    description = "شماره ارسال متعلق به شما نیست";
                     break;
                 case "-1":
-                    retuenString = "شناسه مورد نظر یافت نشد!";
+                    description = "شناسه مورد نظر یافت نشد!";
                     break;
             }
 
-            return retuenString;
+            return description;
         }
 
         public string DesribtionStatusCode(int statusCode)
         {
-            string retuenString = "";
+            string description = "";
             switch (statusCode)
             {
                 case 1:
-                    retuenString = "در حال ارسال";
+                    description = "در حال ارسال";
                     break;
                 case 2:
-                    retuenString = "مشکل مخابراتی";
+                    description = "مشکل مخابراتی";
                     break;
                 case 3:
-                    retuenString = "رسیده به مخابرات";
+                    description = "رسیده به مخابرات";
                     break;
                 case 4:
-                    retuenString = "رسیده به گوشی";
+                    description = "رسیده به گوشی";
                     break;
                 case 5:
-                    retuenString = "نرسیده به گوشی";
+                    description = "نرسیده به گوشی";
                     break;
                 case 6:
-                    retuenString = "بلک لیست";
+                    description = "بلک لیست";
                     break;
             }
 
-            return retuenString;
+            return description;
         }
     }
 }

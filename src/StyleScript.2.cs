@@ -30,25 +30,25 @@ namespace ServiceLayer
                        "}" +
                        "}";
             // With no saved row, the footer files are written with empty content.
-            var foter = "";
+            var footer = "";
 
             // The row with the highest Id counts as the most recently saved script; when the table
             // is empty, only the built-in routine is written.
-            var ss = _db.ScriptEditor.OrderByDescending(c => c.Id).FirstOrDefault();
-            if (ss != null)
+            var scriptEditor = _db.ScriptEditor.OrderByDescending(c => c.Id).FirstOrDefault();
+            if (scriptEditor != null)
             {
                 // Saved scripts go before the built-in routine, separated by a blank line, so the
                 // routine always ends the header file.
-                head = ss.ScriptHead + "\r\n\r\n" + head;
-                foter = ss.ScriptFoter + "\r\n\r\n" + foter;
+                head = scriptEditor.ScriptHead + "\r\n\r\n" + head;
+                footer = scriptEditor.ScriptFoter + "\r\n\r\n" + footer;
             }
 
             // Each script is written twice, plain and minified.
             _helperFile.SaveFileText(head, "js", "HScript", ".js");
             _helperFile.SaveFileStyleScriptUser("/js/Ujquery.min.js", head, "js", "HScript.min.", ".js");
                        
-            _helperFile.SaveFileText(foter, "js", "FScript", ".js");
-            _helperFile.SaveFileStyleScriptUser("/js/Ujs.min.js", foter, "js", "FScript.min.", ".js");
+            _helperFile.SaveFileText(footer, "js", "FScript", ".js");
+            _helperFile.SaveFileStyleScriptUser("/js/Ujs.min.js", footer, "js", "FScript.min.", ".js");
         }
     }
 }

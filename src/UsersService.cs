@@ -152,7 +152,7 @@ namespace ServiceLayer
       else
       {
         var loginCookieExpirationDays = _configuration.GetValue<int>("LoginCookieExpirationDays", 30);
-        var principal = CreateCookieClaimsAsync(user);
+        var principal = CreateCookieClaims(user);
         httpContext.SignInAsync(CookieAuthenticationDefaults.AuthenticationScheme, principal,
           new AuthenticationProperties
           {
@@ -165,10 +165,10 @@ namespace ServiceLayer
         {
           if (user.Administrator.SendSms)
           {
-            var mess = user.FName + " " + user.LName + " عزیز : خوش آمدید ";
-            _sms.SendSmsAuto(user.Mobile, mess, user.Id, 0);
-            _mail.SendMailAuto(user.Mail, "ورود به سایت", mess, user.Id, 0);
-            _notificationPwa.SendUserId(user.Id, "ورود به سایت", mess, user.Pictures + "?q=100&w=512&h=512&oro=false&t=true", "/", "",
+            var message = user.FName + " " + user.LName + " عزیز : خوش آمدید ";
+            _sms.SendSmsAuto(user.Mobile, message, user.Id, 0);
+            _mail.SendMailAuto(user.Mail, "ورود به سایت", message, user.Id, 0);
+            _notificationPwa.SendUserId(user.Id, "ورود به سایت", message, user.Pictures + "?q=100&w=512&h=512&oro=false&t=true", "/", "",
               "مشاهده سایت", "/");
           }
         }
@@ -206,7 +206,7 @@ namespace ServiceLayer
       return false;
     }
 
-    private ClaimsPrincipal CreateCookieClaimsAsync(User user)
+    private ClaimsPrincipal CreateCookieClaims(User user)
     {
       var cookieClaimsIdentity = new ClaimsIdentity(CookieAuthenticationDefaults.AuthenticationScheme);
 
