@@ -24,10 +24,10 @@ namespace ServiceLayer
                 {
                     // Category tags are the product's feature values whose section feature is
                     // marked as a key category.
-                    List<string> ltw = [.. _db.ProductValues.Where(c => c.ProductId == item.Id && c.ProductSectionFeatures.KeyCategory).Select(c => c.Value)];
-                    PostModel mp = new PostModel
+                    List<string> categories = [.. _db.ProductValues.Where(c => c.ProductId == item.Id && c.ProductSectionFeatures.KeyCategory).Select(c => c.Value)];
+                    PostModel postModel = new PostModel
                     {
-                        Category = ltw,
+                        Category = categories,
                         Title = HelperStatic.ReplaceTitleTag(item.Title,titleTypeItem,"fOne fs-15",""),
                         Rated = 0,
                         Id = item.Id,
@@ -35,22 +35,21 @@ namespace ServiceLayer
                         SectionId = item.ProductSectionId,
                         SectionLink = "/productsection?id=" + item.ProductSectionId + "&title=" + (item.ProductSection.Title == null ? null : Seo.GenerateSlug(item.ProductSection.Title)),
                         Price = "",
-                        Discount = _discountService.DiscountProduct(userId, colleague, 3, item.Id),
+                        Discount = _discountService.DiscountProduct(userId, colleague, (int)TypeDiscount.UseDiscount, item.Id),
                         DiscountSend = _discountService.DiscountShopSend(0, 0, userId, colleague),
                     };
-                    var m = mp;
                     // A discount factor is looked up only when the product has no direct discount,
                     // so a card carries one or the other.
-                    if (m.Discount == null)
+                    if (postModel.Discount == null)
                     {
-                        m.DiscountFactor = _discountService.DiscountFactor(item.Id, userId, colleague);
+                        postModel.DiscountFactor = _discountService.DiscountFactor(item.Id, userId, colleague);
                     }
 
                     // Products with their own page link there. Otherwise the link comes from a
                     // group, and it stays unset if the product belongs to none.
                     if (item.DedicatedPage)
                     {
-                        m.Link = "/product?id=" + item.Id + "&title=" + item.TitleLink;
+                        postModel.Link = "/product?id=" + item.Id + "&title=" + item.TitleLink;
                     }
                     else
                     {
@@ -60,19 +59,19 @@ namespace ServiceLayer
                             // Order. Retail and trade buyers use separate group memberships.
                             var groupProduct = _db.GroupProduct.OrderBy(c => c.Order).FirstOrDefault(c => c.ProductIdTemp.Any(e => e.ProductId == item.Id));
                             if (groupProduct != null)
-                                m.Link = HelperStatic.GroupProductLink(groupProduct.Url, groupProduct.Id, groupProduct.TitleEn, groupProduct.Title);
+                                postModel.Link = HelperStatic.GroupProductLink(groupProduct.Url, groupProduct.Id, groupProduct.TitleEn, groupProduct.Title);
                         }
                         else
                         {
                             var groupProduct = _db.GroupProduct.OrderBy(c => c.Order).FirstOrDefault(c => c.ProductIdTempColleague.Any(e => e.ProductId == item.Id));
                             if (groupProduct != null)
-                                m.Link = HelperStatic.GroupProductLink(groupProduct.Url, groupProduct.Id, groupProduct.TitleEn, groupProduct.Title);
+                                postModel.Link = HelperStatic.GroupProductLink(groupProduct.Url, groupProduct.Id, groupProduct.TitleEn, groupProduct.Title);
                         }
                     }
                     // The sentinel stays in place when the filter is none of -FP1, -FP2 or -FP3,
-                    // so no price is shown. FirstOrDefault on an empty variant list sets reId to
+                    // so no price is shown. FirstOrDefault on an empty variant list sets lowestPrice to
                     // null instead. The check before the price is set covers both cases.
-                    var reId = new DiscountTSProduct { Price = 999999999999999999 };
+                    var lowestPrice = new DiscountTSProduct { Price = 999999999999999999 };
 
                     // Only products with status 0 get a cheapest price. The list considers
                     // variants that are shown, have status 0 and have a stock number above zero,
@@ -83,24 +82,24 @@ namespace ServiceLayer
                         {
                             if (!colleague)
                             {
-                                IList<DiscountTSProduct> re = new List<DiscountTSProduct>();
+                                IList<DiscountTSProduct> prices = new List<DiscountTSProduct>();
                                 // Retail buyers are compared on Pricing and trade buyers on
                                 // PricingColleague, so the cheapest variant can differ between the
                                 // two.
                                 foreach (var price in _db.ProductPricing.Where(c => c.ProductId == item.Id && c.Show == true && c.Status == 0 && c.Number >0))
                                 {
-                                    re.Add(new DiscountTSProduct { Price = price.Pricing, PriceId = price.Id });
+                                    prices.Add(new DiscountTSProduct { Price = price.Pricing, PriceId = price.Id });
                                 }
-                                reId = re.OrderBy(c => c.Price).FirstOrDefault();
+                                lowestPrice = prices.OrderBy(c => c.Price).FirstOrDefault();
                             }
                             else
                             {
-                                IList<DiscountTSProduct> re = new List<DiscountTSProduct>();
+                                IList<DiscountTSProduct> prices = new List<DiscountTSProduct>();
                                 foreach (var price in _db.ProductPricing.Where(c => c.ProductId == item.Id && c.Show == true && c.Status == 0 && c.Number > 0))
                                 {
-                                    re.Add(new DiscountTSProduct { Price = price.PricingColleague, PriceId = price.Id });
+                                    prices.Add(new DiscountTSProduct { Price = price.PricingColleague, PriceId = price.Id });
                                 }
-                                reId = re.OrderBy(c => c.Price).FirstOrDefault();
+                                lowestPrice = prices.OrderBy(c => c.Price).FirstOrDefault();
                             }
 
 
@@ -109,39 +108,39 @@ namespace ServiceLayer
                         {
                             if (!colleague)
                             {
-                                IList<DiscountTSProduct> re = new List<DiscountTSProduct>();
+                                IList<DiscountTSProduct> prices = new List<DiscountTSProduct>();
                                 foreach (var price in _db.ProductPricing.Where(c => c.ProductId == item.Id && c.Show == true && c.PreSell))
                                 {
-                                    re.Add(new DiscountTSProduct { Price = price.Pricing, PriceId = price.Id });
+                                    prices.Add(new DiscountTSProduct { Price = price.Pricing, PriceId = price.Id });
                                 }
-                                reId = re.OrderBy(c => c.Price).FirstOrDefault();
+                                lowestPrice = prices.OrderBy(c => c.Price).FirstOrDefault();
                             }
                             else
                             {
-                                IList<DiscountTSProduct> re = new List<DiscountTSProduct>();
+                                IList<DiscountTSProduct> prices = new List<DiscountTSProduct>();
                                 foreach (var price in _db.ProductPricing.Where(c => c.ProductId == item.Id && c.Show == true && c.PreSell))
                                 {
-                                    re.Add(new DiscountTSProduct { Price = price.PricingColleague, PriceId = price.Id });
+                                    prices.Add(new DiscountTSProduct { Price = price.PricingColleague, PriceId = price.Id });
                                 }
-                                reId = re.OrderBy(c => c.Price).FirstOrDefault();
+                                lowestPrice = prices.OrderBy(c => c.Price).FirstOrDefault();
                             }
                         }
 
-                        if (reId != null && reId.Price != 999999999999999999)
+                        if (lowestPrice != null && lowestPrice.Price != 999999999999999999)
                         {
-                            m.Price = HelperStatic.RialToTomanFormat(reId.Price);
-                            if (m.Discount != null)
+                            postModel.Price = HelperStatic.RialToTomanFormat(lowestPrice.Price);
+                            if (postModel.Discount != null)
                             {
                                 // A product id of 0 with a pricing id asks for the discount on
                                 // that single cheapest variant. The earlier call asked for the
                                 // product-wide discount.
-                                var d = _discountService.DiscountProduct(userId, colleague, 3, 0, reId.PriceId);
-                                if (d!=null)
-                                    m.PriceDiscount = _discountService.ProductDetailsDisplay(reId.Price, d, 1, false);
-                                if(m.PriceDiscount!=null)
-                                if (reId.Price != m.PriceDiscount?.PriceEnd)
+                                var priceDiscount = _discountService.DiscountProduct(userId, colleague, (int)TypeDiscount.UseDiscount, 0, lowestPrice.PriceId);
+                                if (priceDiscount!=null)
+                                    postModel.PriceDiscount = _discountService.ProductDetailsDisplay(lowestPrice.Price, priceDiscount, 1, false);
+                                if(postModel.PriceDiscount!=null)
+                                if (lowestPrice.Price != postModel.PriceDiscount?.PriceEnd)
                                 {
-                                    m.PriceEndDiscount = m.PriceDiscount == null ? null : HelperStatic.RialToTomanFormat(m.PriceDiscount.PriceEnd);
+                                    postModel.PriceEndDiscount = postModel.PriceDiscount == null ? null : HelperStatic.RialToTomanFormat(postModel.PriceDiscount.PriceEnd);
                                 }
                             }
                         }
@@ -151,7 +150,7 @@ namespace ServiceLayer
                     // When saleFast is 0, ProductPricing is left null rather than empty.
                     if (saleFast != 0)
                     {
-                        m.ProductPricing = new List<ProductPricingUserModel>();
+                        postModel.ProductPricing = new List<ProductPricingUserModel>();
                         
                         
                         var colleagueUser = _rolesService.IsUserInRole("Colleague", httpContext);
@@ -176,40 +175,40 @@ namespace ServiceLayer
                                 productPricing = item.ProductPricing.Where(c => c.Show && c.PreSell).OrderBy(c=>c.Priority).ToList();
                             }
                             
-                            foreach (var a in productPricing)
+                            foreach (var productPrice in productPricing)
                             {
-                                var mPp = new ProductPricingUserModel()
+                                var productPricingUserModel = new ProductPricingUserModel()
                                 {
-                                    Id = a.Id,
-                                    Title = a.Title,
-                                    Color = a.Color,
-                                    PreSell = a.PreSell,
-                                    Status = Common.HelperStatic.StatusReturnString(a.Status),
+                                    Id = productPrice.Id,
+                                    Title = productPrice.Title,
+                                    Color = productPrice.Color,
+                                    PreSell = productPrice.PreSell,
+                                    Status = Common.HelperStatic.StatusReturnString(productPrice.Status),
                                 };
                                 // Variants outside this condition are added with title, colour and
                                 // status only. They get no stock number and no prices.
-                                if (filter == "-FP1" || (filter == "-FP2" && a.Status == 0) || filter == "-FP3")
+                                if (filter == "-FP1" || (filter == "-FP2" && productPrice.Status == 0) || filter == "-FP3")
                                 { 
-                                    mPp.Number = a.Number;
-                                    mPp.Pricing = HelperStatic.RialToTomanFormat(a.Pricing);
+                                    productPricingUserModel.Number = productPrice.Number;
+                                    productPricingUserModel.Pricing = HelperStatic.RialToTomanFormat(productPrice.Pricing);
                                     if (colleagueUser)
                                     {
-                                        mPp.PricingColleague = HelperStatic.RialToTomanFormat(a.PricingColleague);
+                                        productPricingUserModel.PricingColleague = HelperStatic.RialToTomanFormat(productPrice.PricingColleague);
                                     }
 
 
-                                    if (m.Discount != null)
+                                    if (postModel.Discount != null)
                                     {
                                         // The variant's discounted price is based on the signed-in
                                         // user's Colleague role, not on the colleague argument.
                                         // The discount lookup itself still uses the argument.
-                                        var s = !colleagueUser ? a.Pricing : a.PricingColleague;
-                                        var d = _discountService.DiscountProduct(userId, colleague, 3, 0, a.Id);
-                                        if (d != null)
-                                            mPp.PriceDiscount = _discountService.ProductDetailsDisplay(s, d, 1, false);
+                                        var pricing = !colleagueUser ? productPrice.Pricing : productPrice.PricingColleague;
+                                        var priceDiscount = _discountService.DiscountProduct(userId, colleague, (int)TypeDiscount.UseDiscount, 0, productPrice.Id);
+                                        if (priceDiscount != null)
+                                            productPricingUserModel.PriceDiscount = _discountService.ProductDetailsDisplay(pricing, priceDiscount, 1, false);
                                     }
                                 }
-                                m.ProductPricing.Add(mPp);
+                                postModel.ProductPricing.Add(productPricingUserModel);
 
                             }
                         }
@@ -223,32 +222,32 @@ namespace ServiceLayer
                     if (orderPicture > 0)
                         if (orderPicture >= _db.ProductPictures.Count(c => c.ProductId == item.Id && c.Pictures != null))
                             pictureOrder = Math.Max(0, _db.ProductPictures.Count(c => c.ProductId == item.Id && c.Pictures != null) - 1);
-                    var p = _db.ProductPictures.Where(c => c.ProductId == item.Id && c.Pictures != null).OrderBy(c => c.Priority).Skip(pictureOrder).FirstOrDefault();
+                    var picture = _db.ProductPictures.Where(c => c.ProductId == item.Id && c.Pictures != null).OrderBy(c => c.Priority).Skip(pictureOrder).FirstOrDefault();
   
-                    if (p != null)
+                    if (picture != null)
                     {
-                        m.PicturesTitle = p.Title;
-                        m.Pictures = p.Pictures;
-                        m.PicturesWebP = HelperStatic.RenameWebP(p.Pictures);
+                        postModel.PicturesTitle = picture.Title;
+                        postModel.Pictures = picture.Pictures;
+                        postModel.PicturesWebP = HelperStatic.RenameWebP(picture.Pictures);
                     }
                     else
                     {
                         // Products without a picture fall back to the site name and logo, so the
                         // card always has an image.
-                        m.PicturesTitle = GlobalVariables.SiteName;
-                        m.Pictures = GlobalVariables.Logo;
-                        m.PicturesWebP = GlobalVariables.LogoWebP;
+                        postModel.PicturesTitle = GlobalVariables.SiteName;
+                        postModel.Pictures = GlobalVariables.Logo;
+                        postModel.PicturesWebP = GlobalVariables.LogoWebP;
                     }
 
                     if (_db.ProductRated.Where(c => c.ProductId == item.Id).ToList().Count > 0)
                     {
-                        var rate = item.ProductRated.Aggregate(0, (current, productDbF1) => current + productDbF1.Ratednumber);
+                        var rate = item.ProductRated.Aggregate(0, (current, rating) => current + rating.Ratednumber);
                         // This is integer division, so the average is truncated. For example,
                         // ratings 4 and 5 give 9 / 2 = 4. The existence check queries the
                         // database, but the sum and count use the item's ProductRated collection.
-                        m.Rated = rate / item.ProductRated.Count;
+                        postModel.Rated = rate / item.ProductRated.Count;
                     }
-                    model.Add(m);
+                    model.Add(postModel);
                 }
 
             }

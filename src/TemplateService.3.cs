@@ -25,7 +25,7 @@ namespace ServiceLayer
         {
             // On an empty product list an empty list is returned, and the user lookup and the
             // database are never touched.
-            IList<PostModel> amc = new List<PostModel>();
+            IList<PostModel> postL = new List<PostModel>();
             if (productDbL.Any())
             {
                 // The user id is resolved once and reused for every discount lookup below.
@@ -106,14 +106,14 @@ namespace ServiceLayer
                         {
                             if (!colleague)
                             {
-                                IList<DiscountTSProduct> tt = new List<DiscountTSProduct>();
+                                IList<DiscountTSProduct> prices = new List<DiscountTSProduct>();
                                 // Only visible, active variants with stock above zero can supply
                                 // the lowest price.
                                 foreach (var pricingC in _db.ProductPricing.Where(c =>
                                              c.ProductId == item.Id && c.Show == true && c.Status == 0 &&
                                              c.Number > 0))
                                 {
-                                    tt.Add(new DiscountTSProduct
+                                    prices.Add(new DiscountTSProduct
                                     {
                                         Price = pricingC.Pricing,
                                         PriceId = pricingC.Id,
@@ -122,25 +122,25 @@ namespace ServiceLayer
 
                                 // With no qualifying variant FirstOrDefault yields null, and Price
                                 // stays empty.
-                                summaryPrice = tt
+                                summaryPrice = prices
                                     .OrderBy(c => c.Price).FirstOrDefault();
                             }
                             else if (colleague)
                             {
-                                IList<DiscountTSProduct> tt = new List<DiscountTSProduct>();
+                                IList<DiscountTSProduct> prices = new List<DiscountTSProduct>();
                                 // Same selection as above, but ranked by the partner price.
                                 foreach (var pricingC in _db.ProductPricing.Where(c =>
                                              c.ProductId == item.Id && c.Show == true && c.Status == 0 &&
                                              c.Number > 0))
                                 {
-                                    tt.Add(new DiscountTSProduct
+                                    prices.Add(new DiscountTSProduct
                                     {
                                         Price = pricingC.PricingColleague,
                                         PriceId = pricingC.Id,
                                     });
                                 }
 
-                                summaryPrice = tt
+                                summaryPrice = prices
                                     .OrderBy(c => c.Price).FirstOrDefault();
                             }
                         }
@@ -148,34 +148,34 @@ namespace ServiceLayer
                         {
                             if (!colleague)
                             {
-                                IList<DiscountTSProduct> tt = new List<DiscountTSProduct>();
+                                IList<DiscountTSProduct> prices = new List<DiscountTSProduct>();
                                 foreach (var pricingC in _db.ProductPricing.Where(c =>
                                              c.ProductId == item.Id && c.Show == true && c.PreSell))
                                 {
-                                    tt.Add(new DiscountTSProduct
+                                    prices.Add(new DiscountTSProduct
                                     {
                                         Price = pricingC.Pricing,
                                         PriceId = pricingC.Id,
                                     });
                                 }
 
-                                summaryPrice = tt
+                                summaryPrice = prices
                                     .OrderBy(c => c.Price).FirstOrDefault();
                             }
                             else if (colleague)
                             {
-                                IList<DiscountTSProduct> tt = new List<DiscountTSProduct>();
+                                IList<DiscountTSProduct> prices = new List<DiscountTSProduct>();
                                 foreach (var pricingC in _db.ProductPricing.Where(c =>
                                              c.ProductId == item.Id && c.Show == true && c.PreSell))
                                 {
-                                    tt.Add(new DiscountTSProduct
+                                    prices.Add(new DiscountTSProduct
                                     {
                                         Price = pricingC.PricingColleague,
                                         PriceId = pricingC.Id,
                                     });
                                 }
 
-                                summaryPrice = tt
+                                summaryPrice = prices
                                     .OrderBy(c => c.Price).FirstOrDefault();
                             }
                         }
@@ -220,7 +220,7 @@ namespace ServiceLayer
                         // The role check is against the current request's user, which need not
                         // match the colleague argument. It decides whether partner prices are
                         // revealed per variant.
-                        bool addInformationThisColleague =
+                        bool inColleagueRole =
                             _rolesService.IsUserInRole("Colleague", httpContext, 0);
                         //ثبت اطلاعات در مدل پست 
                         if (item.Status == 0 || filter == "-FP3")
@@ -247,7 +247,7 @@ namespace ServiceLayer
 
                             foreach (var productPrice in productPricingL)
                             {
-                                ProductPricingUserModel ProductPricingUserModel = new ProductPricingUserModel
+                                ProductPricingUserModel productPricingUserModel = new ProductPricingUserModel
                                 {
                                     Id = productPrice.Id,
                                     Title = productPrice.Title,
@@ -264,12 +264,12 @@ namespace ServiceLayer
                                     filter == "-FP3")
                                 {
                                     //تعداد
-                                    ProductPricingUserModel.Number = productPrice.Number;
+                                    productPricingUserModel.Number = productPrice.Number;
 
-                                    ProductPricingUserModel.Pricing =
+                                    productPricingUserModel.Pricing =
                                         HelperStatic.RialToTomanFormat(productPrice.Pricing);
-                                    if (addInformationThisColleague)
-                                        ProductPricingUserModel.PricingColleague =
+                                    if (inColleagueRole)
+                                        productPricingUserModel.PricingColleague =
                                             HelperStatic.RialToTomanFormat(productPrice.PricingColleague);
 
                                     if (modelPost.Discount != null)
@@ -277,7 +277,7 @@ namespace ServiceLayer
                                         // The discount base is the price the user is entitled to
                                         // see: the partner price for partners, the retail price
                                         // otherwise.
-                                        var priceP = addInformationThisColleague
+                                        var pricing = inColleagueRole
                                             ? productPrice.PricingColleague
                                             : productPrice.Pricing;
                                         DiscountUserModel priceDiscount = _discountService.DiscountProduct(userId,
@@ -285,16 +285,16 @@ namespace ServiceLayer
                                             productPrice.Id);
                                         if (priceDiscount != null)
                                         {
-                                            ProductPricingUserModel.PriceDiscount = _discountService
-                                                .ProductDetailsDisplay(priceP, priceDiscount);
-                                            ProductPricingUserModel.CodeDiscount = priceDiscount.CodeDiscount;
+                                            productPricingUserModel.PriceDiscount = _discountService
+                                                .ProductDetailsDisplay(pricing, priceDiscount);
+                                            productPricingUserModel.CodeDiscount = priceDiscount.CodeDiscount;
                                         }
                                     }
                                 }
 
                                 // Each variant is added even when its prices were skipped, so it
                                 // still shows its title, colour and status.
-                                modelPost.ProductPricing.Add(ProductPricingUserModel);
+                                modelPost.ProductPricing.Add(productPricingUserModel);
                             }
                         }
                     }
@@ -323,17 +323,17 @@ namespace ServiceLayer
                     }
 
                     // The picture at startIndex becomes the card's main picture.
-                    var productPicturesDbF = _db.ProductPictures.Where(c =>
+                    var mainPicture = _db.ProductPictures.Where(c =>
                             c.ProductId == item.Id && c.Pictures != null)
                         .OrderBy(c => c.Priority)
                         .Skip(startIndex)
                         .FirstOrDefault();
 
-                    if (productPicturesDbF != null)
+                    if (mainPicture != null)
                     {
-                        modelPost.PicturesTitle = productPicturesDbF.Title;
-                        modelPost.Pictures = productPicturesDbF.Pictures;
-                        modelPost.PicturesWebP = HelperStatic.RenameWebP(productPicturesDbF.Pictures);
+                        modelPost.PicturesTitle = mainPicture.Title;
+                        modelPost.Pictures = mainPicture.Pictures;
+                        modelPost.PicturesWebP = HelperStatic.RenameWebP(mainPicture.Pictures);
                     }
                     else
                     {
@@ -346,39 +346,39 @@ namespace ServiceLayer
                     // The remaining pictures follow in rotation. With 5 pictures and startIndex 2,
                     // the list is the 4th and 5th, then the 1st and 2nd. The main picture itself
                     // is never repeated in ListPictures.
-                    var productPicturesDbLImplicit = _db.ProductPictures.Where(c =>
+                    var otherPictures = _db.ProductPictures.Where(c =>
                             c.ProductId == item.Id && c.Pictures != null)
                         .OrderBy(c => c.Priority).Skip(startIndex + 1).ToList();
 
-                    if (productPicturesDbLImplicit.Any())
+                    if (otherPictures.Any())
                     {
-                        foreach (var productPicturesDbT in productPicturesDbLImplicit)
+                        foreach (var picture in otherPictures)
                         {
                             modelPost.ListPictures.Add(new PicturesUserModel
                             {
-                                Title = productPicturesDbT.Title,
-                                Pictures = productPicturesDbT.Pictures,
-                                PicturesWebP = HelperStatic.RenameWebP(productPicturesDbT.Pictures),
-                                Video = productPicturesDbT.Video
+                                Title = picture.Title,
+                                Pictures = picture.Pictures,
+                                PicturesWebP = HelperStatic.RenameWebP(picture.Pictures),
+                                Video = picture.Video
                             });
                         }
                     }
 
                     // This reuses the same variable for the pictures before the start. With
                     // startIndex 0 nothing is added.
-                    productPicturesDbLImplicit = _db.ProductPictures.Where(c =>
+                    otherPictures = _db.ProductPictures.Where(c =>
                             c.ProductId == item.Id && c.Pictures != null)
                         .OrderBy(c => c.Priority).Take(startIndex).ToList();
-                    if (productPicturesDbLImplicit.Any())
+                    if (otherPictures.Any())
                     {
-                        foreach (var productPicturesDbT in productPicturesDbLImplicit)
+                        foreach (var picture in otherPictures)
                         {
                             modelPost.ListPictures.Add(new PicturesUserModel
                             {
-                                Title = productPicturesDbT.Title,
-                                Pictures = productPicturesDbT.Pictures,
-                                PicturesWebP = HelperStatic.RenameWebP(productPicturesDbT.Pictures),
-                                Video = productPicturesDbT.Video
+                                Title = picture.Title,
+                                Pictures = picture.Pictures,
+                                PicturesWebP = HelperStatic.RenameWebP(picture.Pictures),
+                                Video = picture.Video
                             });
                         }
                     }
@@ -390,20 +390,20 @@ namespace ServiceLayer
                     {
                         // The check above counts ratings in the database, but the average uses the
                         // product's loaded ratings.
-                        var numberLike = item.ProductRated
+                        var ratingSum = item.ProductRated
                             .Aggregate(0, (current,
-                                productDbF1) => current + productDbF1.Ratednumber);
+                                rating) => current + rating.Ratednumber);
                         // Integer division truncates: ratings 4, 5 and 5 sum to 14 and give 14 / 3
                         // = 4. With no ratings Rated stays 0.
-                        modelPost.Rated = numberLike / item.ProductRated.Count;
+                        modelPost.Rated = ratingSum / item.ProductRated.Count;
                     }
 
-                    amc.Add(modelPost);
+                    postL.Add(modelPost);
                 }
             }
 
             // Never null. When there is no product, or no titled product, the list is empty.
-            return amc;
+            return postL;
         }
     }
 }

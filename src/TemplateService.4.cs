@@ -28,7 +28,7 @@ namespace ServiceLayer
                 var userId = _rolesService.UserId(httpContext);
                 foreach (var item in productDbL.Where(c => c.Title != null))
                 {
-                    var item_postModel = new PostModel
+                    var postModel = new PostModel
                     {
                         Category = _db.ProductValues.Where(c => c.ProductId == item.Id && c.ProductSectionFeatures.KeyCategory).Select(c => c.Value).ToList(),
                         Details = item.TextIntro,
@@ -39,16 +39,16 @@ namespace ServiceLayer
                         SectionId = item.ProductSectionId,
                         SectionLink = "/productsection?id=" + item.ProductSectionId + "&title=" + item.ProductSection.Title?.GenerateSlug(),
                         Price = string.Empty,
-                        Discount = _discountService.DiscountProduct(userId, colleague, 3, item.Id, 0),
+                        Discount = _discountService.DiscountProduct(userId, colleague, (int)TypeDiscount.UseDiscount, item.Id, 0),
                         DiscountSend = _discountService.DiscountShopSend(0, 0, userId, colleague),
                     };
 
                     // A per-product discount factor is fetched only when no direct product
                     // discount applies.
-                    if (item_postModel.Discount == null) item_postModel.DiscountFactor = _discountService.DiscountFactor(item.Id, userId, colleague);
+                    if (postModel.Discount == null) postModel.DiscountFactor = _discountService.DiscountFactor(item.Id, userId, colleague);
                     //لینک مرتبط با
                     if (item.DedicatedPage)
-                        item_postModel.Link = "/product?id=" + item.Id + "&title=" + item.TitleLink;
+                        postModel.Link = "/product?id=" + item.Id + "&title=" + item.TitleLink;
                     else
                     {
                         // Regular and partner buyers are tied to groups through separate link
@@ -61,7 +61,7 @@ namespace ServiceLayer
                             var groupDb = _db.GroupProduct.OrderBy(c => c.Order).FirstOrDefault(c => c.ProductIdTemp.Any(e => e.ProductId == item.Id));
                             if (groupDb != null)
                             {
-                                item_postModel.Link = groupDb.Url.GroupProductLink(groupDb.Id, groupDb.TitleEn, groupDb.Title);
+                                postModel.Link = groupDb.Url.GroupProductLink(groupDb.Id, groupDb.TitleEn, groupDb.Title);
                             }
                         }
                         else
@@ -72,12 +72,12 @@ namespace ServiceLayer
                             var groupDb = _db.GroupProduct.OrderBy(c => c.Order).FirstOrDefault(c => c.ProductIdTempColleague.Any(e => e.ProductId == item.Id));
                             if (groupDb != null)
                             {
-                                item_postModel.Link = groupDb.Url.GroupProductLink(groupDb.Id, groupDb.TitleEn, groupDb.Title);
+                                postModel.Link = groupDb.Url.GroupProductLink(groupDb.Id, groupDb.TitleEn, groupDb.Title);
                             }
                         }
                     }
 
-                    // Starts at a sentinel far above any real price. Line 127 treats both this
+                    // Starts at a sentinel far above any real price. The check below treats both this
                     // sentinel and a null result as "no price to show".
                     var pricingMin = new DiscountTSProduct { Price = 999999999999999999 };
 
@@ -143,31 +143,31 @@ namespace ServiceLayer
                         // so Price stays empty.
                         if (pricingMin != null && pricingMin.Price != 999999999999999999)
                         {
-                            item_postModel.Price = pricingMin.Price.RialToTomanFormat();
-                            if (item_postModel.Discount != null)
+                            postModel.Price = pricingMin.Price.RialToTomanFormat();
+                            if (postModel.Discount != null)
                             {
                                 // The discount is looked up again for the cheapest variant's
                                 // PriceId, with product id 0. The product-level Discount only
                                 // decides whether this lookup is made.
                                 var postPricingIdDiscount = _discountService.DiscountProduct
-                                    (userId, colleague, 3, 0, pricingMin.PriceId);
+                                    (userId, colleague, (int)TypeDiscount.UseDiscount, 0, pricingMin.PriceId);
                                 if (postPricingIdDiscount != null)
                                 {
-                                    item_postModel.PriceDiscount = _discountService.ProductDetailsDisplay
+                                    postModel.PriceDiscount = _discountService.ProductDetailsDisplay
                                         (pricingMin.Price, postPricingIdDiscount, 1);
                                 }
 
-                                if (item_postModel.PriceDiscount != null)
+                                if (postModel.PriceDiscount != null)
                                 {
                                     // A discounted end price is shown only when it differs from
                                     // the base price. A discount that leaves the price unchanged
                                     // shows no struck-through pair.
                                     if (
-                                        pricingMin.Price != item_postModel.PriceDiscount?.PriceEnd
+                                        pricingMin.Price != postModel.PriceDiscount?.PriceEnd
                                         )
                                     {
-                                        item_postModel.PriceEndDiscount =
-                                            item_postModel.PriceDiscount?.PriceEnd.RialToTomanFormat();
+                                        postModel.PriceEndDiscount =
+                                            postModel.PriceDiscount?.PriceEnd.RialToTomanFormat();
                                     }
                                 }
                             }
@@ -181,11 +181,11 @@ namespace ServiceLayer
                     // the card.
                     if (saleFast != 0)
                     {
-                        item_postModel.ProductPricing = new List<ProductPricingUserModel>();
+                        postModel.ProductPricing = new List<ProductPricingUserModel>();
                         // This reads the colleague role from the request, not the colleague
                         // argument. The variant list can therefore show partner prices even when
                         // the card price above used regular prices.
-                        var roleIdReference = _rolesService.IsUserInRole("Colleague", httpContext);
+                        var inColleagueRole = _rolesService.IsUserInRole("Colleague", httpContext);
                         //نمایش همه همین الان
                         if (item.Status == 0 || filter == "-FP3")
                         {
@@ -227,17 +227,17 @@ namespace ServiceLayer
                                     productPricingUserModel.Pricing = productPricing.Pricing.RialToTomanFormat();
                                     // PricingColleague is left unset for users outside the
                                     // colleague role.
-                                    if (roleIdReference) // if not for colleague user,assigned null
+                                    if (inColleagueRole) // if not for colleague user,assigned null
                                         productPricingUserModel.PricingColleague = productPricing.PricingColleague.RialToTomanFormat();
-                                    if (item_postModel.Discount != null)
+                                    if (postModel.Discount != null)
                                     {
                                         // The variant discount is applied to whichever price the
                                         // role shows. Partners get it on PricingColleague,
                                         // everyone else on Pricing.
-                                        var price = !roleIdReference ? productPricing.Pricing : productPricing.PricingColleague;
+                                        var price = !inColleagueRole ? productPricing.Pricing : productPricing.PricingColleague;
 
                                         var postPricingIdDiscount = _discountService.DiscountProduct
-                                            (userId, colleague, 3, 0, productPricing.Id);
+                                            (userId, colleague, (int)TypeDiscount.UseDiscount, 0, productPricing.Id);
                                         if (postPricingIdDiscount != null)
                                         {
                                             productPricingUserModel.PriceDiscount = _discountService.ProductDetailsDisplay
@@ -247,7 +247,7 @@ namespace ServiceLayer
                                 }
 
 
-                                item_postModel.ProductPricing.Add(productPricingUserModel);
+                                postModel.ProductPricing.Add(productPricingUserModel);
                             }
 
                         }
@@ -275,31 +275,31 @@ namespace ServiceLayer
                     // never lacks an image.
                     if (productPicturesDb != null)
                     {
-                        item_postModel.PicturesTitle = productPicturesDb.Title;
-                        item_postModel.Pictures = productPicturesDb.Pictures;
-                        item_postModel.PicturesWebP = productPicturesDb.Pictures.RenameWebP();
+                        postModel.PicturesTitle = productPicturesDb.Title;
+                        postModel.Pictures = productPicturesDb.Pictures;
+                        postModel.PicturesWebP = productPicturesDb.Pictures.RenameWebP();
                     }
 
                     else
                     {
-                        item_postModel.PicturesTitle = GlobalVariables.SiteName;
-                        item_postModel.Pictures = GlobalVariables.Logo;
-                        item_postModel.PicturesWebP = GlobalVariables.LogoWebP;
+                        postModel.PicturesTitle = GlobalVariables.SiteName;
+                        postModel.Pictures = GlobalVariables.Logo;
+                        postModel.PicturesWebP = GlobalVariables.LogoWebP;
                     }
 
                     // Rows are counted in the database, but the average below is taken from the
                     // product's loaded ProductRated collection.
                     if (_db.ProductRated.Where(c => c.ProductId == item.Id).ToList().Count > 0)
                     {
-                        var valueF1 = item.ProductRated.Aggregate(0,
-                            (current, productDbF1) => current + productDbF1.Ratednumber);
+                        var ratingSum = item.ProductRated.Aggregate(0,
+                            (current, rating) => current + rating.Ratednumber);
 
                         // Integer division truncates the average. For example, ratings 4, 5 and 5
                         // sum to 14, and 14 / 3 gives 4.
-                        item_postModel.Rated = (int)valueF1 / item.ProductRated.Count;
+                        postModel.Rated = ratingSum / item.ProductRated.Count;
                     }
 
-                    fillTextIntro.Add(item_postModel);
+                    fillTextIntro.Add(postModel);
                 }
             }
             return fillTextIntro;

@@ -38,7 +38,7 @@ public partial class TemplateService : ITemplateService
 				Rated = 0, Id = item.Id, Section = item.ProductSection.Title, SectionId = item.ProductSectionId, SectionLink = "/productsection?id=" + item.ProductSectionId + "&title=" + (item.ProductSection.Title == null ? null : GenerateSlug(item.ProductSection.Title)),Price = ""};
 
 
-				localPostModel.Discount = _discountService.DiscountProduct(userId, colleague, 3, item.Id);
+				localPostModel.Discount = _discountService.DiscountProduct(userId, colleague, (int)TypeDiscount.UseDiscount, item.Id);
 				//دریافت مقدار ارسال
 				localPostModel.DiscountSend = _discountService.DiscountShopSend(0, 0, userId, colleague);
 
@@ -155,11 +155,11 @@ public partial class TemplateService : ITemplateService
 						{
 							// The discount is looked up for the cheapest variant only, so the
 							// card's discounted price matches the price it displays.
-							var productDetailsDisplay =
-							_discountService.DiscountProduct(userId, colleague, 3, 0, productPricingMin.PriceId);
-							if (productDetailsDisplay != null)
+							var priceDiscount =
+							_discountService.DiscountProduct(userId, colleague, (int)TypeDiscount.UseDiscount, 0, productPricingMin.PriceId);
+							if (priceDiscount != null)
 							{
-								localPostModel.PriceDiscount = _discountService.ProductDetailsDisplay(productPricingMin.Price, productDetailsDisplay, 1, false);
+								localPostModel.PriceDiscount = _discountService.ProductDetailsDisplay(productPricingMin.Price, priceDiscount, 1, false);
 							}
 
 							if (localPostModel.PriceDiscount != null)
@@ -202,28 +202,28 @@ public partial class TemplateService : ITemplateService
 							productPricingL = item.ProductPricing.Where(c => c.Show && c.PreSell).OrderBy(c => c.Priority).ToList();
 						}
 
-						foreach (var category in productPricingL)
+						foreach (var productPrice in productPricingL)
 						{
 							var productPricingUserModel = new ProductPricingUserModel
 							{
-								Id = category.Id,
-								Title = category.Title,
-								Color = category.Color,
-								PreSell = category.PreSell,
-								Status = StatusReturnString(category.Status)
+								Id = productPrice.Id,
+								Title = productPrice.Title,
+								Color = productPrice.Color,
+								PreSell = productPrice.PreSell,
+								Status = StatusReturnString(productPrice.Status)
 							};
 							// Under -FP2, only variants with status 0 get a stock number, prices
 							// and discount. Other variants are still listed, but only with title,
 							// color and status.
-							if (filter == "-FP1" || (filter == "-FP2" && category.Status == 0) || filter == "-FP3")
+							if (filter == "-FP1" || (filter == "-FP2" && productPrice.Status == 0) || filter == "-FP3")
 							{
-								productPricingUserModel.Number = category.Number;
-								productPricingUserModel.Pricing = RialToTomanFormat(category.Pricing);
+								productPricingUserModel.Number = productPrice.Number;
+								productPricingUserModel.Pricing = RialToTomanFormat(productPrice.Pricing);
 								// The colleague price is exposed only to users in the Colleague
 								// role.
 								if (roleColleague)
 								{
-									productPricingUserModel.PricingColleague = RialToTomanFormat(category.PricingColleague);
+									productPricingUserModel.PricingColleague = RialToTomanFormat(productPrice.PricingColleague);
 								}
 
 								if (localPostModel.Discount != null)
@@ -233,17 +233,17 @@ public partial class TemplateService : ITemplateService
 									// role, not the colleague argument.
 									if (!roleColleague)
 									{
-										pricing = category.Pricing;
+										pricing = productPrice.Pricing;
 									}
 									else
 									{
-										pricing = category.PricingColleague;
+										pricing = productPrice.PricingColleague;
 									}
 
-									var productDetailsDisplay = _discountService.DiscountProduct(userId, colleague, 3, 0, category.Id);
-									if (productDetailsDisplay != null)
+									var priceDiscount = _discountService.DiscountProduct(userId, colleague, (int)TypeDiscount.UseDiscount, 0, productPrice.Id);
+									if (priceDiscount != null)
 									{
-										productPricingUserModel.PriceDiscount = _discountService.ProductDetailsDisplay(pricing, productDetailsDisplay, 1, false);
+										productPricingUserModel.PriceDiscount = _discountService.ProductDetailsDisplay(pricing, priceDiscount, 1, false);
 									}
 								}
 							}
@@ -252,19 +252,19 @@ public partial class TemplateService : ITemplateService
 					}
 				}
 
-				var productPicture = orderPicture;
+				var pictureIndex = orderPicture;
 				if (orderPicture > 0)
 				{
 					// This clamps a requested picture index past the end to the last picture. With
 					// 3 pictures, orderPicture 5 becomes index 2. Here the index counts from 0.
-					productPicture = orderPicture >= _db.ProductPictures.Count(c => c.ProductId == item.Id && c.Pictures != null)
+					pictureIndex = orderPicture >= _db.ProductPictures.Count(c => c.ProductId == item.Id && c.Pictures != null)
 					? Math.Max(0, _db.ProductPictures.Count(c => c.ProductId == item.Id && c.Pictures != null) - 1)
 					: orderPicture;
 				}
 
 				// Pictures without a file are ignored and the rest are ordered by Priority. An
 				// index past the end yields null and falls back to the logo.
-				var productPictures = _db.ProductPictures.Where(c => c.ProductId == item.Id && c.Pictures != null).OrderBy(c => c.Priority).Skip(productPicture).FirstOrDefault();
+				var productPictures = _db.ProductPictures.Where(c => c.ProductId == item.Id && c.Pictures != null).OrderBy(c => c.Priority).Skip(pictureIndex).FirstOrDefault();
 				if (productPictures != null)
 				{
 					localPostModel.PicturesTitle = productPictures.Title;
@@ -285,7 +285,7 @@ public partial class TemplateService : ITemplateService
 					// The average uses integer division and is truncated. Ratings of 5 and 4 give
 					// 9 / 2 = 4. The sum and count come from the item's ProductRated collection,
 					// not from the database query above.
-					var calculateRated = item.ProductRated.Aggregate(0, (current, productDbF1) => current + productDbF1.Ratednumber);
+					var calculateRated = item.ProductRated.Aggregate(0, (current, rating) => current + rating.Ratednumber);
 					localPostModel.Rated = calculateRated / item.ProductRated.Count;
 				}
 
@@ -320,7 +320,7 @@ public partial class TemplateService : ITemplateService
 				{
 					// This is an integer average over the group's loaded ratings. Ratings 3, 4, 4
 					// give 11 / 3 = 3.
-					var calculateRated = item.GroupProductRated.Aggregate(0, (current, groupProductDbF1) => current + groupProductDbF1.RatedNumber);
+					var calculateRated = item.GroupProductRated.Aggregate(0, (current, rating) => current + rating.RatedNumber);
 					localPostModel.Rated = calculateRated / item.GroupProductRated.Count;
 				}
 
@@ -349,17 +349,17 @@ public partial class TemplateService : ITemplateService
 					Rated = 0,
 					Id = item.Id
 				};
-				var groupProductPicture = orderPicture;
+				var pictureIndex = orderPicture;
 				if (orderPicture > 0)
 				{
 					// This uses the same clamping as the product cards, so indexes count from 0
 					// and anything at or beyond the count selects the last picture.
-					groupProductPicture = orderPicture >= _db.GroupProductPictures.Count(c => c.GroupProductId == item.Id && c.Pictures != null)
+					pictureIndex = orderPicture >= _db.GroupProductPictures.Count(c => c.GroupProductId == item.Id && c.Pictures != null)
 					? Math.Max(0, _db.GroupProductPictures.Count(c => c.GroupProductId == item.Id && c.Pictures != null) - 1)
 					: orderPicture;
 				}
 				var groupProductPictures = _db.GroupProductPictures.Where(c => c.GroupProductId == item.Id && c.Pictures != null).OrderBy(c => c.Priority)
-				.Skip(groupProductPicture).FirstOrDefault();
+				.Skip(pictureIndex).FirstOrDefault();
 				if (groupProductPictures != null)
 				{
 					localPostModel.PicturesTitle = groupProductPictures.Title;
@@ -374,7 +374,7 @@ public partial class TemplateService : ITemplateService
 				}
 				if (_db.GroupProductRated.Where(c => c.GroupProductId == item.Id).ToList().Count > 0)
 				{
-					var calculateRated = item.GroupProductRated.Aggregate(0, (current, groupProductDbF1) => current + groupProductDbF1.RatedNumber);
+					var calculateRated = item.GroupProductRated.Aggregate(0, (current, rating) => current + rating.RatedNumber);
 					localPostModel.Rated = calculateRated / item.GroupProductRated.Count;
 				}
 
@@ -405,13 +405,13 @@ public partial class TemplateService : ITemplateService
 					ListPictures = new List<PicturesUserModel>()
 				};
 
-				var groupProductPicture = orderPicture;
+				var pictureIndex = orderPicture;
 				if (orderPicture > 0)
 				{
 					// Here orderPicture counts from 1, unlike the single-picture method. With 3
 					// pictures, orderPicture 2 selects index 1, and any value above 3 is clamped
 					// to index 2.
-					groupProductPicture = orderPicture >
+					pictureIndex = orderPicture >
 										  _db.GroupProductPictures.Count(c =>
 										   c.GroupProductId == item.Id && c.Pictures != null)
 					? Math.Max(0, _db.GroupProductPictures.Count(c =>
@@ -419,7 +419,7 @@ public partial class TemplateService : ITemplateService
 					: orderPicture - 1;
 				}
 				var groupProductPictures = _db.GroupProductPictures.Where(c => c.GroupProductId == item.Id && c.Pictures != null).OrderBy(c => c.Priority)
-					.Skip(groupProductPicture).FirstOrDefault();
+					.Skip(pictureIndex).FirstOrDefault();
 				if (groupProductPictures != null)
 				{
 					localPostModel.PicturesTitle = groupProductPictures.Title;
@@ -437,7 +437,7 @@ public partial class TemplateService : ITemplateService
 				// before it. With 4 pictures and index 1 chosen, the order is 2, 3, 0, and the
 				// chosen picture itself is left out.
 				var otherPictures = _db.GroupProductPictures.Where(c => c.GroupProductId == item.Id && c.Pictures != null)
-					.OrderBy(c => c.Priority).Skip(groupProductPicture + 1).ToList();
+					.OrderBy(c => c.Priority).Skip(pictureIndex + 1).ToList();
 				if (otherPictures.Any())
 				{
 					foreach (var picture in otherPictures)
@@ -447,7 +447,7 @@ public partial class TemplateService : ITemplateService
 				}
 
 				otherPictures = _db.GroupProductPictures.Where(c => c.GroupProductId == item.Id && c.Pictures != null)
-					.OrderBy(c => c.Priority).Take(groupProductPicture).ToList();
+					.OrderBy(c => c.Priority).Take(pictureIndex).ToList();
 
 				if (otherPictures.Any())
 				{
@@ -460,7 +460,7 @@ public partial class TemplateService : ITemplateService
 
 				if (_db.GroupProductRated.Where(c => c.GroupProductId == item.Id).ToList().Count > 0)
 				{
-					var calculateRated = item.GroupProductRated.Aggregate(0, (current, groupProductDbF1) => current + groupProductDbF1.RatedNumber);
+					var calculateRated = item.GroupProductRated.Aggregate(0, (current, rating) => current + rating.RatedNumber);
 					localPostModel.Rated = calculateRated / item.GroupProductRated.Count;
 				}
 

@@ -61,7 +61,7 @@ namespace ServiceLayer
                     // Rated stays 0 when there are no ratings.
                     if (_db.GroupProductRated.Where(c => c.GroupProductId == item.Id).ToList().Count > 0)
                     {
-                        int sum = item.GroupProductRated.Aggregate(0, (current, groupProductDbF1) => (current + groupProductDbF1.RatedNumber));
+                        int sum = item.GroupProductRated.Aggregate(0, (current, rating) => (current + rating.RatedNumber));
                         tmpTemplateD.Rated = sum / item.GroupProductRated.Count;
                     }
 
@@ -118,7 +118,7 @@ namespace ServiceLayer
 
                     if (_db.GroupProductRated.Where(c => c.GroupProductId == item.Id).ToList().Count > 0)
                     {
-                        int sum = item.GroupProductRated.Aggregate(0, (current, groupProductDbF1) => (current + groupProductDbF1.RatedNumber));
+                        int sum = item.GroupProductRated.Aggregate(0, (current, rating) => (current + rating.RatedNumber));
                         tmpTemplateD.Rated = sum / item.GroupProductRated.Count;
                     }
 
@@ -161,7 +161,7 @@ namespace ServiceLayer
                     // The integer average truncates: ratings 3, 4 and 4 sum to 11 and give 3.
                     if (_db.ContentRated.Where(c => c.ContentId == item.Id).ToList().Count > 0)
                     {
-                        int sum = item.ContentRated.Aggregate(0, (current, ContentDbF1) => (current + ContentDbF1.Ratednumber));
+                        int sum = item.ContentRated.Aggregate(0, (current, rating) => (current + rating.Ratednumber));
                         tmpTemplateD.Rated = sum / item.ContentRated.Count;
                     }
                     postModelL.Add(tmpTemplateD);
@@ -221,7 +221,7 @@ namespace ServiceLayer
 
                     if (_db.ContentRated.Where(c => c.ContentId == item.Id).ToList().Count > 0)
                     {
-                        int sum = item.ContentRated.Aggregate(0, (current, ContentDbF1) => (current + ContentDbF1.Ratednumber));
+                        int sum = item.ContentRated.Aggregate(0, (current, rating) => (current + rating.Ratednumber));
                         tmpTemplateD.Rated = sum / item.ContentRated.Count;
                     }
 
@@ -321,7 +321,7 @@ namespace ServiceLayer
                     }
                     if (_db.ContentRated.Where(c => c.ContentId == item.Id).ToList().Count > 0)
                     {
-                        int sum = item.ContentRated.Aggregate(0, (current, ContentDbF1) => (current + ContentDbF1.Ratednumber));
+                        int sum = item.ContentRated.Aggregate(0, (current, rating) => (current + rating.Ratednumber));
                         tmpTemplateD.Rated = sum / item.ContentRated.Count;
                     }
 
@@ -380,7 +380,7 @@ namespace ServiceLayer
 
                     if (_db.ContentRated.Where(c => c.ContentId == item.Id).ToList().Count > 0)
                     {
-                        int sum = item.ContentRated.Aggregate(0, (current, ContentDbF1) => (current + ContentDbF1.Ratednumber));
+                        int sum = item.ContentRated.Aggregate(0, (current, rating) => (current + rating.Ratednumber));
                         tmpTemplateD.Rated = sum / item.ContentRated.Count;
                     }
 

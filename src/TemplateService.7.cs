@@ -10,7 +10,7 @@ namespace ServiceLayer
 {
   public partial class TemplateService : ITemplateService
   {
-    #region Скачать дополнительные
+    #region ContentFillTextLong
 
     public IList<PostModel> ContentFillTextLong(IList<Domain.Content> contentDbL, string titleTypeItem,
       int orderPicture)
@@ -39,24 +39,24 @@ namespace ServiceLayer
             SectionLink = "/contentsection?id=" + item.ContentSectionId + "&title=" +
                           item.ContentSection.Title?.GenerateSlug()
           };
-          var firstPictures = orderPicture;
+          var pictureIndex = orderPicture;
           if (orderPicture > 0)
           {
             if (
               orderPicture >= _db.ContentPictures.Count(c => c.ContentId == item.Id && c.Pictures != null)
             )
             {
-              firstPictures = Math.Max(0, _db.ContentPictures.Count(c => c.ContentId == item.Id && c.Pictures != null) - 1);
+              pictureIndex = Math.Max(0, _db.ContentPictures.Count(c => c.ContentId == item.Id && c.Pictures != null) - 1);
             }
           }
 
-          ContentPictures firstPicturesItem = _db.ContentPictures.Where(c => c.ContentId == item.Id && c.Pictures != null)
-            .OrderBy(c => c.Priority).Skip(firstPictures).FirstOrDefault();
-          if (firstPicturesItem != null)
+          ContentPictures mainPicture = _db.ContentPictures.Where(c => c.ContentId == item.Id && c.Pictures != null)
+            .OrderBy(c => c.Priority).Skip(pictureIndex).FirstOrDefault();
+          if (mainPicture != null)
           {
-            postModelItem.PicturesTitle = firstPicturesItem.Title;
-            postModelItem.Pictures = firstPicturesItem.Pictures;
-            postModelItem.PicturesWebP = firstPicturesItem.Pictures.RenameWebP();
+            postModelItem.PicturesTitle = mainPicture.Title;
+            postModelItem.Pictures = mainPicture.Pictures;
+            postModelItem.PicturesWebP = mainPicture.Pictures.RenameWebP();
           }
           else
           {
@@ -67,8 +67,8 @@ namespace ServiceLayer
 
           if (_db.ContentRated.Where(c => c.ContentId == item.Id).ToList().Count > 0)
           {
-            var rateItem = item.ContentRated.Aggregate(0, (current, contentDbF1) =>
-              current + contentDbF1.Ratednumber);
+            var rateItem = item.ContentRated.Aggregate(0, (current, rating) =>
+              current + rating.Ratednumber);
             postModelItem.Rated = rateItem / item.ContentRated.Count;
           }
 

@@ -90,7 +90,7 @@ namespace ServiceLayer
                         SectionId = item.ProductSectionId,
                         SectionLink = "/productsection?id=" + item.ProductSectionId + "&title=" + (item.ProductSection.Title == null ? null : Common.Seo.GenerateSlug(item.ProductSection.Title)),
                         Price = "",
-                        Discount = _discountService.DiscountProduct(userId, colleague, 3, item.Id),
+                        Discount = _discountService.DiscountProduct(userId, colleague, (int)TypeDiscount.UseDiscount, item.Id),
                         DiscountSend = _discountService.DiscountShopSend(0, 0, userId, colleague)
 
                     };
@@ -113,28 +113,28 @@ namespace ServiceLayer
                         // membership lists.
                         if (!colleague)
                         {
-                            var groupProdyctItemF22 = _db.GroupProduct.OrderBy(c => c.Order)
+                            var groupProduct = _db.GroupProduct.OrderBy(c => c.Order)
                                 .FirstOrDefault(c => c.ProductIdTemp.Any(e => e.ProductId == item.Id));
-                            if (groupProdyctItemF22 != null)
+                            if (groupProduct != null)
                             {
-                                model.Link = HelperStatic.GroupProductLink(groupProdyctItemF22.Url,
-                                    groupProdyctItemF22.Id, groupProdyctItemF22.TitleEn, groupProdyctItemF22.Title);
+                                model.Link = HelperStatic.GroupProductLink(groupProduct.Url,
+                                    groupProduct.Id, groupProduct.TitleEn, groupProduct.Title);
                             }
                         }
                         else
                         {
-                            var groupProdyctItemF22 = _db.GroupProduct.OrderBy(c => c.Order)
+                            var groupProduct = _db.GroupProduct.OrderBy(c => c.Order)
                                 .FirstOrDefault(c =>
                                     c.ProductIdTempColleague.Any(e => e.ProductId == item.Id));
-                            if (groupProdyctItemF22 != null)
+                            if (groupProduct != null)
                             {
-                                model.Link = HelperStatic.GroupProductLink(groupProdyctItemF22.Url,
-                                    groupProdyctItemF22.Id, groupProdyctItemF22.TitleEn, groupProdyctItemF22.Title);
+                                model.Link = HelperStatic.GroupProductLink(groupProduct.Url,
+                                    groupProduct.Id, groupProduct.TitleEn, groupProduct.Title);
                             }
                         }
                     }
                     // Seeds the lowest price with a sentinel. If filter is none of -FP1, -FP2 or
-                    // -FP3, this value survives and the check at 160 leaves Price empty.
+                    // -FP3, this value survives and the check below leaves Price empty.
                     DiscountTSProduct? discountTsProduct = new DiscountTSProduct()
                     {
                         Price = 999999999999999999L
@@ -148,15 +148,15 @@ namespace ServiceLayer
                             if (!colleague)
                             {
                                 IList<DiscountTSProduct> discountTsProductL = new List<DiscountTSProduct>();
-                                foreach (var ite in _db.ProductPricing.Where(c => c.ProductId == item.Id
+                                foreach (var productPrice in _db.ProductPricing.Where(c => c.ProductId == item.Id
                                                 && c.Show == true
                                                 && c.Status == 0
                                                 && c.Number > 0))
                                 {
                                     discountTsProductL.Add(new DiscountTSProduct()
                                     {
-                                        Price = ite.Pricing,
-                                        PriceId = ite.Id
+                                        Price = productPrice.Pricing,
+                                        PriceId = productPrice.Id
                                     });
                                 }
 
@@ -170,15 +170,15 @@ namespace ServiceLayer
                                 // Same selection as above, but trade partners are ranked by
                                 // PricingColleague instead of Pricing.
                                 IList<DiscountTSProduct> discountTsProductL = new List<DiscountTSProduct>();
-                                foreach (var ite in _db.ProductPricing.Where(c => c.ProductId == item.Id
+                                foreach (var productPrice in _db.ProductPricing.Where(c => c.ProductId == item.Id
                                                 && c.Show == true
                                                 && c.Status == 0
                                                 && c.Number > 0))
                                 {
                                     discountTsProductL.Add(new DiscountTSProduct()
                                     {
-                                        Price = ite.PricingColleague,
-                                        PriceId = ite.Id
+                                        Price = productPrice.PricingColleague,
+                                        PriceId = productPrice.Id
                                     });
                                 }
 
@@ -190,35 +190,35 @@ namespace ServiceLayer
                         {
                             if (!colleague)
                             {
-                                IList<DiscountTSProduct> priceF1 = new List<DiscountTSProduct>();
-                                foreach (var ite in _db.ProductPricing.Where(c => c.ProductId == item.Id
+                                IList<DiscountTSProduct> discountTsProductL = new List<DiscountTSProduct>();
+                                foreach (var productPrice in _db.ProductPricing.Where(c => c.ProductId == item.Id
                                                 && c.Show == true
                                                 && c.PreSell))
                                 {
-                                    priceF1.Add(new DiscountTSProduct()
+                                    discountTsProductL.Add(new DiscountTSProduct()
                                     {
-                                        Price = ite.Pricing,
-                                        PriceId = ite.Id
+                                        Price = productPrice.Pricing,
+                                        PriceId = productPrice.Id
                                     });
                                 }
 
-                                discountTsProduct = priceF1.OrderBy(c => c.Price).FirstOrDefault();
+                                discountTsProduct = discountTsProductL.OrderBy(c => c.Price).FirstOrDefault();
                             }
                             else
                             {
-                                IList<DiscountTSProduct> priceF1 = new List<DiscountTSProduct>();
-                                foreach (var ite in _db.ProductPricing.Where(c => c.ProductId == item.Id
+                                IList<DiscountTSProduct> discountTsProductL = new List<DiscountTSProduct>();
+                                foreach (var productPrice in _db.ProductPricing.Where(c => c.ProductId == item.Id
                                                 && c.Show == true
                                                 && c.PreSell))
                                 {
-                                    priceF1.Add(new DiscountTSProduct()
+                                    discountTsProductL.Add(new DiscountTSProduct()
                                     {
-                                        Price = ite.PricingColleague,
-                                        PriceId = ite.Id
+                                        Price = productPrice.PricingColleague,
+                                        PriceId = productPrice.Id
                                     });
                                 }
 
-                                discountTsProduct = priceF1.OrderBy(c => c.Price).FirstOrDefault();
+                                discountTsProduct = discountTsProductL.OrderBy(c => c.Price).FirstOrDefault();
                             }
 
                         }
@@ -235,12 +235,12 @@ namespace ServiceLayer
                                 // Looks up the discount for the specific pricing row (PriceId)
                                 // rather than the product. PriceDiscount therefore follows the
                                 // exact row that set the lowest price.
-                                var detailsF1 = _discountService.DiscountProduct(userId, colleague, 3,
+                                var priceDiscount = _discountService.DiscountProduct(userId, colleague, (int)TypeDiscount.UseDiscount,
                                     0, discountTsProduct.PriceId);
-                                if (detailsF1 != null)
+                                if (priceDiscount != null)
                                 {
                                     model.PriceDiscount = _discountService.ProductDetailsDisplay(
-                                        discountTsProduct.Price, detailsF1);
+                                        discountTsProduct.Price, priceDiscount);
                                 }
 
                                 // A discounted end price is only shown when it differs from the
@@ -263,68 +263,68 @@ namespace ServiceLayer
                         model.ProductPricing = new List<ProductPricingUserModel>();
                         // This role check reads the current request. It can differ from the
                         // colleague argument, which drives the discount lookups.
-                        bool colleague2 = _rolesService.IsUserInRole("Colleague", httpContext);
+                        bool inColleagueRole = _rolesService.IsUserInRole("Colleague", httpContext);
                         // Pre-sale (-FP3) options are listed even when the product's own Status is
                         // not 0. The other filters need Status 0.
                         if (item.Status == 0 || filter == "-FP3")
                         {
-                            IList<ProductPricing> productPriceDbListF1 = new List<ProductPricing>();
+                            IList<ProductPricing> productPricingL = new List<ProductPricing>();
                             if (filter == "-FP1")
                             {
                                 // -FP1 lists every shown option whatever its stock or status. -FP2
                                 // keeps only in-stock options with status 0.
-                                productPriceDbListF1 = item.ProductPricing.Where(c => c.Show).OrderBy(c => c.Priority).ToList();
+                                productPricingL = item.ProductPricing.Where(c => c.Show).OrderBy(c => c.Priority).ToList();
                             }
                             else if(filter == "-FP2")
                             {
-                                productPriceDbListF1 = item.ProductPricing.Where(c => c.Show && c.Number >= 1 && c.Status == 0).OrderBy(c => c.Priority).ToList();
+                                productPricingL = item.ProductPricing.Where(c => c.Show && c.Number >= 1 && c.Status == 0).OrderBy(c => c.Priority).ToList();
                             }
                             else if (filter == "-FP3")
                             {
-                                productPriceDbListF1 = item.ProductPricing.Where(c => c.Show && c.PreSell == true).OrderBy(c => c.Priority).ToList();
+                                productPricingL = item.ProductPricing.Where(c => c.Show && c.PreSell == true).OrderBy(c => c.Priority).ToList();
                             }
-                            foreach (var ite in productPriceDbListF1)
+                            foreach (var productPrice in productPricingL)
                             {
-                                var productPricingFF1 = new ProductPricingUserModel()
+                                var productPricingUserModel = new ProductPricingUserModel()
                                 {
-                                    Id = ite.Id,
-                                    Title = ite.Title,
-                                    Color = ite.Color,
-                                    PreSell = ite.PreSell,
-                                    Status = HelperStatic.StatusReturnString(ite.Status)
+                                    Id = productPrice.Id,
+                                    Title = productPrice.Title,
+                                    Color = productPrice.Color,
+                                    PreSell = productPrice.PreSell,
+                                    Status = HelperStatic.StatusReturnString(productPrice.Status)
                                 };
                                 // Only options passing this test get stock and prices; the others
                                 // carry just title, colour and pre-sale flag. Under -FP2 the list
                                 // is already limited to status 0, so every listed option passes.
-                                if (filter == "-FP1" || (filter == "-FP2" && ite.Status == 0) || filter == "-FP3")
+                                if (filter == "-FP1" || (filter == "-FP2" && productPrice.Status == 0) || filter == "-FP3")
                                 {
-                                    productPricingFF1.Number = ite.Number;
-                                    productPricingFF1.Pricing = HelperStatic.RialToTomanFormat(ite.Pricing);
+                                    productPricingUserModel.Number = productPrice.Number;
+                                    productPricingUserModel.Pricing = HelperStatic.RialToTomanFormat(productPrice.Pricing);
 
                                     // The trade price is only shown to users in the Colleague
                                     // role.
-                                    if (colleague2)
+                                    if (inColleagueRole)
                                     {
-                                        productPricingFF1.PricingColleague =
-                                            HelperStatic.RialToTomanFormat(ite.PricingColleague);
+                                        productPricingUserModel.PricingColleague =
+                                            HelperStatic.RialToTomanFormat(productPrice.PricingColleague);
                                     }
 
                                     if (model.Discount != null)
                                     {
                                         // The base for the discount is the trade price for
                                         // Colleague-role users and the retail price otherwise.
-                                        var priceTypeFF2 = colleague2 == false ? ite.Pricing : ite.PricingColleague;
-                                        var discountUserModelF2 = _discountService.DiscountProduct(userId, colleague, 3, 0,
-                                            ite.Id);
-                                        if (discountUserModelF2 != null)
+                                        var pricing = inColleagueRole == false ? productPrice.Pricing : productPrice.PricingColleague;
+                                        var variantDiscount = _discountService.DiscountProduct(userId, colleague, (int)TypeDiscount.UseDiscount, 0,
+                                            productPrice.Id);
+                                        if (variantDiscount != null)
                                         {
-                                            productPricingFF1.PriceDiscount =
-                                                _discountService.ProductDetailsDisplay(priceTypeFF2, discountUserModelF2);
+                                            productPricingUserModel.PriceDiscount =
+                                                _discountService.ProductDetailsDisplay(pricing, variantDiscount);
                                         }
                                     }
                                 }
 
-                                model.ProductPricing.Add(productPricingFF1);
+                                model.ProductPricing.Add(productPricingUserModel);
                             }
                         }
                     }
@@ -334,8 +334,8 @@ namespace ServiceLayer
                     // 13, and 13 / 3 gives 4. Rated stays 0 when there are no ratings.
                     if (_db.ProductRated.Where(c=>c.ProductId == item.Id).ToList().Count>0)
                     {
-                        var r = item.ProductRated.Aggregate(0, (current, productDbF1) => current + productDbF1.Ratednumber);
-                        model.Rated = r / item.ProductRated.Count;
+                        var ratingSum = item.ProductRated.Aggregate(0, (current, rating) => current + rating.Ratednumber);
+                        model.Rated = ratingSum / item.ProductRated.Count;
                     }
                     productList.Add(model);
                 }
