@@ -118,7 +118,7 @@ public class Cart : ICart
                             int priceIdint = Convert.ToInt32(model.PriceId[i]);
                             string? discount = model.Discount[i];
 
-                            ProductPricing? priceDb = _db.ProductPricing.FirstOrDefault(c => c.Id == priceIdint && c.Show == true && c.Status == 0 && c.Product.Status == 0 && c.Product.Show == true);
+                            ProductPricing? priceDb = _db.ProductPricing.FirstOrDefault(c => c.Id == priceIdint && c.Show == true && c.Status == (int)ProductPricing.TheStatus.Enabled && c.Product.Status == (int)Product.TheStatus.Enabled && c.Product.Show == true);
                             if (priceDb != null)
                             {
                                 if ((_rolesService.IsUserInRole("ShopCreate", context) && _db.ShopSettings.FirstOrDefault().ShopCreateMoreOrderAdmin) ||
@@ -282,22 +282,22 @@ public class Cart : ICart
         }
         else if (userId > 0 && (priceIdOld == null || dateTimeCartDb == null || dateTimeCart != dateTimeCartDb))
         {
-            CartTemp? a = _db.CartTemp.FirstOrDefault(c => c.UserId == userId);
-            if (a != null)
+            CartTemp? cartTemp = _db.CartTemp.FirstOrDefault(c => c.UserId == userId);
+            if (cartTemp != null)
             {
-                priceIdOld = a.PriceId?.Split("|");
-                numberOld = a.ProductNumber?.Split("|");
-                discountOld = a.ProductDiscount?.Split("|");
-                salesType = Convert.ToInt32(a.SalesType);
-                shopId = Convert.ToInt32(a.ShopId);
-                shopDiscountCode = a.ShopDiscountCode;
-                _secureCookiesProvider.Add(context, "priceId", a.PriceId);
-                _secureCookiesProvider.Add(context, "productNumber", a.ProductNumber);
-                _secureCookiesProvider.Add(context, "productDiscount", a.ProductDiscount);
-                _secureCookiesProvider.Add(context, "salesType", a.SalesType.ToString());
-                _secureCookiesProvider.Add(context, "shopId", a.ShopId.ToString());
-                _secureCookiesProvider.Add(context, "shopDiscountCode", a.ShopDiscountCode);
-                _secureCookiesProvider.Add(context, "dateTimeCart", a.DateTime.ToUnixTimeSeconds().ToString());
+                priceIdOld = cartTemp.PriceId?.Split("|");
+                numberOld = cartTemp.ProductNumber?.Split("|");
+                discountOld = cartTemp.ProductDiscount?.Split("|");
+                salesType = cartTemp.SalesType;
+                shopId = cartTemp.ShopId;
+                shopDiscountCode = cartTemp.ShopDiscountCode;
+                _secureCookiesProvider.Add(context, "priceId", cartTemp.PriceId);
+                _secureCookiesProvider.Add(context, "productNumber", cartTemp.ProductNumber);
+                _secureCookiesProvider.Add(context, "productDiscount", cartTemp.ProductDiscount);
+                _secureCookiesProvider.Add(context, "salesType", cartTemp.SalesType.ToString());
+                _secureCookiesProvider.Add(context, "shopId", cartTemp.ShopId.ToString());
+                _secureCookiesProvider.Add(context, "shopDiscountCode", cartTemp.ShopDiscountCode);
+                _secureCookiesProvider.Add(context, "dateTimeCart", cartTemp.DateTime.ToUnixTimeSeconds().ToString());
             }
             else
             {
@@ -327,7 +327,7 @@ public class Cart : ICart
                 if (numberInt > 0)
                 {
                     ProductPricing? productPricingDbF = _db.ProductPricing.FirstOrDefault(c => c.Id == priceId
-                                            && c.Show == true && c.Status == 0 && c.Product.Status == 0 && c.Product.Show == true);
+                                            && c.Show == true && c.Status == (int)ProductPricing.TheStatus.Enabled && c.Product.Status == (int)Product.TheStatus.Enabled && c.Product.Show == true);
                     if (productPricingDbF != null)
                     {
                         if (productPricingDbF != null && productPricingDbF.Number < numberInt && salesType == 1)
@@ -359,15 +359,15 @@ public class Cart : ICart
                             productFinal.Pic = Common.GlobalVariables.Logo;
                         }
 
-                        long pricingInt, totalPrice;
+                        long unitPrice, totalPrice;
                         if (!colleague)
                         {
-                            pricingInt = productPricingDbF.Pricing;
+                            unitPrice = productPricingDbF.Pricing;
                             totalPrice = productPricingDbF.Pricing * numberInt;
                         }
                         else
                         {
-                            pricingInt = productPricingDbF.PricingColleague;
+                            unitPrice = productPricingDbF.PricingColleague;
                             totalPrice = productPricingDbF.PricingColleague * numberInt;
                         }
 
@@ -377,7 +377,7 @@ public class Cart : ICart
 
                         if (discountModel != null)
                         {
-                            long totalDiscountNumber = _discountService.ProductDetailsTotalLong(pricingInt, discountModel, numberInt);
+                            long totalDiscountNumber = _discountService.ProductDetailsTotalLong(unitPrice, discountModel, numberInt);
                             if (totalPrice != totalDiscountNumber)
                             {
                                 total = total + totalDiscountNumber;
@@ -422,7 +422,7 @@ public class Cart : ICart
             }
             else if (shop.DiscountFactor != null)
             {
-                discountModel = _discountService.FDiscountFactorAgain(shop.ProductCount, shop.ProductAmountTotal, (int)shop.DiscountFactor.ShopFactorDiscountId);
+                discountModel = _discountService.FDiscountFactorAgain(shop.ProductCount, shop.ProductAmountTotal, shop.DiscountFactor.ShopFactorDiscountId);
             }
 
             if (discountModel != null)

@@ -124,11 +124,11 @@ namespace ServiceLayer
 
             if (discountDb != null)
             {
-                var date1 = (DateTimeOffset) discountDb.ToDateTime;
+                var toDateTime = (DateTimeOffset) discountDb.ToDateTime;
                 // Shifts the UTC instant by its own offset so the formatted string shows the
                 // stored local wall-clock time.
-                var dateSend = date1.UtcDateTime.AddMinutes(date1.Offset.TotalMinutes);
-                var discountUser = new DiscountUserModel
+                var dateSend = toDateTime.UtcDateTime.AddMinutes(toDateTime.Offset.TotalMinutes);
+                return new DiscountUserModel
                 {
                     Title = discountDb.Title,
                     CodeDiscount = discountDb.CodeDiscount,
@@ -142,7 +142,6 @@ namespace ServiceLayer
                     MaxNumber = discountDb.MaxNumber,
                     MinCount = discountDb.MinCount
                 };
-                return discountUser;
             }
 
             return null;
@@ -160,7 +159,7 @@ namespace ServiceLayer
                                                                         && (c.MinCount == 0 || c.MinCount <= productCount));
             if (discountDb != null)
             {
-                var discountUser = new DiscountUserModel
+                return new DiscountUserModel
                 {
                     Title = discountDb.Title,
                     CodeDiscount = discountDb.CodeDiscount,
@@ -173,7 +172,6 @@ namespace ServiceLayer
                     MaxNumber = discountDb.MaxNumber,
                     MinCount = discountDb.MinCount
                 };
-                return discountUser;
             }
 
             return null;
@@ -287,9 +285,9 @@ namespace ServiceLayer
 
             if (discountDb != null)
             {
-                var date1 = (DateTimeOffset) discountDb.ToDateTime;
-                var dateSend = date1.UtcDateTime.AddMinutes(date1.Offset.TotalMinutes);
-                var discountUser = new DiscountUserModel
+                var toDateTime = (DateTimeOffset) discountDb.ToDateTime;
+                var dateSend = toDateTime.UtcDateTime.AddMinutes(toDateTime.Offset.TotalMinutes);
+                return new DiscountUserModel
                 {
                     Title = discountDb.Title,
                     CodeDiscount = discountDb.CodeDiscount,
@@ -303,7 +301,6 @@ namespace ServiceLayer
                     MaxNumber = discountDb.MaxNumber,
                     MinCount = discountDb.MinCount
                 };
-                return discountUser;
             }
 
             return null;
@@ -317,7 +314,7 @@ namespace ServiceLayer
             // Requires a code as well as a row, unlike the other Again methods.
             if (discountDb?.CodeDiscount != null)
             {
-                var discountUser = new DiscountUserModel
+                return new DiscountUserModel
                 {
                     Title = discountDb.Title,
                     CodeDiscount = discountDb.CodeDiscount,
@@ -330,7 +327,6 @@ namespace ServiceLayer
                     MaxNumber = discountDb.MaxNumber,
                     MinCount = discountDb.MinCount
                 };
-                return discountUser;
             }
 
             return null;
@@ -351,42 +347,42 @@ namespace ServiceLayer
                                                   discount.MinCount > productCount)) return null;
                 if (discount.MaxNumber > 0 && discount.MaxNumber < productCount) return null;
                 var priceModel = new PriceFirstDiscountModel {PriceEnd = price};
-                long price1 = 0;
+                long discountAmount = 0;
                 if (discount.PercentDiscount > 0)
                 {
-                    double price1Double = price;
+                    double priceDouble = price;
                     priceModel.PercentDiscount = discount.PercentDiscount;
-                    price1 = Convert.ToInt64((price1Double) * discount.PercentDiscount / 100);
-                    if (discount.MaxAmount != 0 && discount.MaxAmount <= price1)
+                    discountAmount = Convert.ToInt64((priceDouble) * discount.PercentDiscount / 100);
+                    if (discount.MaxAmount != 0 && discount.MaxAmount <= discountAmount)
                     {
-                        price1 = discount.MaxAmount;
-                        priceModel.PercentDiscount = Math.Round(price1 / price1Double * 100, 2);
+                        discountAmount = discount.MaxAmount;
+                        priceModel.PercentDiscount = Math.Round(discountAmount / priceDouble * 100, 2);
                     }
                 }
 
                 if (discount.PriceDiscount > 0)
                 {
                     priceModel.PriceDiscount = discount.PriceDiscount;
-                    if (discount.MaxAmount > 0 && ((price1 + discount.PriceDiscount) > discount.MaxAmount))
+                    if (discount.MaxAmount > 0 && ((discountAmount + discount.PriceDiscount) > discount.MaxAmount))
                     {
-                        priceModel.PriceDiscount = discount.MaxAmount - price1;
+                        priceModel.PriceDiscount = discount.MaxAmount - discountAmount;
                     }
 
-                    if (price1 + priceModel.PriceDiscount > price)
+                    if (discountAmount + priceModel.PriceDiscount > price)
                     {
-                        priceModel.PriceDiscount = price - price1;
+                        priceModel.PriceDiscount = price - discountAmount;
                         priceModel.PriceEnd = 0;
                     }
 
-                    price1 += priceModel.PriceDiscount;
+                    discountAmount += priceModel.PriceDiscount;
                 }
 
                 if (priceModel.PriceEnd > 0)
                 {
-                    priceModel.PriceEnd -= price1;
+                    priceModel.PriceEnd -= discountAmount;
                 }
 
-                priceModel.PriceDiscountTotal = price1;
+                priceModel.PriceDiscountTotal = discountAmount;
                 var priceUser = new PriceDiscountModel
                 {
                     PriceEnd = priceModel.PriceEnd,
@@ -598,9 +594,9 @@ namespace ServiceLayer
 
             if (discountDb != null)
             {
-                var date1 = (DateTimeOffset) discountDb.ToDateTime;
-                var dateSend = date1.UtcDateTime.AddMinutes(date1.Offset.TotalMinutes);
-                var discountUser = new DiscountUserModel
+                var toDateTime = (DateTimeOffset) discountDb.ToDateTime;
+                var dateSend = toDateTime.UtcDateTime.AddMinutes(toDateTime.Offset.TotalMinutes);
+                return new DiscountUserModel
                 {
                     Title = discountDb.Title,
                     CodeDiscount = discountDb.CodeDiscount,
@@ -614,7 +610,6 @@ namespace ServiceLayer
                     MaxNumber = discountDb.MaxNumber,
                     MinCount = discountDb.MinCount
                 };
-                return discountUser;
             }
 
             return null;
@@ -628,7 +623,7 @@ namespace ServiceLayer
                                                                          && (c.MinCount == 0 || c.MinCount <= productCount));
             if (discountDb != null)
             {
-                var discountUser = new DiscountUserModel
+                return new DiscountUserModel
                 {
                     Title = discountDb.Title,
                     CodeDiscount = discountDb.CodeDiscount,
@@ -641,7 +636,6 @@ namespace ServiceLayer
                     MaxNumber = discountDb.MaxNumber,
                     MinCount = discountDb.MinCount
                 };
-                return discountUser;
             }
 
             return null;
@@ -859,18 +853,18 @@ namespace ServiceLayer
             // get the discounted price, in ProductDetailsTotal.
             if (factor && discount.MaxNumber > 0 && discount.MaxNumber < count) return null;
             var priceModel = new PriceFirstDiscountModel {PriceEnd = price};
-            long price1 = 0;
+            long discountAmount = 0;
             if (discount.PercentDiscount > 0)
             {
-                double price1Double = price;
+                double priceDouble = price;
                 priceModel.PercentDiscount = discount.PercentDiscount;
-                price1 = Convert.ToInt64((price1Double) * discount.PercentDiscount / 100);
+                discountAmount = Convert.ToInt64((priceDouble) * discount.PercentDiscount / 100);
                 // When the cap applies, PercentDiscount is recomputed so the displayed percent
                 // matches the capped amount, rounded to 2 decimals.
-                if (discount.MaxAmount != 0 && discount.MaxAmount <= price1)
+                if (discount.MaxAmount != 0 && discount.MaxAmount <= discountAmount)
                 {
-                    price1 = discount.MaxAmount;
-                    priceModel.PercentDiscount = Math.Round(price1 / price1Double * 100, 2);
+                    discountAmount = discount.MaxAmount;
+                    priceModel.PercentDiscount = Math.Round(discountAmount / priceDouble * 100, 2);
                 }
             }
 
@@ -879,30 +873,30 @@ namespace ServiceLayer
                 priceModel.PriceDiscount = discount.PriceDiscount;
                 // The fixed amount can use only the share of MaxAmount left after the percent
                 // part. Example: MaxAmount 200, percent part 150, fixed 100 gives fixed 50.
-                if (discount.MaxAmount > 0 && ((price1 + discount.PriceDiscount) > discount.MaxAmount))
+                if (discount.MaxAmount > 0 && ((discountAmount + discount.PriceDiscount) > discount.MaxAmount))
                 {
-                    priceModel.PriceDiscount = discount.MaxAmount - price1;
+                    priceModel.PriceDiscount = discount.MaxAmount - discountAmount;
                 }
 
                 // If the discounts together exceed the price, the fixed part is trimmed to the
                 // remainder and PriceEnd is set to 0. PriceEnd is then never subtracted below
                 // zero.
-                if (price1 + priceModel.PriceDiscount > price)
+                if (discountAmount + priceModel.PriceDiscount > price)
                 {
-                    priceModel.PriceDiscount = price - price1;
+                    priceModel.PriceDiscount = price - discountAmount;
                     priceModel.PriceEnd = 0;
                 }
-                price1 += priceModel.PriceDiscount;
+                discountAmount += priceModel.PriceDiscount;
             }
 
             // PriceEnd is only positive here if the clamp above did not fire. Subtracting in that
             // case would make it negative.
             if (priceModel.PriceEnd > 0)
             {
-                priceModel.PriceEnd -= price1;
+                priceModel.PriceEnd -= discountAmount;
             }
 
-            priceModel.PriceDiscountTotal = price1;
+            priceModel.PriceDiscountTotal = discountAmount;
             return priceModel;
 
             #endregion

@@ -99,8 +99,7 @@ namespace ServiceLayer
             if (shopSend.PercentInvoiceAmount > 0 && shopSend.PercentInvoiceAmountMoreThan < price)
             {
                 // Integer division drops the fraction. For example, 3% of 1050 gives 31.
-                var amount = (price * shopSend.PercentInvoiceAmount) / 100;
-                costSpeedSend = costSpeedSend + Convert.ToInt64(amount);
+                costSpeedSend = costSpeedSend + (price * shopSend.PercentInvoiceAmount) / 100;
             }
             return costSpeedSend;
         }
@@ -125,18 +124,18 @@ namespace ServiceLayer
             if (costSpeedSend > 0)
             {
                 Models.User.DiscountUserModel discountModel = null;
-                bool IsDisCountCodeOld = _db.Shop.Any(c =>
+                bool isDiscountCodeOld = _db.Shop.Any(c =>
                     c.Id == shopId && c.DiscountSend.CodeDiscount == discountCode && c.ShopSendId == shopSendId);
                 // "no-Update", or a code that matches the one already stored on this order for the
                 // same shipping method, re-evaluates the stored discount. If that gives nothing, a
                 // new lookup is done with the given code. When that also fails for an existing
                 // order, the lookup is tried once more with no code.
-                if ((IsDisCountCodeOld && !string.IsNullOrEmpty(discountCode)) || discountCode == "no-Update")
+                if ((isDiscountCodeOld && !string.IsNullOrEmpty(discountCode)) || discountCode == "no-Update")
                 {
                     discountModel = _discountService.FDiscountShopSendAgain(productCount, price, shopId);
                 }
 
-                if (!IsDisCountCodeOld || discountModel == null)
+                if (!isDiscountCodeOld || discountModel == null)
                 {
                     if (discountCode != "no-Update")
                     {
@@ -186,7 +185,7 @@ namespace ServiceLayer
                     {
                         model.CodeDiscount = discountModel.CodeDiscount;
 
-                        PriceFirstDiscountModel resulValue = new PriceFirstDiscountModel()
+                        PriceFirstDiscountModel resultValue = new PriceFirstDiscountModel()
                         {
                             PriceEnd = costSpeedSend
                         };
@@ -205,7 +204,7 @@ namespace ServiceLayer
 
                         if (discountModel.PercentDiscount > 0)
                         {
-                            resulValue.PercentDiscount = discountModel.PercentDiscount;
+                            resultValue.PercentDiscount = discountModel.PercentDiscount;
                             totalDiscount =
                                 Convert.ToInt64((costSpeedSendDiscount * discountModel.PercentDiscount) / 100);
                             // The percentage part is capped at MaxAmount, and the shown percent is
@@ -216,54 +215,54 @@ namespace ServiceLayer
                                 totalDiscount = discountModel.MaxAmount;
                                 var percent = (totalDiscount / Convert.ToDouble(costSpeedSendDiscount)) * 100;
 
-                                resulValue.PercentDiscount = Math.Round(percent, 2);
+                                resultValue.PercentDiscount = Math.Round(percent, 2);
                             }
                         }
 
                         if (discountModel.PriceDiscount > 0)
                         {
-                            resulValue.PriceDiscount = discountModel.PriceDiscount;
+                            resultValue.PriceDiscount = discountModel.PriceDiscount;
                             // The fixed amount is first reduced to whatever room the cap leaves,
                             // then reduced again so the total discount never exceeds the discount
                             // base.
                             if (discountModel.MaxAmount > 0 && totalDiscount + discountModel.PriceDiscount
                                 > discountModel.MaxAmount)
                             {
-                                resulValue.PriceDiscount = discountModel.MaxAmount - totalDiscount;
+                                resultValue.PriceDiscount = discountModel.MaxAmount - totalDiscount;
                             }
 
-                            if (totalDiscount + resulValue.PriceDiscount >
+                            if (totalDiscount + resultValue.PriceDiscount >
                                 costSpeedSendDiscount)
                             {
-                                resulValue.PriceDiscount = costSpeedSendDiscount - totalDiscount;
+                                resultValue.PriceDiscount = costSpeedSendDiscount - totalDiscount;
                             }
 
-                            totalDiscount = totalDiscount + resulValue.PriceDiscount;
+                            totalDiscount = totalDiscount + resultValue.PriceDiscount;
                         }
 
-                        // resulValue.PriceEnd starts as costSpeedSend, which is always above 0
+                        // resultValue.PriceEnd starts as costSpeedSend, which is always above 0
                         // here, so this branch always runs. The final price is the full cost minus
                         // the discount, even when the base was limited by MaxNumber.
-                        if (resulValue.PriceEnd > 0)
+                        if (resultValue.PriceEnd > 0)
                         {
-                            resulValue.PriceEnd = costSpeedSend - totalDiscount;
+                            resultValue.PriceEnd = costSpeedSend - totalDiscount;
                         }
 
-                        resulValue.PriceDiscountTotal = totalDiscount;
+                        resultValue.PriceDiscountTotal = totalDiscount;
 
 
-                        var percentDiscount = new PriceDiscountModel()
+                        var discountTotals = new PriceDiscountModel()
                         {
-                            PriceEnd = resulValue.PriceEnd,
-                            PriceDiscountTotal = resulValue.PriceDiscountTotal,
-                            PriceDiscount = resulValue.PriceDiscount,
-                            PercentDiscount = resulValue.PercentDiscount
+                            PriceEnd = resultValue.PriceEnd,
+                            PriceDiscountTotal = resultValue.PriceDiscountTotal,
+                            PriceDiscount = resultValue.PriceDiscount,
+                            PercentDiscount = resultValue.PercentDiscount
                         };
                         // The total percent is measured against the full shipping cost. For
                         // example, a discount of 50 on 400 gives 12.5.
-                        percentDiscount.PercentDiscountTotal = resulValue.PriceDiscountTotal * 100;
-                        percentDiscount.PercentDiscountTotal =
-                            Math.Round(percentDiscount.PercentDiscountTotal / costSpeedSend, 2);
+                        discountTotals.PercentDiscountTotal = resultValue.PriceDiscountTotal * 100;
+                        discountTotals.PercentDiscountTotal =
+                            Math.Round(discountTotals.PercentDiscountTotal / costSpeedSend, 2);
 
                         model.Title = discountModel.Title;
                         model.CodeDiscount = discountModel.CodeDiscount;
@@ -274,11 +273,11 @@ namespace ServiceLayer
                         model.MaxNumber = discountModel.MaxNumber;
                         model.Wonderful = discountModel.Wonderful;
 
-                        model.PercentDiscount = percentDiscount.PercentDiscount;
-                        model.PriceDiscount = percentDiscount.PriceDiscount;
-                        model.PriceDiscountTotal = percentDiscount.PriceDiscountTotal;
-                        model.PercentDiscountTotal = percentDiscount.PercentDiscountTotal;
-                        model.PriceEnd = percentDiscount.PriceEnd;
+                        model.PercentDiscount = discountTotals.PercentDiscount;
+                        model.PriceDiscount = discountTotals.PriceDiscount;
+                        model.PriceDiscountTotal = discountTotals.PriceDiscountTotal;
+                        model.PercentDiscountTotal = discountTotals.PercentDiscountTotal;
+                        model.PriceEnd = discountTotals.PriceEnd;
                     }
 
                 }
@@ -296,15 +295,15 @@ namespace ServiceLayer
         {
             IList<Shop> shop;
             var shopSetting = _db.ShopSettings.FirstOrDefault();
-            var v1 = shopSetting.SalesStatusColleague;
-            var v2 = shopSetting.SalesStatus;
+            var salesStatusColleague = shopSetting.SalesStatusColleague;
+            var salesStatus = shopSetting.SalesStatus;
 
             if (userId == 0)
             {
                 shop = _db.Shop.AsNoTracking()
                     .Where(c => (c.Status == 0 || c.Status == 10 ||
-                                 (c.Status == 45 &&
-                                  ((c.Colleague && v1 == 2) || (!c.Colleague && v2 == 2)))) &&
+                                 (c.Status == (int)Shop.TheStatus.SubmissionPayment &&
+                                  ((c.Colleague && salesStatusColleague == 2) || (!c.Colleague && salesStatus == 2)))) &&
                                 !c.UserTransactions.Any(e =>
                                     e.State == 2 || e.State == 3)).ToList();
             }
@@ -312,8 +311,8 @@ namespace ServiceLayer
             {
                 shop = _db.Shop.AsNoTracking()
                     .Where(c => c.UserId == userId && (c.Status == 0 || c.Status == 10 ||
-                                 (c.Status == 45 &&
-                                  ((c.Colleague && v1 == 2) || (!c.Colleague && v2 == 2)))) &&
+                                 (c.Status == (int)Shop.TheStatus.SubmissionPayment &&
+                                  ((c.Colleague && salesStatusColleague == 2) || (!c.Colleague && salesStatus == 2)))) &&
                                 !c.UserTransactions.Any(e =>
                                     e.State == 2 || e.State == 3)).ToList();
             }
@@ -326,8 +325,8 @@ namespace ServiceLayer
                     // The order list was read without tracking, so each order is fetched again
                     // with tracking for the status change.
                     var shopDb = _db.Shop.FirstOrDefault(c => c.Id == item.Id);
-                    var ssw = DateTimeOffset.Now.Subtract(shopDb.DateTimeEdit);
-                    if (ssw.TotalMinutes > shopSetting.TimeInvoiceCancel)
+                    var sinceEdit = DateTimeOffset.Now.Subtract(shopDb.DateTimeEdit);
+                    if (sinceEdit.TotalMinutes > shopSetting.TimeInvoiceCancel)
                     {
                         // For a status 0 order a CartShop row with DeleteCart is added, marking
                         // that customer's cart for clearing.
@@ -340,7 +339,7 @@ namespace ServiceLayer
                             });
                         }
 
-                        shopDb.Status = 70;
+                        shopDb.Status = (int)Shop.TheStatus.Deleted;
                         _db.SaveChanges();
                         if (shopSetting.SmsCancelAutomatic)
                         {
@@ -370,7 +369,7 @@ namespace ServiceLayer
             {
                 return true;
             }
-            if (colleague && shopSetting.DeductFromStockColleague == 2 && status == 45)
+            if (colleague && shopSetting.DeductFromStockColleague == 2 && status == (int)Shop.TheStatus.SubmissionPayment)
             {
                 return true;
             }
@@ -388,7 +387,7 @@ namespace ServiceLayer
                 return true;
             }
 
-            if (shopSetting.DeductFromStock == 2 && status == 45)
+            if (shopSetting.DeductFromStock == 2 && status == (int)Shop.TheStatus.SubmissionPayment)
             {
                 return true;
             }
@@ -472,7 +471,7 @@ namespace ServiceLayer
                 // stock is added back.
                 if (productPriceDb.Number == 0 && productPriceDb.Status == 3)
                 {
-                    productPriceDb.Status = 0;
+                    productPriceDb.Status = (int)ProductPricing.TheStatus.Enabled;
                 }
                 productPriceDb.Number = productPriceDb.Number + item.Number;
                 productPriceDb.Product.Sold = productPriceDb.Product.Sold - item.Number;
@@ -560,7 +559,7 @@ namespace ServiceLayer
             {
                 foreach (var userItem in users)
                 {
-                    var us = new NotificationMangment()
+                    var notification = new NotificationMangment()
                     {
                         IsNew = true,
                         Checked = false,
@@ -571,36 +570,36 @@ namespace ServiceLayer
                         Section = "فروش",
                         UserId = userItem.UserId,
                     };
-                    _db.NotificationMangment.Add(us);
+                    _db.NotificationMangment.Add(notification);
                 }
                 _db.SaveChanges();
                 // The current time is turned into a number such as 14:05 becoming 1405 and
                 // compared with TimeForm and TimeTo. Both ends are excluded, and a window that
                 // crosses midnight never matches.
                 var time = Convert.ToInt32(System.DateTime.Now.ToString("HH:mm").Replace(":", ""));
-                foreach (var item1 in users)
+                foreach (var userSetting in users)
                 {
-                    if (item1.TimeForm < time && item1.TimeTo > time)
+                    if (userSetting.TimeForm < time && userSetting.TimeTo > time)
                     {
-                        if (item1.Mail)
+                        if (userSetting.Mail)
                         {
-                            _mail.SendMailAuto(item1.User.Mail, title, text, item1.User.Id);
+                            _mail.SendMailAuto(userSetting.User.Mail, title, text, userSetting.User.Id);
                         }
 
-                        if (item1.Mobile)
+                        if (userSetting.Mobile)
                         {
-                            _sms.SendSmsAuto(item1.User.Mobile, text, item1.User.Id);
+                            _sms.SendSmsAuto(userSetting.User.Mobile, text, userSetting.User.Id);
                         }
 
-                        if (item1.Bale)
+                        if (userSetting.Bale)
                         {
-                            _bale.SendMessageId(item1.ChatIdBale.ToString(), text);
+                            _bale.SendMessageId(userSetting.ChatIdBale.ToString(), text);
                         }
 
-                        if (item1.BrowserNotifications)
+                        if (userSetting.BrowserNotifications)
                         {
                             _notificationPwa.SendUserId(
-                                item1.User.Id, title, text, GlobalVariables.LogoWebP + "?q=100&w=512&h=512&oro=false&t=true", link, "", "دیدن فاکتور", link);
+                                userSetting.User.Id, title, text, GlobalVariables.LogoWebP + "?q=100&w=512&h=512&oro=false&t=true", link, "", "دیدن فاکتور", link);
                         }
                     }
 
@@ -633,7 +632,7 @@ namespace ServiceLayer
             {
                 return false;
             }
-            return _db.Shop.Any(c => (c.Status == 45 || c.Status == 15) && c.UserId == userId);
+            return _db.Shop.Any(c => (c.Status == (int)Shop.TheStatus.SubmissionPayment || c.Status == 15) && c.UserId == userId);
         }
 
         public Shop FactorCalculation(int shopId, HttpContext httpContext, bool peyment = false,
@@ -648,8 +647,7 @@ namespace ServiceLayer
             // using weight per unit times the allowed quantity. Shipping is then priced on this
             // weight.
             shop.WeightPackaging = 0;
-            ICart cart = _cart;
-            Models.User.CartListModel cartList = cart.Value(httpContext);
+            Models.User.CartListModel cartList = _cart.Value(httpContext);
 
             // On payment, cart entries are only added for lines the cart lacks; nothing is
             // removed, so the stored order lines survive even if the cart is empty. Cart.Value
@@ -727,8 +725,8 @@ namespace ServiceLayer
                     // A price that is hidden or not active, or whose product is hidden or not
                     // active, keeps the line with quantity 0 and status 1. The line stays visible
                     // but is not priced. When LowStockOrder is 3 the whole order is marked 90.
-                    if (productPriceDb != null && (!productPriceDb.Show || productPriceDb.Status != 0 ||
-                                                   productPriceDb.Product.Status != 0 || !productPriceDb.Product.Show))
+                    if (productPriceDb != null && (!productPriceDb.Show || productPriceDb.Status != (int)ProductPricing.TheStatus.Enabled ||
+                                                   productPriceDb.Product.Status != (int)Product.TheStatus.Enabled || !productPriceDb.Product.Show))
                     {
                         num = 0;
                         status = 1;
@@ -850,8 +848,8 @@ namespace ServiceLayer
                         continue;
                     }
 
-                    if (productPriceDb != null && (!productPriceDb.Show || productPriceDb.Status != 0 ||
-                                                   productPriceDb.Product.Status != 0 || !productPriceDb.Product.Show))
+                    if (productPriceDb != null && (!productPriceDb.Show || productPriceDb.Status != (int)ProductPricing.TheStatus.Enabled ||
+                                                   productPriceDb.Product.Status != (int)Product.TheStatus.Enabled || !productPriceDb.Product.Show))
                     {
                         num = 0;
                         status = 1;
@@ -1001,7 +999,7 @@ namespace ServiceLayer
                     factorDiscountCode)
                 {
                     discountModelFactor = _discountService.DiscountFactor(shop.ProductCount, shop.ProductAmountTotal,
-                        shopId, factorDiscountCode, (int)shop.UserId.Value, shop.Colleague);
+                        shopId, factorDiscountCode, shop.UserId.Value, shop.Colleague);
                 }
             }
 
@@ -1050,7 +1048,7 @@ namespace ServiceLayer
             var priceShippingCost = FactorCalculationShopSend(shop.ShopSendId.Value, shop.WeightPackaging,
                 shop.ProductCount, shop.ProductAmountTotal
                 , httpContext,
-                shopId, sendDiscountCode, (int)shop.UserId.Value, shop.Colleague);
+                shopId, sendDiscountCode, shop.UserId.Value, shop.Colleague);
 
             // Shipping discount data is kept only while shipping has a cost before discount. When
             // shipping is free, any stored shipping discount is removed.
@@ -1091,21 +1089,21 @@ namespace ServiceLayer
             if (servicesId != null)
                 for (int i = 0; i < servicesId.Length; i++)
                 {
-                    int num = Convert.ToInt32(servicesNumber[i]);
+                    int num = servicesNumber[i];
                     if (num > 0)
                     {
-                        var shopProductDbF = _db.Services.FirstOrDefault(c => c.Id == servicesId[i] && c.Active);
-                        if (shopProductDbF != null)
+                        var service = _db.Services.FirstOrDefault(c => c.Id == servicesId[i] && c.Active);
+                        if (service != null)
                         {
-                            var priceTemp = shopProductDbF.Amount * num;
+                            var priceTemp = service.Amount * num;
 
                             _db.ShopServices.Add(new ShopServices()
                             {
-                                Amount = shopProductDbF.Amount,
+                                Amount = service.Amount,
                                 Number = num,
                                 NumberRequest = num,
                                 ShopId = shopId,
-                                Title = shopProductDbF.Title,
+                                Title = service.Title,
                                 TotalAmount = priceTemp
                             });
 
@@ -1127,20 +1125,20 @@ namespace ServiceLayer
             shop.ShopAmountTotalNotDiscount += shop.Taxes;
             shop.FinancialBalance = shop.ShopAmountTotal;
             //محاسبه مبلغ فاکتور با احتساب تراکنش های مالی ثبت شده برای آن
-            foreach (var userTransactiosn in shop.UserTransactions)
+            foreach (var userTransaction in shop.UserTransactions)
             {
-                if (userTransactiosn.Type == 1)
+                if (userTransaction.Type == 1)
                 {
-                    if (userTransactiosn.State == 3 || userTransactiosn.State == 2)
+                    if (userTransaction.State == 3 || userTransaction.State == 2)
                     {
-                        shop.FinancialBalance = shop.FinancialBalance - userTransactiosn.Amount;
+                        shop.FinancialBalance = shop.FinancialBalance - userTransaction.Amount;
                     }
                 }
-                else if (userTransactiosn.Type == 3)
+                else if (userTransaction.Type == 3)
                 {
-                    if (userTransactiosn.State == 3 || userTransactiosn.State == 2)
+                    if (userTransaction.State == 3 || userTransaction.State == 2)
                     {
-                        shop.FinancialBalance = shop.FinancialBalance + userTransactiosn.Amount;
+                        shop.FinancialBalance = shop.FinancialBalance + userTransaction.Amount;
                     }
                 }
             }
@@ -1156,7 +1154,7 @@ namespace ServiceLayer
                 _helperFile.Log(" c.Number > 0 && c.Status == 0 shop:" + shopId, "/FactorCalculation.txt");
                 shop.Status = 90;
             }
-            else if (shop.FinancialBalance == 0 && shop.Status == 45)
+            else if (shop.FinancialBalance == 0 && shop.Status == (int)Shop.TheStatus.SubmissionPayment)
             {
                 shop.Status = 50;
             }
@@ -1170,7 +1168,7 @@ namespace ServiceLayer
                     if ((shop.Colleague && _db.ShopSettings.FirstOrDefault().SalesStatusColleague == 2) ||
                         (!shop.Colleague && _db.ShopSettings.FirstOrDefault().SalesStatus == 2))
                     {
-                        shop.Status = 45;
+                        shop.Status = (int)Shop.TheStatus.SubmissionPayment;
                     }
                     else
                     {
