@@ -288,43 +288,43 @@ namespace ServiceLayer
                     return piOrder.OrderWeight * consumptionFactor / 100;
                 case 2://نسبت به پالت
                     // With no production rows, pallet mode still counts one pallet.
-                    var countP = 1; if (piOrder.PiProduction != null && piOrder.PiProduction.Any()) { countP = piOrder.PiProduction.Count; }
-                    return countP / consumptionFactor * value;
+                    var palletCount = 1; if (piOrder.PiProduction != null && piOrder.PiProduction.Any()) { palletCount = piOrder.PiProduction.Count; }
+                    return palletCount / consumptionFactor * value;
                 case 3://نسبت به بسته بندی اولیه
                     // Package-based use is rounded up to whole units. Example: 25 packages / 10 *
                     // 3 = 7.5 gives 8.
-                    var calP = (int)Math.Ceiling((double)(piOrder.TotalNumberPackagesInitial / consumptionFactor * value));
+                    var initialCount = (int)Math.Ceiling((double)(piOrder.TotalNumberPackagesInitial / consumptionFactor * value));
                     // When the warehouse title contains the pallet word, an odd result is raised
                     // to the next even number.
                     if (warehouseTitle.Contains("پالت"))
                     {
-                        return RoundUpToNearestEven(calP);
+                        return RoundUpToNearestEven(initialCount);
                     }
 
-                    return calP;
+                    return initialCount;
                 case 4://نسبت به بسته بندی ثانویه
-                    var calS = (int)Math.Ceiling((double)(piOrder.TotalNumberPackagesSecondary / consumptionFactor * value));
+                    var secondaryCount = (int)Math.Ceiling((double)(piOrder.TotalNumberPackagesSecondary / consumptionFactor * value));
                     if (warehouseTitle.Contains("پالت"))
                     {
-                        return RoundUpToNearestEven(calS);
+                        return RoundUpToNearestEven(secondaryCount);
                     }
 
-                    return calS;
+                    return secondaryCount;
                 case 5://نسبت به بسته بندی ثالویه
-                    var calTeer = (int)Math.Ceiling((double)(piOrder.TotalNumberPackagesTertiary / consumptionFactor * value));
+                    var tertiaryCount = (int)Math.Ceiling((double)(piOrder.TotalNumberPackagesTertiary / consumptionFactor * value));
                     if (warehouseTitle.Contains("پالت"))
                     {
-                        return RoundUpToNearestEven(calTeer);
+                        return RoundUpToNearestEven(tertiaryCount);
                     }
 
-                    return calTeer;
+                    return tertiaryCount;
                 case 10://نسبت به بسته بندی پاساژ
-                    var calT = (int)Math.Ceiling((double)(piOrder.TotalNumberPackagesPassage / consumptionFactor * value));
-                    return calT;
+                    var passageCount = (int)Math.Ceiling((double)(piOrder.TotalNumberPackagesPassage / consumptionFactor * value));
+                    return passageCount;
                 case 8://نسبت به تولید کیف
-                    return (float)(piOrder.OrderNumber / consumptionFactor) * value;
+                    return (piOrder.OrderNumber / consumptionFactor) * value;
                 case 9://نسبت به تولید ضرب
-                    return (float)(piOrder.OrderMultiplications / consumptionFactor) * value;
+                    return (piOrder.OrderMultiplications / consumptionFactor) * value;
                 default:
                     return 0;
             }
@@ -341,36 +341,36 @@ namespace ServiceLayer
                     // At production level there is always exactly one pallet.
                     return 1 / consumptionFactor * value;
                 case 3://نسبت به بسته بندی اولیه
-                    var calP = (int)Math.Ceiling((double)(piProduction.TotalNumberPackagesInitial / consumptionFactor * value));
+                    var initialCount = (int)Math.Ceiling((double)(piProduction.TotalNumberPackagesInitial / consumptionFactor * value));
                     if (warehouseTitle.Contains("پالت"))
                     {
-                        return RoundUpToNearestEven(calP);
+                        return RoundUpToNearestEven(initialCount);
                     }
 
-                    return calP;
+                    return initialCount;
                 case 4://نسبت به بسته بندی ثانویه
-                    var calS = (int)Math.Ceiling((double)(piProduction.TotalNumberPackagesSecondary / consumptionFactor * value));
+                    var secondaryCount = (int)Math.Ceiling((double)(piProduction.TotalNumberPackagesSecondary / consumptionFactor * value));
                     if (warehouseTitle.Contains("پالت"))
                     {
-                        return RoundUpToNearestEven(calS);
+                        return RoundUpToNearestEven(secondaryCount);
                     }
 
-                    return calS;
+                    return secondaryCount;
                 case 5://نسبت به بسته بندی ثالویه
-                    var calTeer = (int)Math.Ceiling((double)(piProduction.TotalNumberPackagesTertiary / consumptionFactor * value));
+                    var tertiaryCount = (int)Math.Ceiling((double)(piProduction.TotalNumberPackagesTertiary / consumptionFactor * value));
                     if (warehouseTitle.Contains("پالت"))
                     {
-                        return RoundUpToNearestEven(calTeer);
+                        return RoundUpToNearestEven(tertiaryCount);
                     }
 
-                    return calTeer;
+                    return tertiaryCount;
                 case 10://نسبت به بسته بندی پاساژ
-                    var calT = (int)Math.Ceiling((double)(piProduction.TotalNumberPackagesPassage / consumptionFactor * value));
-                    return calT;
+                    var passageCount = (int)Math.Ceiling((double)(piProduction.TotalNumberPackagesPassage / consumptionFactor * value));
+                    return passageCount;
                 case 8://نسبت به تولید کیف
-                    return (float)(piProduction.ProductionRequestNumber / consumptionFactor) * value;
+                    return (piProduction.ProductionRequestNumber / consumptionFactor) * value;
                 case 9://نسبت به تولید ضرب
-                    return (float)(piProduction.ProductionRequestMultiplications / consumptionFactor) * value;
+                    return (piProduction.ProductionRequestMultiplications / consumptionFactor) * value;
                 default:
                     return 0;
             }
@@ -388,33 +388,33 @@ namespace ServiceLayer
                 case 2://نسبت به پالت
                     return 1 / model.ConsumptionFactor * model.Value;
                 case 3://نسبت به بسته بندی اولیه
-                    var calP = (int)Math.Ceiling((double)(model.TotalNumberPackagesInitial / model.ConsumptionFactor * model.Value));
+                    var initialCount = (int)Math.Ceiling((double)(model.TotalNumberPackagesInitial / model.ConsumptionFactor * model.Value));
                     if (model.WarehouseTitle.Contains("پالت"))
                     {
-                        return RoundUpToNearestEven(calP);
+                        return RoundUpToNearestEven(initialCount);
                     }
-                    return calP;
+                    return initialCount;
                 case 4://نسبت به بسته بندی ثانویه
-                    var calS = (int)Math.Ceiling((double)(model.TotalNumberPackagesSecondary / model.ConsumptionFactor * model.Value));
+                    var secondaryCount = (int)Math.Ceiling((double)(model.TotalNumberPackagesSecondary / model.ConsumptionFactor * model.Value));
                     if (model.WarehouseTitle.Contains("پالت"))
                     {
-                        return RoundUpToNearestEven(calS);
+                        return RoundUpToNearestEven(secondaryCount);
                     }
-                    return calS;
+                    return secondaryCount;
                 case 5://نسبت به بسته بندی ثالویه
-                    var calTeer = (int)Math.Ceiling((double)(model.TotalNumberPackagesTertiary / model.ConsumptionFactor * model.Value));
+                    var tertiaryCount = (int)Math.Ceiling((double)(model.TotalNumberPackagesTertiary / model.ConsumptionFactor * model.Value));
                     if (model.WarehouseTitle.Contains("پالت"))
                     {
-                        return RoundUpToNearestEven(calTeer);
+                        return RoundUpToNearestEven(tertiaryCount);
                     }
-                    return calTeer;
+                    return tertiaryCount;
                 case 10://نسبت به بسته بندی پاساژ
-                    var calT = (int)Math.Ceiling((double)(model.TotalNumberPackagesPassage / model.ConsumptionFactor * model.Value));
-                    return calT;
+                    var passageCount = (int)Math.Ceiling((double)(model.TotalNumberPackagesPassage / model.ConsumptionFactor * model.Value));
+                    return passageCount;
                 case 8://نسبت به تولید کیف
-                    return (float)(model.ProductionRequestNumber / model.ConsumptionFactor) * model.Value;
+                    return (model.ProductionRequestNumber / model.ConsumptionFactor) * model.Value;
                 case 9://نسبت به تولید ضرب
-                    return (float)(model.ProductionRequestMultiplications / model.ConsumptionFactor) * model.Value;
+                    return (model.ProductionRequestMultiplications / model.ConsumptionFactor) * model.Value;
                 default:
                     return 0;
             }
