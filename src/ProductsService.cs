@@ -131,7 +131,7 @@ namespace ServiceLayer
                       || (c.ProductSection.Parent.Parent.Parent.Parent == null)))
                       || (c.ProductSection.Parent.Parent.Parent == null)))
                       || (c.ProductSection.Parent.Parent == null)))
-                      || (c.ProductSection.Parent == null)) && c.Status == 0 && c.ProductPricing.Any(e => e.Show && e.Number > 0 && e.Status == 0));
+                      || (c.ProductSection.Parent == null)) && c.Status == (int)Product.TheStatus.Enabled && c.ProductPricing.Any(e => e.Show && e.Number > 0 && e.Status == (int)ProductPricing.TheStatus.Enabled));
             }
             else
             {
@@ -172,7 +172,6 @@ namespace ServiceLayer
         /// </summary>
         public IQueryable<Product> MoreSoldInclude(string filter, string text)
         {
-            var isNullOrEmpty = Common.HelperStatic.IsNullOrEmpty(text);
             IQueryable<Product> all = null;
             if (filter == "-FP1")
             {
@@ -204,7 +203,7 @@ namespace ServiceLayer
                       || (c.ProductSection.Parent.Parent.Parent.Parent == null)))
                       || (c.ProductSection.Parent.Parent.Parent == null)))
                       || (c.ProductSection.Parent.Parent == null)))
-                      || (c.ProductSection.Parent == null)) && c.Status == 0 && c.ProductPricing.Any(e => e.Show && e.Number > 0 && e.Status == 0));
+                      || (c.ProductSection.Parent == null)) && c.Status == (int)Product.TheStatus.Enabled && c.ProductPricing.Any(e => e.Show && e.Number > 0 && e.Status == (int)ProductPricing.TheStatus.Enabled));
             }
             else
             {
@@ -223,7 +222,7 @@ namespace ServiceLayer
                       || (c.ProductSection.Parent == null)) && c.ProductPricing.Any(e => e.Show && e.PreSell));
             }
 
-            if (!isNullOrEmpty)
+            if (!Common.HelperStatic.IsNullOrEmpty(text))
             {
                 var textL = text.ToLower().Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
                 foreach (var item in textL)
@@ -272,7 +271,7 @@ namespace ServiceLayer
                       || (c.ProductSection.Parent.Parent.Parent.Parent == null)))
                       || (c.ProductSection.Parent.Parent.Parent == null)))
                       || (c.ProductSection.Parent.Parent == null)))
-                      || (c.ProductSection.Parent == null)) && c.Status == 0 && c.ProductPricing.Any(e => e.Show && e.Number > 0 && e.Status == 0));
+                      || (c.ProductSection.Parent == null)) && c.Status == (int)Product.TheStatus.Enabled && c.ProductPricing.Any(e => e.Show && e.Number > 0 && e.Status == (int)ProductPricing.TheStatus.Enabled));
             }
             else
             {
@@ -340,7 +339,7 @@ namespace ServiceLayer
                       || (c.ProductSection.Parent.Parent.Parent.Parent == null)))
                       || (c.ProductSection.Parent.Parent.Parent == null)))
                       || (c.ProductSection.Parent.Parent == null)))
-                      || (c.ProductSection.Parent == null)) && c.Status == 0 && c.ProductPricing.Any(e => e.Show && e.Number > 0 && e.Status == 0));
+                      || (c.ProductSection.Parent == null)) && c.Status == (int)Product.TheStatus.Enabled && c.ProductPricing.Any(e => e.Show && e.Number > 0 && e.Status == (int)ProductPricing.TheStatus.Enabled));
             }
             else
             {
@@ -408,7 +407,7 @@ namespace ServiceLayer
                       || (c.ProductSection.Parent.Parent.Parent.Parent == null)))
                       || (c.ProductSection.Parent.Parent.Parent == null)))
                       || (c.ProductSection.Parent.Parent == null)))
-                      || (c.ProductSection.Parent == null)) && c.Status == 0 && c.ProductPricing.Any(e => e.Show && e.Number > 0 && e.Status == 0));
+                      || (c.ProductSection.Parent == null)) && c.Status == (int)Product.TheStatus.Enabled && c.ProductPricing.Any(e => e.Show && e.Number > 0 && e.Status == (int)ProductPricing.TheStatus.Enabled));
             }
             else
             {
@@ -476,7 +475,7 @@ namespace ServiceLayer
                       || (c.ProductSection.Parent.Parent.Parent.Parent == null)))
                       || (c.ProductSection.Parent.Parent.Parent == null)))
                       || (c.ProductSection.Parent.Parent == null)))
-                      || (c.ProductSection.Parent == null)) && c.Status == 0 && c.ProductPricing.Any(e => e.Show && e.Number > 0 && e.Status == 0));
+                      || (c.ProductSection.Parent == null)) && c.Status == (int)Product.TheStatus.Enabled && c.ProductPricing.Any(e => e.Show && e.Number > 0 && e.Status == (int)ProductPricing.TheStatus.Enabled));
             }
             else
             {
@@ -551,7 +550,7 @@ namespace ServiceLayer
                       || (c.ProductSection.Parent.Parent.Parent.Parent == null)))
                       || (c.ProductSection.Parent.Parent.Parent == null)))
                       || (c.ProductSection.Parent.Parent == null)))
-                      || (c.ProductSection.Parent == null)) && c.Status == 0 && c.ProductPricing.Any(e => e.Show && e.Number > 0 && e.Status == 0));
+                      || (c.ProductSection.Parent == null)) && c.Status == (int)Product.TheStatus.Enabled && c.ProductPricing.Any(e => e.Show && e.Number > 0 && e.Status == (int)ProductPricing.TheStatus.Enabled));
                 }
                 else
                 {
@@ -646,7 +645,7 @@ namespace ServiceLayer
                       || (c.ProductSection.Parent.Parent.Parent.Parent == null)))
                       || (c.ProductSection.Parent.Parent.Parent == null)))
                       || (c.ProductSection.Parent.Parent == null)))
-                      || (c.ProductSection.Parent == null)) && c.Status == 0 && c.ProductPricing.Any(e => e.Show && e.Number > 0 && e.Status == 0));
+                      || (c.ProductSection.Parent == null)) && c.Status == (int)Product.TheStatus.Enabled && c.ProductPricing.Any(e => e.Show && e.Number > 0 && e.Status == (int)ProductPricing.TheStatus.Enabled));
             }
             else
             {
@@ -759,7 +758,7 @@ namespace ServiceLayer
                       || (c.ProductSection.Parent.Parent.Parent.Parent == null)))
                       || (c.ProductSection.Parent.Parent.Parent == null)))
                       || (c.ProductSection.Parent.Parent == null)))
-                      || (c.ProductSection.Parent == null)) && c.Status == 0 && c.ProductPricing.Any(e => e.Show && e.Number > 0 && e.Status == 0));
+                      || (c.ProductSection.Parent == null)) && c.Status == (int)Product.TheStatus.Enabled && c.ProductPricing.Any(e => e.Show && e.Number > 0 && e.Status == (int)ProductPricing.TheStatus.Enabled));
                 }
                 else
                 {
@@ -879,7 +878,7 @@ namespace ServiceLayer
             {
                 // A product is listed only if it is shown, has Status 0, and has at least one
                 // shown pricing row with Status 0. The section chain is checked separately below.
-                var discountProductL = _db.DiscountProduct.Include(c => c.Product).Where(c => c.DiscountId == item.Id && c.Product.Show == true && c.Product.Status == 0 && c.Product.ProductPricing.Any(d => d.Show == true && d.Status == 0)).OrderByDescending(c => c.Product.DateTimeDisplayed);
+                var discountProductL = _db.DiscountProduct.Include(c => c.Product).Where(c => c.DiscountId == item.Id && c.Product.Show == true && c.Product.Status == (int)Product.TheStatus.Enabled && c.Product.ProductPricing.Any(d => d.Show == true && d.Status == (int)ProductPricing.TheStatus.Enabled)).OrderByDescending(c => c.Product.DateTimeDisplayed);
                 foreach (var discountProduct in discountProductL.ToList())
                 {
                     // Skips products whose section, or one of its ancestors, is hidden according
@@ -919,19 +918,19 @@ namespace ServiceLayer
                         // If it survives unchanged, the product has no usable price and both price
                         // strings stay empty.
                         long pricing = 999999999999999999;
-                        if (discountProduct.Product.Status == 0)
+                        if (discountProduct.Product.Status == (int)Product.TheStatus.Enabled)
                         {
                             if (!isInRoleColleague)
                             {
                                 // Ordinary users are priced from Pricing and colleagues from
                                 // PricingColleague. Both use only rows that are shown and have
                                 // Status 0.
-                                pricing = new[] { pricing }.Concat(_db.ProductPricing.Where(c => c.ProductId == discountProduct.ProductId && c.Show && c.Status == 0)
+                                pricing = new[] { pricing }.Concat(_db.ProductPricing.Where(c => c.ProductId == discountProduct.ProductId && c.Show && c.Status == (int)ProductPricing.TheStatus.Enabled)
                                     .Select(item2 => item2.Pricing)).Min();
                             }
                             else
                             {
-                                pricing = new[] { pricing }.Concat(_db.ProductPricing.Where(c => c.ProductId == discountProduct.ProductId && c.Show && c.Status == 0)
+                                pricing = new[] { pricing }.Concat(_db.ProductPricing.Where(c => c.ProductId == discountProduct.ProductId && c.Show && c.Status == (int)ProductPricing.TheStatus.Enabled)
                                     .Select(item2 => item2.PricingColleague)).Min();
                             }
                             // Only a price taken from a real pricing row is passed to the discount
@@ -952,11 +951,11 @@ namespace ServiceLayer
                                 // discount from the base price and the discount's limits. The card
                                 // shows base price, final price and total discount, all formatted
                                 // with the Rial-to-Toman helper.
-                                var sdp = _discountService.ProductDetailsDisplay(pricing, discountUserModel);
+                                var priceDisplay = _discountService.ProductDetailsDisplay(pricing, discountUserModel);
                                 model.ProductPrice = Common.HelperStatic.RialToTomanFormat(pricing);
-                                model.ProductPriceDiscount = Common.HelperStatic.RialToTomanFormat(sdp.PriceEnd);
-                                model.PercentDiscount = sdp.PercentDiscountTotal;
-                                model.PriceDiscount = Common.HelperStatic.RialToTomanFormat(sdp.PriceDiscountTotal);
+                                model.ProductPriceDiscount = Common.HelperStatic.RialToTomanFormat(priceDisplay.PriceEnd);
+                                model.PercentDiscount = priceDisplay.PercentDiscountTotal;
+                                model.PriceDiscount = Common.HelperStatic.RialToTomanFormat(priceDisplay.PriceDiscountTotal);
                             }
                         }
                         // Fallback order for the image is the discount picture, then the first
