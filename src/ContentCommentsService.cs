@@ -80,38 +80,38 @@ namespace ServiceLayer
                 // One user lookup per comment. When the author is a registered user, that user's
                 // current name and mail replace the name and email stored on the comment, and the
                 // author's Administrator ContentSection is used as the admin label.
-                var db = _db.User.Include(c => c.Administrator).FirstOrDefault(c => c.Id == item.UserId);
+                var author = _db.User.Include(c => c.Administrator).FirstOrDefault(c => c.Id == item.UserId);
                 Models.User.ContentCommentsUserModel comment = new()
                 {
                     Admin = item.Admin, DateTime = item.DateTime, Id = item.Id, Text = item.Text, Show = item.Show, User = item.FName, ContentId = item.ContentId, ParentId = item.ParentId, UserId = item.UserId, Email = item.Email
                 };
-                if (db != null)
+                if (author != null)
                 {
 
-                    comment.ContentSection = db != null ? db.Administrator?.ContentSection : null;
-                    comment.User = db.FName + " " + db.LName;
-                    comment.Email = db.Mail;
+                    comment.ContentSection = author != null ? author.Administrator?.ContentSection : null;
+                    comment.User = author.FName + " " + author.LName;
+                    comment.Email = author.Mail;
                 }
                 comments.Add(comment);
             }
-            string comment1 = "<div class='comments'><ul class='comment-wave parent'>";
+            string html = "<div class='comments'><ul class='comment-wave parent'>";
             foreach (var item in comments)
             {
-                comment1 += ProgressCommentsAdmin(item);
+                html += ProgressCommentsAdmin(item);
             }
 
             // When the current user resolves to a user row, the new-comment and reply forms are
             // prefilled and disabled; otherwise empty forms with name and email fields are
             // rendered.
-            var db1 = _db.User.FirstOrDefault(c => c.Id == _rolesService.UserId(HttpContext));
-            if (db1 != null)
+            var currentUser = _db.User.FirstOrDefault(c => c.Id == _rolesService.UserId(HttpContext));
+            if (currentUser != null)
             {
-                comment1 += "</ul>" +
+                html += "</ul>" +
                               "<hr class=\"mt-5\">" +
                               "<div class=\"font-weight-bold text-3 mb-3\">نظر خود را بنویسید</div>" +
                               "<div class='comment-area'>" +
-                              "<input type='text' class='sender-name-input' placeholder='لطفا نام خود را وارد نمایید.' disabled='disabled'  value='" + WebUtility.HtmlEncode(db1.FName + " " + db1.LName) + "'>" +
-                              "<input type='email' class='sender-Email-input' placeholder='لطفا ایمیل خود را وارد نمایید(به عموم نمایش داده نخواهد شد)' data-val='true' disabled='disabled' value='" + WebUtility.HtmlEncode(db1.Mail) + "' " +
+                              "<input type='text' class='sender-name-input' placeholder='لطفا نام خود را وارد نمایید.' disabled='disabled'  value='" + WebUtility.HtmlEncode(currentUser.FName + " " + currentUser.LName) + "'>" +
+                              "<input type='email' class='sender-Email-input' placeholder='لطفا ایمیل خود را وارد نمایید(به عموم نمایش داده نخواهد شد)' data-val='true' disabled='disabled' value='" + WebUtility.HtmlEncode(currentUser.Mail) + "' " +
                               "data-val-regex-pattern='.+@@.+\\..+'>" +
                               "<textarea class='comment-input send' placeholder='لطفا نظر خود را بنویسید!'></textarea>" +
                               "<div onclick=\"contentAddSubmit(this, '0'); return false;\" class='comment-send btn btn-success w-50 center'>" +
@@ -123,15 +123,15 @@ namespace ServiceLayer
                 // The result is two HTML pieces joined by "|": the thread with the new-comment
                 // area, then the start of a reply form. Callers must split on the first "|"; a
                 // "|" in the thread is written as &#124; so it cannot be taken for the separator.
-                return comment1.Replace("|", "&#124;") + "|" + "<div class='wave-comment add-comment'>" +
-                       "<input type='text' class='sender-name-input'  disabled='disabled' placeholder='لطفا نام خود را وارد نمایید.' value='" + WebUtility.HtmlEncode(db1.FName + " " + db1.LName) + "' >" +
-                       "<input class='sender-Email-input'  placeholder='لطفا ایمیل خود را وارد نمایید(به عموم نمایش داده نخواهد شد)'  data-val='true'  type='email'  disabled='disabled'  value='" + WebUtility.HtmlEncode(db1.Mail) + "' " +
+                return html.Replace("|", "&#124;") + "|" + "<div class='wave-comment add-comment'>" +
+                       "<input type='text' class='sender-name-input'  disabled='disabled' placeholder='لطفا نام خود را وارد نمایید.' value='" + WebUtility.HtmlEncode(currentUser.FName + " " + currentUser.LName) + "' >" +
+                       "<input class='sender-Email-input'  placeholder='لطفا ایمیل خود را وارد نمایید(به عموم نمایش داده نخواهد شد)'  data-val='true'  type='email'  disabled='disabled'  value='" + WebUtility.HtmlEncode(currentUser.Mail) + "' " +
                        "data-val-regex-pattern='.+@@.+\\..+'>" +
                             "<textarea class='comment-input' contenteditable='true' tabindex='0' role='textbox' aria-multiline='true' placeholder='لطفا نظر خود را بنویسید!'></textarea>";
 
             }
 
-            comment1 += "</ul>" +
+            html += "</ul>" +
                           "<hr class=\"mt-5\">" +
                           "<div class=\"font-weight-bold text-3 mb-3\">نظر خود را بنویسید</div>" +
                           "<div class='comment-area'>" +
@@ -147,7 +147,7 @@ namespace ServiceLayer
             // Anonymous variant of the two-part result: the thread plus an empty new-comment form,
             // then "|" and an unfilled reply form. The reply piece is returned with its wrapping
             // div left open.
-            return comment1.Replace("|", "&#124;") + "|" + "<div class='wave-comment add-comment'>" +
+            return html.Replace("|", "&#124;") + "|" + "<div class='wave-comment add-comment'>" +
                    "<input type='text' name='name' class='sender-name-input' placeholder='لطفا نام خود را وارد نمایید.'>" +
                    "<input type='email' name='email' onblur='MailNotyError(\"sender-Email-input2\")' id='sender-Email-input2' class='sender-Email-input' placeholder='لطفا ایمیل خود را وارد نمایید(به عموم نمایش داده نخواهد شد)'>" +
                         "<textarea class='comment-input' contenteditable='true' tabindex='0' role='textbox' aria-multiline='true' placeholder='لطفا نظر خود را بنویسید!'></textarea>";
@@ -183,35 +183,35 @@ namespace ServiceLayer
             List<Models.User.ContentCommentsUserModel> comments = new List<Models.User.ContentCommentsUserModel>();
             foreach (var item in commentsCurrent)
             {
-                var db = _db.User.Include(c => c.Administrator).FirstOrDefault(c => c.Id == item.UserId);
+                var author = _db.User.Include(c => c.Administrator).FirstOrDefault(c => c.Id == item.UserId);
                 Models.User.ContentCommentsUserModel comment = new()
                 {
                     Admin = item.Admin, DateTime = item.DateTime, Id = item.Id, Text = item.Text, Show = item.Show, User = item.FName, ContentId = item.ContentId, ParentId = item.ParentId, UserId = item.UserId, Email = item.Email
                 };
-                if (db != null)
+                if (author != null)
                 {
-                    comment.ContentSection = db.Administrator?.ContentSection;
-                    comment.User = db.FName + " " + db.LName;
-                    comment.Email = db.Mail;
+                    comment.ContentSection = author.Administrator?.ContentSection;
+                    comment.User = author.FName + " " + author.LName;
+                    comment.Email = author.Mail;
                 }
                 comments.Add(comment);
             }
-            string comment11 = "<div class='comments'><ul class='comment-wave parent'>";
+            string html = "<div class='comments'><ul class='comment-wave parent'>";
             foreach (var item in comments)
             {
-              comment11 += ProgressComments(item);
+              html += ProgressComments(item);
             }
             // A signed-in user gets read-only fields filled with their encoded name and mail; a
             // guest gets editable fields.
-            var  db1= _db.User.FirstOrDefault(c => c.Id ==  _rolesService.UserId(HttpContext));
-            if (db1 != null)
+            var  currentUser= _db.User.FirstOrDefault(c => c.Id ==  _rolesService.UserId(HttpContext));
+            if (currentUser != null)
             {
-                comment11 += "</ul>" + "<hr class=\"mt-5\">" +
+                html += "</ul>" + "<hr class=\"mt-5\">" +
                               "<div class=\"font-weight-bold text-3 mb-3\">نظر خود را بنویسید</div>" +
                               "<div class='comment-area'>" +
                               "<h4 class='p-10'>افزودن نظر شما</h4>" +
-                              "<input type='text' class='sender-name-input' placeholder='لطفا نام خود را وارد نمایید.' disabled='disabled'  value='" + WebUtility.HtmlEncode(db1.FName + " " + db1.LName) + "'>" +
-                              "<input type='email' class='sender-Email-input'  placeholder='لطفا ایمیل خود را وارد نمایید(به عموم نمایش داده نخواهد شد)'  data-val='true'  disabled='disabled' value='" + WebUtility.HtmlEncode(db1.Mail) + "' " +
+                              "<input type='text' class='sender-name-input' placeholder='لطفا نام خود را وارد نمایید.' disabled='disabled'  value='" + WebUtility.HtmlEncode(currentUser.FName + " " + currentUser.LName) + "'>" +
+                              "<input type='email' class='sender-Email-input'  placeholder='لطفا ایمیل خود را وارد نمایید(به عموم نمایش داده نخواهد شد)'  data-val='true'  disabled='disabled' value='" + WebUtility.HtmlEncode(currentUser.Mail) + "' " +
                               "data-val-regex-pattern='.+@@.+\\..+'>" +
                               "<textarea class='comment-input send' placeholder='لطفا نظر خود را بنویسید!'></textarea>" +
                               "<div onclick=\"contentAddSubmit(this, '0'); return false;\" class='comment-send btn btn-success w-50 center'>" +
@@ -222,7 +222,7 @@ namespace ServiceLayer
             }
             else
             {
-                comment11 += "</ul>" +
+                html += "</ul>" +
                              "<hr class=\"mt-5\">" +
                              "<div class=\"font-weight-bold text-3 mb-3\">نظر خود را بنویسید</div>" +
                              "<div class='comment-area'>" +
@@ -236,7 +236,7 @@ namespace ServiceLayer
                              "</div>" +
                              "</div>";
             }
-            return comment11;
+            return html;
         }
 
         #region Method
@@ -274,7 +274,7 @@ namespace ServiceLayer
             List<Models.User.ContentCommentsUserModel> comments = new List<Models.User.ContentCommentsUserModel>();
             foreach (var item in commentsCurrent)
             {
-                var db = _db.User.Include(c => c.Administrator).FirstOrDefault(c => c.Id == item.UserId);
+                var author = _db.User.Include(c => c.Administrator).FirstOrDefault(c => c.Id == item.UserId);
                 Models.User.ContentCommentsUserModel comment = new()
                 {
                     Admin = item.Admin,
@@ -288,11 +288,11 @@ namespace ServiceLayer
                     UserId = item.UserId,
                     Email = item.Email
                 };
-                if (db != null)
+                if (author != null)
                 {
-                    comment.ContentSection = db.Administrator?.ContentSection;
-                    comment.User = db.FName + " " + db.LName;
-                    comment.Email = db.Mail;
+                    comment.ContentSection = author.Administrator?.ContentSection;
+                    comment.User = author.FName + " " + author.LName;
+                    comment.Email = author.Mail;
                 }
                 comments.Add(comment);
             }
@@ -306,27 +306,27 @@ namespace ServiceLayer
         /// <returns></returns>
         private string ProgressComments(Models.User.ContentCommentsUserModel comment)
         {
-            string menuBuilder = "";
+            string html = "";
             if (comment != null)
             {
-                menuBuilder += DisplayComment(comment);
-                List<Models.User.ContentCommentsUserModel> commands = GetCommentChilds(comment.Id);
-                if (commands.Any())
+                html += DisplayComment(comment);
+                List<Models.User.ContentCommentsUserModel> children = GetCommentChilds(comment.Id);
+                if (children.Any())
                 {
                     // The markup from DisplayComment always ends in "</li>"; dropping its last 5
                     // characters reopens the item so the child list nests inside it, and the
                     // "</ul></li>" appended after the children closes it again. Any change to how
                     // DisplayComment ends must keep this 5-character suffix.
-                    menuBuilder = menuBuilder.Substring(0, menuBuilder.Length - 5) +
+                    html = html.Substring(0, html.Length - 5) +
                                              "<i x='1' onclick='commenttoggle(" + comment.Id + ")'  class='fa fa-minus-square'></i><ul class='comment-wave child comment-wavechild'>";
-                    foreach (var comments in commands)
+                    foreach (var child in children)
                     {
-                        menuBuilder += ProgressComments(comments);
+                        html += ProgressComments(child);
                     }
-                    menuBuilder += "</ul></li>";
+                    html += "</ul></li>";
                 }
             }
-            return menuBuilder;
+            return html;
         }
 
         /// <summary>
@@ -335,26 +335,26 @@ namespace ServiceLayer
         /// </summary>
         private string ProgressCommentsAdmin(Models.User.ContentCommentsUserModel comment)
         {
-            string menuBuilder = "";
+            string html = "";
             if (comment != null)
             {
-                menuBuilder += DisplayComment(comment);
-                List<Models.User.ContentCommentsUserModel> commands = GetCommentChilds(comment.Id);
-                if (commands.Any())
+                html += DisplayComment(comment);
+                List<Models.User.ContentCommentsUserModel> children = GetCommentChilds(comment.Id);
+                if (children.Any())
                 {
                     // Same trim as in ProgressComments: the last 5 characters are the "</li>"
                     // DisplayComment ends with, and "</ul></li>" below closes the reopened item
                     // after the children.
-                    menuBuilder = menuBuilder.Substring(0, menuBuilder.Length - 5) +
+                    html = html.Substring(0, html.Length - 5) +
                                              "<i x='1' onclick='commenttoggle(" + comment.Id + ")'  class='fa fa-minus-square'></i><ul class='comment-wave child comment-wavechild'>";
-                    foreach (var comments in commands)
+                    foreach (var child in children)
                     {
-                        menuBuilder += ProgressCommentsAdmin(comments);
+                        html += ProgressCommentsAdmin(child);
                     }
-                    menuBuilder += "</ul></li>";
+                    html += "</ul></li>";
                 }
             }
-            return menuBuilder;
+            return html;
         }
         #endregion
 
@@ -365,33 +365,33 @@ namespace ServiceLayer
         /// <returns></returns>
         public override CommentsModel FirstComment(int id)
         {
-            var CommentsModel=new CommentsModel();
+            var model=new CommentsModel();
             // Takes the oldest top-level comment of the content regardless of Show. Returns null
             // when the content has no top-level comment.
             var contentCommentsDbF = _db.ContentComments.AsNoTracking().OrderBy(comment => comment.DateTime)
                 .FirstOrDefault(c => c.ParentId == null && c.ContentId == id);
             if (contentCommentsDbF != null)
             {
-                var db= _db.User.Include(c => c.Administrator).FirstOrDefault(c =>
+                var author= _db.User.Include(c => c.Administrator).FirstOrDefault(c =>
                     c.Id == contentCommentsDbF.UserId);
-                CommentsModel.Text = contentCommentsDbF.Text;
+                model.Text = contentCommentsDbF.Text;
                 // The "d" short date pattern follows the current thread culture, so the text
                 // changes with the request culture.
-                CommentsModel.DateTime = contentCommentsDbF.DateTime.ToString("d");
+                model.DateTime = contentCommentsDbF.DateTime.ToString("d");
                 // A registered author's current name and mail take precedence; for a guest, the
                 // name and email saved with the comment are used.
-                if (db != null)
+                if (author != null)
                 {
-                    CommentsModel.FName = db.FName + " " + db.LName;
-                    CommentsModel.Email = db.Mail;
+                    model.FName = author.FName + " " + author.LName;
+                    model.Email = author.Mail;
                 }
                 else
                 {
-                    CommentsModel.FName = contentCommentsDbF.FName;
-                    CommentsModel.Email = contentCommentsDbF.Email;
+                    model.FName = contentCommentsDbF.FName;
+                    model.Email = contentCommentsDbF.Email;
                 }
 
-                return CommentsModel;
+                return model;
             }
 
             return null;
@@ -414,13 +414,13 @@ namespace ServiceLayer
             // The text is HTML-encoded before the replace, so only the literal two-character
             // sequence backslash-n becomes "<br>". A real newline character is left as it is.
             text += "<span class='sender-date'>" + HelperStatic.WaveTime(comment.DateTime) + "</span><span class='comment-content'> " + WebUtility.HtmlEncode(comment.Text).Replace("\\n", "<br>") + "</span>";
-            var db = _db.User.FirstOrDefault(c => c.Id == _rolesService.UserId(HttpContext));
-            if (db != null)
+            var currentUser = _db.User.FirstOrDefault(c => c.Id == _rolesService.UserId(HttpContext));
+            if (currentUser != null)
             {
                 // Name and mail are JavaScript-encoded because they are placed inside
                 // single-quoted string arguments of the onclick handler. A null mail becomes an
                 // empty string.
-                text += "<div class='replay' onclick=\"contentAddComment(this,'" + comment.Id + "','" + JavaScriptEncoder.Default.Encode(db.FName + " " + db.LName) + "','" + JavaScriptEncoder.Default.Encode(db.Mail ?? string.Empty) + "');return false;\">پاسخ</div>";
+                text += "<div class='replay' onclick=\"contentAddComment(this,'" + comment.Id + "','" + JavaScriptEncoder.Default.Encode(currentUser.FName + " " + currentUser.LName) + "','" + JavaScriptEncoder.Default.Encode(currentUser.Mail ?? string.Empty) + "');return false;\">پاسخ</div>";
             }
             else
             {

@@ -51,18 +51,18 @@ namespace ServiceLayer
 		
         public override string GroupProductCommentsAdmin(int id)
         {
-            IList<GroupProductComments> ProductComments;
+            IList<GroupProductComments> commentsDb;
             if (_rolesService.IsUserInRole("CommentProduct", HttpContext))
             {
                
-                ProductComments = _db.GroupProductComments.AsNoTracking().Where(c => c.ParentId == null && c.GroupProductId == id).OrderBy(comment => comment.DateTime).ToList();
+                commentsDb = _db.GroupProductComments.AsNoTracking().Where(c => c.ParentId == null && c.GroupProductId == id).OrderBy(comment => comment.DateTime).ToList();
                 // This second query is tracked, unlike the AsNoTracking list above, so clearing
                 // IsNew here is saved by SaveChanges. The list already loaded is unaffected, and
                 // only top-level comments are cleared here. Replies are cleared level by level in
                 // GetCommentChilds.
-                foreach (var ProductComment in _db.GroupProductComments.Where(c => c.ParentId == null && c.GroupProductId == id && c.IsNew))
+                foreach (var unseenComment in _db.GroupProductComments.Where(c => c.ParentId == null && c.GroupProductId == id && c.IsNew))
                 {
-                    ProductComment.IsNew = false;
+                    unseenComment.IsNew = false;
                 }
 
 				_db.SaveChanges();
@@ -71,13 +71,13 @@ namespace ServiceLayer
             {
                 // Visitors see only approved top-level comments, oldest first, and nothing is
                 // modified.
-                ProductComments = _db.GroupProductComments.AsNoTracking().Where(c => c.ParentId == null && c.GroupProductId == id && c.Show == true).OrderBy(comment => comment.DateTime).ToList();
+                commentsDb = _db.GroupProductComments.AsNoTracking().Where(c => c.ParentId == null && c.GroupProductId == id && c.Show == true).OrderBy(comment => comment.DateTime).ToList();
             }
-            var CommentsAdmin = new List<GroupProductCommentsUserModel>();
-            foreach (var item in ProductComments)
+            var commentModels = new List<GroupProductCommentsUserModel>();
+            foreach (var item in commentsDb)
             {
                 var userdb = _db.User.Include(c => c.Administrator).FirstOrDefault(c => c.Id == item.UserId);
-                var commentAdmin = new GroupProductCommentsUserModel()
+                var commentModel = new GroupProductCommentsUserModel()
                 {
                     Admin = item.Admin,
                     DateTime = item.DateTime,
@@ -96,37 +96,37 @@ namespace ServiceLayer
                 if (userdb != null)
                 {
                     // ContentSection stays null for users without an Administrator record.
-                    commentAdmin.ContentSection = userdb?.Administrator?.ContentSection;
-                    commentAdmin.User = userdb.FName + " " + userdb.LName;
-                    commentAdmin.Email = userdb.Mail;
+                    commentModel.ContentSection = userdb?.Administrator?.ContentSection;
+                    commentModel.User = userdb.FName + " " + userdb.LName;
+                    commentModel.Email = userdb.Mail;
                 }
-                CommentsAdmin.Add(commentAdmin);
+                commentModels.Add(commentModel);
             }
 
 
             string comments = "<div class='comments'><ul class='comment-wave parent'>";
-            foreach (var comment in CommentsAdmin)
+            foreach (var comment in commentModels)
             {
                 comments += ProgressCommentsAdmin(comment);
             }
 
             // Signed-in users get name and email prefilled and disabled. Guests get empty fields
             // instead.
-            var userAdmin = _db.User.FirstOrDefault(c => c.Id == _rolesService.UserId(HttpContext));
-            if (userAdmin != null)
+            var currentUser = _db.User.FirstOrDefault(c => c.Id == _rolesService.UserId(HttpContext));
+            if (currentUser != null)
             {
                 comments += "</ul><hr class=\"mt-5\"><div class=\"font-weight-bold text-3 mb-3\">نظر خود را بنویسید</div><div class='comment-area'>" +
-                    "<input type='text' class='sender-name-input' placeholder='لطفا نام خود را وارد نمایید.' disabled='disabled'  value='" + WebUtility.HtmlEncode(userAdmin.FName + " " + userAdmin.LName) + "'>" +
-                    "<input type='email' class='sender-Email-input'  placeholder='لطفا ایمیل خود را وارد نمایید(به عموم نمایش داده نخواهد شد)'  data-val='true'  disabled='disabled' value='" + WebUtility.HtmlEncode(userAdmin.Mail) + "' data-val-regex-pattern='.+@@.+\\..+'>" +
+                    "<input type='text' class='sender-name-input' placeholder='لطفا نام خود را وارد نمایید.' disabled='disabled'  value='" + WebUtility.HtmlEncode(currentUser.FName + " " + currentUser.LName) + "'>" +
+                    "<input type='email' class='sender-Email-input'  placeholder='لطفا ایمیل خود را وارد نمایید(به عموم نمایش داده نخواهد شد)'  data-val='true'  disabled='disabled' value='" + WebUtility.HtmlEncode(currentUser.Mail) + "' data-val-regex-pattern='.+@@.+\\..+'>" +
                     "<textarea class='comment-input send' placeholder='لطفا نظر خود را بنویسید!'></textarea><div onclick=\"groupProductAddSubmit(this, '0'); return false;\" class='btn btn-primary btn-rounded btn-h-2 btn-v-2 font-weight-bold text-0 comment-send btn btn-success w-50 center'>ارسال</div></div></div>";
-                var firstComment = "<div class='wave-comment add-comment'>" +
-                    "<input type='text' class='sender-name-input' placeholder='لطفا نام خود را وارد نمایید.' disabled='disabled' value='" + WebUtility.HtmlEncode(userAdmin.FName + " " + userAdmin.LName) + "' >" +
-                    "<input class='sender-Email-input'  placeholder='لطفا ایمیل خود را وارد نمایید(به عموم نمایش داده نخواهد شد)'  data-val='true'  type='email'  disabled='disabled'  value='" + WebUtility.HtmlEncode(userAdmin.Mail) + "' data-val-regex-pattern='.+@@.+\\..+'>" +
+                var replyForm = "<div class='wave-comment add-comment'>" +
+                    "<input type='text' class='sender-name-input' placeholder='لطفا نام خود را وارد نمایید.' disabled='disabled' value='" + WebUtility.HtmlEncode(currentUser.FName + " " + currentUser.LName) + "' >" +
+                    "<input class='sender-Email-input'  placeholder='لطفا ایمیل خود را وارد نمایید(به عموم نمایش داده نخواهد شد)'  data-val='true'  type='email'  disabled='disabled'  value='" + WebUtility.HtmlEncode(currentUser.Mail) + "' data-val-regex-pattern='.+@@.+\\..+'>" +
                     "<textarea class='comment-input' contenteditable='true' tabindex='0' role='textbox' aria-multiline='true' placeholder='لطفا نظر خود را بنویسید!'></textarea>";
                 // The result is two fragments joined by '|'. The first is the comment list plus
                 // the main form. The second is an unclosed reply-form template, which has no
                 // submit button.
-                return comments.Replace("|", "&#124;") + "|" + firstComment;
+                return comments.Replace("|", "&#124;") + "|" + replyForm;
 
             }
             else
@@ -137,11 +137,11 @@ namespace ServiceLayer
                     "<input  name='name'  type='text' class='sender-name-input' placeholder='لطفا نام خود را وارد نمایید.'>" +
                     "<input type='email'  name='email'  onblur='MailNotyError(\"sender-Email-input1\")' id='sender-Email-input1' class='sender-Email-input' placeholder='لطفا ایمیل خود را وارد نمایید(به عموم نمایش داده نخواهد شد)'>" +
                     "<textarea class='comment-input send' placeholder='لطفا نظر خود را بنویسید!'></textarea><div onclick=\"groupProductAddSubmit(this, '0'); return false;\" class='comment-send btn btn-success w-50 center'><a>ارسال</a></div></div></div>";
-                var firstComment = "<div class='wave-comment add-comment'>" +
+                var replyForm = "<div class='wave-comment add-comment'>" +
                     "<input type='text' name='name' class='sender-name-input' placeholder='لطفا نام خود را وارد نمایید.'>" +
                     "<input type='email' name='email' onblur='MailNotyError(\"sender-Email-input2\")' id='sender-Email-input2' class='sender-Email-input' placeholder='لطفا ایمیل خود را وارد نمایید(به عموم نمایش داده نخواهد شد)'>" +
                     "<textarea class='comment-input' contenteditable='true' tabindex='0' role='textbox' aria-multiline='true' placeholder='لطفا نظر خود را بنویسید!'></textarea>";
-                return comments.Replace("|", "&#124;") + "|" + firstComment;
+                return comments.Replace("|", "&#124;") + "|" + replyForm;
             }
         }
 
@@ -152,16 +152,16 @@ namespace ServiceLayer
         /// <returns></returns>
         public override string GroupProductComments(int id)
         {
-            IList<GroupProductComments> ProductComments;
+            IList<GroupProductComments> commentsDb;
             if (_rolesService.IsUserInRole("CommentProduct", HttpContext))
             {
                
-				ProductComments = _db.GroupProductComments.AsNoTracking().Where(c => c.ParentId == null && c.GroupProductId == id).OrderBy(comment => comment.DateTime).ToList();
+				commentsDb = _db.GroupProductComments.AsNoTracking().Where(c => c.ParentId == null && c.GroupProductId == id).OrderBy(comment => comment.DateTime).ToList();
 				// A tracked query, so the IsNew changes persist. The AsNoTracking list above is
 				// loaded separately. Only top-level comments are marked seen here.
-				foreach (var ProductComment in _db.GroupProductComments.Where(c => c.ParentId == null && c.GroupProductId == id && c.IsNew))
+				foreach (var unseenComment in _db.GroupProductComments.Where(c => c.ParentId == null && c.GroupProductId == id && c.IsNew))
 				{
-					ProductComment.IsNew = false;
+					unseenComment.IsNew = false;
 				}
 
 				_db.SaveChanges();
@@ -170,10 +170,10 @@ namespace ServiceLayer
             {
                 // Visitors see only approved top-level comments, oldest first, and nothing is
                 // modified.
-                ProductComments = _db.GroupProductComments.AsNoTracking().Where(c => c.ParentId == null && c.GroupProductId == id && c.Show == true).OrderBy(comment => comment.DateTime).ToList();
+                commentsDb = _db.GroupProductComments.AsNoTracking().Where(c => c.ParentId == null && c.GroupProductId == id && c.Show == true).OrderBy(comment => comment.DateTime).ToList();
             }
-            var Comments = new List<GroupProductCommentsUserModel>();
-            foreach (var item in ProductComments)
+            var commentModels = new List<GroupProductCommentsUserModel>();
+            foreach (var item in commentsDb)
             {
                 var userdb = _db.User.Include(c => c.Administrator).FirstOrDefault(c => c.Id == item.UserId);
                 var comment = new GroupProductCommentsUserModel()
@@ -196,12 +196,12 @@ namespace ServiceLayer
                     comment.User = userdb.FName + " " + userdb.LName;
                     comment.Email = userdb.Mail;
                 }
-                Comments.Add(comment);
+                commentModels.Add(comment);
             }
 
 
             string comments = "<div class='comments'><ul class='comment-wave parent'>";
-            foreach (var comment in Comments)
+            foreach (var comment in commentModels)
             {
                 comments += ProgressComments(comment);
             }
@@ -209,12 +209,12 @@ namespace ServiceLayer
             // Signed-in users get disabled, prefilled name and email fields. Guests get editable
             // ones with email checked on blur. Unlike the admin variant, this returns the HTML
             // alone, with no '|' template.
-            var userdbe = _db.User.FirstOrDefault(c => c.Id == _rolesService.UserId(HttpContext));
-            if (userdbe != null)
+            var currentUser = _db.User.FirstOrDefault(c => c.Id == _rolesService.UserId(HttpContext));
+            if (currentUser != null)
             {
                 comments += "</ul><hr class=\"mt-5\"><div class=\"font-weight-bold text-3 mb-3\">نظر خود را بنویسید</div><div class='comment-area'>" +
-                    "<input type='text' class='sender-name-input' placeholder='لطفا نام خود را وارد نمایید.' disabled='disabled'  value='" + WebUtility.HtmlEncode(userdbe.FName + " " + userdbe.LName) + "'>" +
-                    "<input type='email' class='sender-Email-input'  placeholder='لطفا ایمیل خود را وارد نمایید(به عموم نمایش داده نخواهد شد)'  data-val='true'  disabled='disabled' value='" + WebUtility.HtmlEncode(userdbe.Mail) + "' data-val-regex-pattern='.+@@.+\\..+'>" +
+                    "<input type='text' class='sender-name-input' placeholder='لطفا نام خود را وارد نمایید.' disabled='disabled'  value='" + WebUtility.HtmlEncode(currentUser.FName + " " + currentUser.LName) + "'>" +
+                    "<input type='email' class='sender-Email-input'  placeholder='لطفا ایمیل خود را وارد نمایید(به عموم نمایش داده نخواهد شد)'  data-val='true'  disabled='disabled' value='" + WebUtility.HtmlEncode(currentUser.Mail) + "' data-val-regex-pattern='.+@@.+\\..+'>" +
                     "<textarea class='comment-input send' placeholder='لطفا نظر خود را بنویسید!'></textarea><div onclick=\"groupProductAddSubmit(this, '0'); return false;\" class='comment-send btn btn-success w-50 center'>ارسال</div></div></div>";
             }
             else
@@ -232,35 +232,35 @@ namespace ServiceLayer
         /// <summary>
         /// گرفتن فرزندان به صورت بازگشتی
         /// </summary>
-        /// <param name="Id">ParentId</param>
+        /// <param name="id">ParentId</param>
         /// <returns></returns>
 
-        private List<GroupProductCommentsUserModel> GetCommentChilds(int Id)
+        private List<GroupProductCommentsUserModel> GetCommentChilds(int id)
         {
-            IList<GroupProductComments> ProductComments;
+            IList<GroupProductComments> commentsDb;
             if (_rolesService.IsUserInRole("CommentProduct", HttpContext))
             {
              
-				ProductComments = _db.GroupProductComments.AsNoTracking().Where(c => c.ParentId == Id).OrderBy(c => c.DateTime).ToList();
+				commentsDb = _db.GroupProductComments.AsNoTracking().Where(c => c.ParentId == id).OrderBy(c => c.DateTime).ToList();
 				// Runs once per parent during the recursive walk, so a moderator marks every reply
 				// as seen only for the branches actually rendered.
-				foreach (var ProductComment in _db.GroupProductComments.Where(c => c.ParentId == Id && c.IsNew))
+				foreach (var unseenComment in _db.GroupProductComments.Where(c => c.ParentId == id && c.IsNew))
 				{
-					ProductComment.IsNew = false;
+					unseenComment.IsNew = false;
 				}
 			}
             else
             {
 
-				ProductComments = _db.GroupProductComments.AsNoTracking().Where(c => c.ParentId == Id && c.Show == true).OrderBy(c => c.DateTime).ToList();
+				commentsDb = _db.GroupProductComments.AsNoTracking().Where(c => c.ParentId == id && c.Show == true).OrderBy(c => c.DateTime).ToList();
 			}
 
 
 			// Runs for visitors too, where nothing is tracked as changed. It is called once for
 			// every comment node, not once per page.
 			_db.SaveChanges();
-			var Comments = new List<GroupProductCommentsUserModel>();
-            foreach (var item in ProductComments)
+			var commentModels = new List<GroupProductCommentsUserModel>();
+            foreach (var item in commentsDb)
             {
                 var userdb = _db.User.Include(c => c.Administrator).FirstOrDefault(c => c.Id == item.UserId);
                 var comment = new GroupProductCommentsUserModel()
@@ -284,9 +284,9 @@ namespace ServiceLayer
                     comment.Email = userdb.Mail;
                 }
 
-                Comments.Add(comment);
+                commentModels.Add(comment);
             }
-            return Comments;
+            return commentModels;
         }
         /// <summary>
         /// حلقه نمایش فرزندان نظر
@@ -349,26 +349,26 @@ namespace ServiceLayer
             var groupProductCommentsDbF =  _db.GroupProductComments.AsNoTracking().OrderBy(comment => comment.DateTime).FirstOrDefault(c => c.ParentId == null && c.GroupProductId==id);
             if (groupProductCommentsDbF != null)
             {
-                var userdbF = _db.User.Include(c => c.Administrator).FirstOrDefault(c => c.Id == groupProductCommentsDbF.UserId);
-                var CommentF = new CommentsModel()
+                var author = _db.User.Include(c => c.Administrator).FirstOrDefault(c => c.Id == groupProductCommentsDbF.UserId);
+                var firstComment = new CommentsModel()
                 {
                     Text = groupProductCommentsDbF.Text,
                     DateTime = groupProductCommentsDbF.DateTime.ToString("d")
                 };
                 // Falls back to the name and email stored on the comment when no user account
                 // matches UserId.
-                if (userdbF != null)
+                if (author != null)
                 {
-                    CommentF.FName = userdbF.FName + " " + userdbF.LName;
-                    CommentF.Email = userdbF.Mail;
+                    firstComment.FName = author.FName + " " + author.LName;
+                    firstComment.Email = author.Mail;
                 }
                 else
                 {
-                    CommentF.FName = groupProductCommentsDbF.FName;
-                    CommentF.Email = groupProductCommentsDbF.Email;
+                    firstComment.FName = groupProductCommentsDbF.FName;
+                    firstComment.Email = groupProductCommentsDbF.Email;
                 }
 
-                return CommentF;
+                return firstComment;
             }
             // Null when the group has no top-level comment.
             return null;

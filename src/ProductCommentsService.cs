@@ -33,13 +33,13 @@ namespace ServiceLayer
           
             if (_rolesService.IsUserInRole("CommentProduct", HttpContext, 0))
             {
-                // The displayed list is read untracked. A separate tracked query on line 40 is
+                // The displayed list is read untracked. The separate tracked query below is
                 // needed so that clearing IsNew can be saved. This only covers top-level comments
                 // of this product; replies are cleared in GetCommentChilds.
                 productCommentsDb = _db.ProductComments.AsNoTracking().Where(c => c.ParentId == null && c.ProductId == id).OrderBy(comment => comment.DateTime).ToList();
-                foreach (var product in _db.ProductComments.Where(c => c.ParentId == null && c.ProductId == id && c.IsNew))
+                foreach (var unseenComment in _db.ProductComments.Where(c => c.ParentId == null && c.ProductId == id && c.IsNew))
                 {
-                    product.IsNew = false;
+                    unseenComment.IsNew = false;
                 }
                 _db.SaveChanges();
             }
@@ -50,7 +50,7 @@ namespace ServiceLayer
             foreach (var item in productCommentsDb)
             {
                 var user = _db.User.Include(c => c.Administrator).FirstOrDefault(c => c.Id == item.UserId);
-                ProductCommentsUserModel us = new ProductCommentsUserModel()
+                ProductCommentsUserModel commentModel = new ProductCommentsUserModel()
                 {
                     Admin = item.Admin,
                     DateTime = item.DateTime,
@@ -68,11 +68,11 @@ namespace ServiceLayer
                 // Administrator record.
                 if (user != null)
                 {
-                    us.ContentSection = user?.Administrator?.ContentSection;
-                    us.User = user.FName + " " + user.LName;
-                    us.Email= user.Mail;
+                    commentModel.ContentSection = user?.Administrator?.ContentSection;
+                    commentModel.User = user.FName + " " + user.LName;
+                    commentModel.Email= user.Mail;
                 }
-                commentsUsersDb.Add(us);
+                commentsUsersDb.Add(commentModel);
             }
             var allComments= "<div class='comments'><ul class='comment-wave parent'>";
             foreach (var commentsUser in commentsUsersDb)
@@ -81,16 +81,16 @@ namespace ServiceLayer
             }
             // With no signed-in user, the lookup returns null and the anonymous form with editable
             // fields is built below.
-            var user1 = _db.User.FirstOrDefault(c => c.Id == _rolesService.UserId(HttpContext));
-            if (user1 != null)
+            var currentUser = _db.User.FirstOrDefault(c => c.Id == _rolesService.UserId(HttpContext));
+            if (currentUser != null)
             {
                 // The name and mail are filled from the account and disabled, so the visitor
                 // cannot change them here.
                 allComments += "</ul><hr class=\"mt-5\"><div class=\"font-weight-bold text-3 mb-3\">نظر خود را بنویسید</div>" +
-                               "<div class='comment-area'><input type='text' class='sender-name-input' placeholder='لطفا نام خود را وارد نمایید.' disabled='disabled'  value='"+ WebUtility.HtmlEncode(user1.FName +" "+ user1.LName)  + "'><input type='email' class='sender-Email-input'  placeholder='لطفا ایمیل خود را وارد نمایید(به عموم نمایش داده نخواهد شد)'  data-val='true'  disabled='disabled' value='" + WebUtility.HtmlEncode(user1.Mail) + "' data-val-regex-pattern='.+@@.+\\..+'>" +
+                               "<div class='comment-area'><input type='text' class='sender-name-input' placeholder='لطفا نام خود را وارد نمایید.' disabled='disabled'  value='"+ WebUtility.HtmlEncode(currentUser.FName +" "+ currentUser.LName)  + "'><input type='email' class='sender-Email-input'  placeholder='لطفا ایمیل خود را وارد نمایید(به عموم نمایش داده نخواهد شد)'  data-val='true'  disabled='disabled' value='" + WebUtility.HtmlEncode(currentUser.Mail) + "' data-val-regex-pattern='.+@@.+\\..+'>" +
                                "<textarea class='comment-input send' placeholder='لطفا نظر خود را بنویسید!'></textarea>" +
                                "<div onclick=\"productAddSubmit(this, '0'); return false;\" class='comment-send btn btn-success w-50 center'>ارسال</div></div></div>";
-                var adddiv="<div class='wave-comment add-comment'><input type='text' class='sender-name-input' placeholder='لطفا نام خود را وارد نمایید.' disabled='disabled' value='" + WebUtility.HtmlEncode(user1.FName + " " + user1.LName) + "' ><input class='sender-Email-input'  placeholder='لطفا ایمیل خود را وارد نمایید(به عموم نمایش داده نخواهد شد)'  data-val='true'  type='email'  disabled='disabled'  value='" + WebUtility.HtmlEncode(user1.Mail) + "' data-val-regex-pattern='.+@@.+\\..+'>" +
+                var adddiv="<div class='wave-comment add-comment'><input type='text' class='sender-name-input' placeholder='لطفا نام خود را وارد نمایید.' disabled='disabled' value='" + WebUtility.HtmlEncode(currentUser.FName + " " + currentUser.LName) + "' ><input class='sender-Email-input'  placeholder='لطفا ایمیل خود را وارد نمایید(به عموم نمایش داده نخواهد شد)'  data-val='true'  type='email'  disabled='disabled'  value='" + WebUtility.HtmlEncode(currentUser.Mail) + "' data-val-regex-pattern='.+@@.+\\..+'>" +
                            "<textarea class='comment-input' contenteditable='true' tabindex='0' role='textbox' aria-multiline='true' placeholder='لطفا نظر خود را بنویسید!'></textarea>";
                 // The result is two fragments joined by "|". The first is the thread plus the
                 // new-comment form. The second is the reply form template for a signed-in user.
@@ -110,7 +110,7 @@ namespace ServiceLayer
                          "<textarea class='comment-input' contenteditable='true' tabindex='0' role='textbox' aria-multiline='true' placeholder='لطفا نظر خود را بنویسید!'></textarea>";
                         
 
-            // This is the anonymous counterpart of the return on line 88. The reply template here
+            // This is the anonymous counterpart of the signed-in return above. The reply template here
             // has editable name and e-mail fields and uses a different input id from the main
             // form.
             return allComments.Replace("|", "&#124;")+"|"+addDiv ;
@@ -123,9 +123,9 @@ namespace ServiceLayer
                 // The display list is untracked, so the IsNew flags are cleared through a second,
                 // tracked query and then saved.
                 productCommentsDb = _db.ProductComments.AsNoTracking().Where(c => c.ParentId == null && c.ProductId == id).OrderBy(comment => comment.DateTime).ToList();
-                foreach (var product in _db.ProductComments.Where(c => c.ParentId == null&&c.ProductId==id && c.IsNew))
+                foreach (var unseenComment in _db.ProductComments.Where(c => c.ParentId == null&&c.ProductId==id && c.IsNew))
                 {
-                    product.IsNew = false;
+                    unseenComment.IsNew = false;
                 }
                 _db.SaveChanges();
             }
@@ -136,7 +136,7 @@ namespace ServiceLayer
             foreach (var item in productCommentsDb)
             {
                 var user = _db.User.Include(c => c.Administrator).FirstOrDefault(c => c.Id == item.UserId);
-                ProductCommentsUserModel us = new ProductCommentsUserModel()
+                ProductCommentsUserModel commentModel = new ProductCommentsUserModel()
                 {
                     Admin = item.Admin,
                     DateTime = item.DateTime,
@@ -152,22 +152,22 @@ namespace ServiceLayer
                 };
                 if (user != null)
                 {
-                    us.ContentSection =user?.Administrator?.ContentSection;
-                    us.User = user.FName + " " + user.LName;
-                    us.Email = user.Mail;
+                    commentModel.ContentSection =user?.Administrator?.ContentSection;
+                    commentModel.User = user.FName + " " + user.LName;
+                    commentModel.Email = user.Mail;
                 }
-                commentsUsersDb.Add(us);
+                commentsUsersDb.Add(commentModel);
             }
             var allComments = "<div class='comments'><ul class='comment-wave parent'>";
             foreach (var commentsUser in commentsUsersDb)
             {
                 allComments += ProgressComments(commentsUser);
             }
-            var user1 = _db.User.FirstOrDefault(c => c.Id == _rolesService.UserId(HttpContext));
-            if (user1 != null)
+            var currentUser = _db.User.FirstOrDefault(c => c.Id == _rolesService.UserId(HttpContext));
+            if (currentUser != null)
             {
                 allComments += "</ul><hr class=\"mt-5\"><div class=\"font-weight-bold text-3 mb-3\">نظر خود را بنویسید</div>" +
-                               "<div class='comment-area'><input type='text' class='sender-name-input' placeholder='لطفا نام خود را وارد نمایید.' disabled='disabled'  value='" + WebUtility.HtmlEncode(user1.FName + " " + user1.LName) + "'><input type='email' class='sender-Email-input'  placeholder='لطفا ایمیل خود را وارد نمایید(به عموم نمایش داده نخواهد شد)'  data-val='true'  disabled='disabled' value='" + WebUtility.HtmlEncode(user1.Mail) + "' data-val-regex-pattern='.+@@.+\\..+'>" +
+                               "<div class='comment-area'><input type='text' class='sender-name-input' placeholder='لطفا نام خود را وارد نمایید.' disabled='disabled'  value='" + WebUtility.HtmlEncode(currentUser.FName + " " + currentUser.LName) + "'><input type='email' class='sender-Email-input'  placeholder='لطفا ایمیل خود را وارد نمایید(به عموم نمایش داده نخواهد شد)'  data-val='true'  disabled='disabled' value='" + WebUtility.HtmlEncode(currentUser.Mail) + "' data-val-regex-pattern='.+@@.+\\..+'>" +
                                "<textarea class='comment-input send' placeholder='لطفا نظر خود را بنویسید!'></textarea>" +
                                "<div onclick=\"productAddSubmit(this, '0'); return false;\" class='comment-send btn btn-success w-50 center'>ارسال</div></div></div>";
                 // Unlike ProductCommentsAdmin, this method returns only the thread and the form,
@@ -191,9 +191,9 @@ namespace ServiceLayer
                 // Moderators see hidden replies too. This runs once per parent comment during
                 // rendering, so every level of the tree costs its own queries.
                 productCommentsDb = _db.ProductComments.AsNoTracking().Where(c => c.ParentId == id).OrderBy(c => c.DateTime).ToList();
-                foreach (var product in _db.ProductComments.Where(c => c.ParentId == id && c.IsNew))
+                foreach (var unseenComment in _db.ProductComments.Where(c => c.ParentId == id && c.IsNew))
                 {
-                    product.IsNew = false;
+                    unseenComment.IsNew = false;
                 }
 
             }
@@ -202,13 +202,13 @@ namespace ServiceLayer
             // This runs for both branches. For non-moderators nothing is tracked as changed, so
             // the save writes nothing.
             _db.SaveChanges();
-            List<ProductCommentsUserModel> usersDb = new List<ProductCommentsUserModel>();
+            List<ProductCommentsUserModel> children = new List<ProductCommentsUserModel>();
             foreach (var item in productCommentsDb)
             {
                 // There is one user lookup per comment. A null UserId or a deleted user leaves the
                 // name and e-mail stored on the comment itself.
                 var user = _db.User.Include(c => c.Administrator).FirstOrDefault(c => c.Id == item.UserId);
-                ProductCommentsUserModel us = new ProductCommentsUserModel()
+                ProductCommentsUserModel commentModel = new ProductCommentsUserModel()
                 {
                     Admin = item.Admin,
                     DateTime = item.DateTime,
@@ -225,14 +225,14 @@ namespace ServiceLayer
                 // win over the values stored on the comment.
                 if (user != null)
                 {
-                    us.ContentSection = user.Administrator?.ContentSection;
-                    us.User = user.FName + " " + user.LName;
-                    us.Email = user.Mail;
+                    commentModel.ContentSection = user.Administrator?.ContentSection;
+                    commentModel.User = user.FName + " " + user.LName;
+                    commentModel.Email = user.Mail;
                 }
 
-                usersDb.Add(us);
+                children.Add(commentModel);
             }
-            return usersDb;
+            return children;
         }
         string ProgressComments(ProductCommentsUserModel comment)
         {
@@ -244,17 +244,17 @@ namespace ServiceLayer
 
                 // Replies are fetched recursively with the same visibility rules as top-level
                 // comments. Each nested level adds another round of queries.
-                var data = GetCommentChilds(comment.Id);
-                if (data.Any())
+                var children = GetCommentChilds(comment.Id);
+                if (children.Any())
                 {
                     // DisplayComment always ends with "</li>", which is 5 characters. Cutting
                     // those off leaves the parent's list item open so the child list nests inside
-                    // it, and line 228 closes it again. If DisplayComment ever ends with anything
+                    // it, and the "</ul></li>" appended after the children closes it again. If DisplayComment ever ends with anything
                     // else, this cut will corrupt the markup.
                     text = text.Substring(0, text.Length - 5) + "<i x='1' onclick='commenttoggle(" + comment.Id + ")'  class='fa fa-minus-square'></i><ul class='comment-wave child comment-wavechild'>";
-                    foreach (var comment1 in data)
+                    foreach (var child in children)
                     {
-                        text += ProgressComments(comment1);
+                        text += ProgressComments(child);
                     }
 
                     text += "</ul></li>";
@@ -272,16 +272,16 @@ namespace ServiceLayer
                 text += DisplayComment(comment);
 
 
-                var data = GetCommentChilds(comment.Id);
-                if (data.Any())
+                var children = GetCommentChilds(comment.Id);
+                if (children.Any())
                 {
                     // This is the same trick as in ProgressComments. The trailing "</li>" from
                     // DisplayComment is removed so the children nest inside the parent's item, and
-                    // line 252 closes the item again.
+                    // the "</ul></li>" below closes the item again.
                     text = text.Substring(0, text.Length - 5) + "<i x='1' onclick='commenttoggle(" + comment.Id + ")'  class='fa fa-minus-square'></i><ul class='comment-wave child comment-wavechild'>";
-                    foreach (var comment1 in data)
+                    foreach (var child in children)
                     {
-                        text += ProgressCommentsAdmin(comment1);
+                        text += ProgressCommentsAdmin(child);
                     }
 
                     text += "</ul></li>";
@@ -328,8 +328,8 @@ namespace ServiceLayer
         {
             // This looks up the current user once per rendered comment. It decides whether the
             // reply button carries prefilled name and mail.
-            var username = _db.User.FirstOrDefault(c => c.Id == _rolesService.UserId(HttpContext));
-            // The item's class and the id on line 314 are the bare numeric comment id. Client
+            var currentUser = _db.User.FirstOrDefault(c => c.Id == _rolesService.UserId(HttpContext));
+            // The item's class and the id on the moderator controls' div are the bare numeric comment id. Client
             // script finds comments by these values, so they must stay unique per page.
             var text = "<li class='" + comment.Id + "'>";
             if (comment.Admin)
@@ -345,13 +345,13 @@ namespace ServiceLayer
 
             text += "<span class='sender-date'>" + HelperStatic.WaveTime(comment.DateTime) +
                     "</span><span class='comment-content'> " + WebUtility.HtmlEncode(comment.Text).Replace(@"\n", "<br>") + "</span>";
-            if (username != null)
+            if (currentUser != null)
             {
                 // The name and mail sit inside a JavaScript string inside an HTML attribute. The
                 // browser HTML-decodes the attribute first and then parses the script. That is why
                 // JsAttributeString applies the JS encoding first and the HTML encoding outside
                 // it.
-                text += "<div class='replay' onclick=\"productaddComment(this,'" + comment.Id + "','" + JsAttributeString(username.FName + " " + username.LName) + "','" + JsAttributeString(username.Mail) + "');return false;\">پاسخ</div>";
+                text += "<div class='replay' onclick=\"productaddComment(this,'" + comment.Id + "','" + JsAttributeString(currentUser.FName + " " + currentUser.LName) + "','" + JsAttributeString(currentUser.Mail) + "');return false;\">پاسخ</div>";
             }
             else
             {
