@@ -147,7 +147,7 @@ namespace ServiceLayer
         public List<ComboBoxModel> ContentSectionComboBox(int? id)
         {
             IList<ComboBoxModel> model = new List<ComboBoxModel>();
-            var ContentSectionDbLisr = _db.ContentSection.ToList();
+            var contentSections = _db.ContentSection.ToList();
             if (id != null)
             {
                 // The section being edited and all its descendants, hidden or not, are removed
@@ -155,17 +155,17 @@ namespace ServiceLayer
                 // own subtree.
                 var ids = new List<int?>() { id.Value };
                 for (var i = 0; i < ids.Count; i++)
-                    ids.AddRange(ContentSectionDbLisr.Where(c => c.ParentId == ids[i]).Select(c => (int?)c.Id));
+                    ids.AddRange(contentSections.Where(c => c.ParentId == ids[i]).Select(c => (int?)c.Id));
                 foreach (var item in ids)
                 {
-                    var ContentSectionDb = ContentSectionDbLisr.FirstOrDefault(c => c.Id == item);
-                    if (ContentSectionDb != null) ContentSectionDbLisr.Remove(ContentSectionDb);
+                    var ContentSectionDb = contentSections.FirstOrDefault(c => c.Id == item);
+                    if (ContentSectionDb != null) contentSections.Remove(ContentSectionDb);
                 }
             }
 
-            foreach (var item in ContentSectionDbLisr)
+            foreach (var item in contentSections)
             {
-                ComboBoxModel ComboBoxModel = new ComboBoxModel()
+                ComboBoxModel comboBoxModel = new ComboBoxModel()
                 {
                     Id = item.Id,
                     Title = ContentSectionComboBoxTitle(Convert.ToInt32(item.ParentId), item.Title)
@@ -173,18 +173,18 @@ namespace ServiceLayer
                 // The recursive title lists the section first and its ancestors after it,
                 // separated by '>'; reversing the pieces here yields a root-first path such as
                 // "Root > Child > Leaf".
-                var Title = ComboBoxModel.Title?.Split('>');
-                ComboBoxModel.Title = "";
-                if (Title != null)
-                    foreach (var item2 in Title)
+                var titleParts = comboBoxModel.Title?.Split('>');
+                comboBoxModel.Title = "";
+                if (titleParts != null)
+                    foreach (var part in titleParts)
                     {
-                        if (ComboBoxModel.Title == "")
-                            ComboBoxModel.Title = item2.Trim();
+                        if (comboBoxModel.Title == "")
+                            comboBoxModel.Title = part.Trim();
                         else
-                            ComboBoxModel.Title = item2.Trim() + " > " + ComboBoxModel.Title;
+                            comboBoxModel.Title = part.Trim() + " > " + comboBoxModel.Title;
                     }
 
-                model.Add(ComboBoxModel);
+                model.Add(comboBoxModel);
             }
 
             return model.OrderBy(c => c.Title).ToList();
@@ -222,7 +222,7 @@ namespace ServiceLayer
 
             if (id != 0 && id != null)
             {
-                IList<SectionTitleModel> ContentSection = new List<SectionTitleModel>();
+                IList<SectionTitleModel> titleList = new List<SectionTitleModel>();
 
                 var contentSectionDb = _db.ContentSection.Include(c => c.Parent).FirstOrDefault(x => x.Id == id);
 
@@ -231,27 +231,27 @@ namespace ServiceLayer
                 if (model.All(c => c.Id != contentSectionDb.Id))
                 {
 
-                    var ContentSectionModel = new SectionTitleModel
+                    var titleModel = new SectionTitleModel
                     {
                         TitleLink = contentSectionDb.Title == null ? null : Seo.GenerateSlug(contentSectionDb.Title),
                         Title = contentSectionDb.Title,
                         Id = contentSectionDb.Id,
                     };
-                    ContentSection.Add(ContentSectionModel);
+                    titleList.Add(titleModel);
                 }
 
                 foreach (var item in model)
                 {
-                    ContentSection.Add(item);
+                    titleList.Add(item);
                 }
 
                 if (contentSectionDb.ParentId != null)
                     if (model.All(c => c.Id != contentSectionDb.ParentId))
                     {
-                        ContentSection = ContentSectionTitleList(contentSectionDb.ParentId, ContentSection);
+                        titleList = ContentSectionTitleList(contentSectionDb.ParentId, titleList);
                     }
 
-                model = ContentSection;
+                model = titleList;
             }
 
             return model;
@@ -263,20 +263,20 @@ namespace ServiceLayer
 
         public string ContentSectionTitle(int? id, string title)
         {
-            string ContentSection = ContentSectionComboBoxTitle(id, title);
+            string result = ContentSectionComboBoxTitle(id, title);
             // Splitting on '>' keeps the spaces around each piece, and a '>' inside a title also
             // splits there.
-            var Section = ContentSection.Split('>');
-            ContentSection = "";
-            foreach (var item in Section)
+            var parts = result.Split('>');
+            result = "";
+            foreach (var item in parts)
             {
-                if (ContentSection == "")
-                    ContentSection = item;
+                if (result == "")
+                    result = item;
                 else
-                    ContentSection = item + " > " + ContentSection;
+                    result = item + " > " + result;
             }
 
-            return ContentSection;
+            return result;
         }
 
         #endregion
@@ -307,14 +307,14 @@ namespace ServiceLayer
                     // checked.
                     if (ps != null && ps.Any(c => c == item.Id))
                         SectionModel.Filter = true;
-                    var section = _db.ContentSection.Where(c => c.ParentId == item.Id).ToList();
+                    var children = _db.ContentSection.Where(c => c.ParentId == item.Id).ToList();
                     SectionModel.Section = FillContentSection(new List<ContentPageSectionUserModel>(), contentSectionIdL, ps,
-                           section, contentSectionIdLr);
-                    foreach (var item2 in section)
+                           children, contentSectionIdLr);
+                    foreach (var child in children)
                     {
                         // Children are recorded after the recursive call, so the same id list is
                         // shared and mutated across every level of the recursion.
-                        contentSectionIdLr.Add(item2.Id);
+                        contentSectionIdLr.Add(child.Id);
                     }
                     model.Add(SectionModel);
                 }

@@ -59,10 +59,10 @@ namespace ServiceLayer
                 // Underscore, dot and hyphen count as word breaks, so "red_car-2" searches for
                 // "red", "car" and "2". Repeated separators yield empty words, and an empty word
                 // matches any non-null field, so it does not narrow the list.
-                string[] SpTsT = text.ToLower().Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
+                string[] words = text.ToLower().Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
                 // Each word adds its own Where, so words combine with AND: an item must contain
                 // every word, each in at least one of title, tags, intro or a content value.
-                foreach (string item in SpTsT)
+                foreach (string item in words)
                 {
                     // Fields and words are both lowered, so the match ignores case.
                     entities = entities.Where
@@ -106,8 +106,8 @@ namespace ServiceLayer
                .OrderByDescending(c => c.Displayed);
             if (!Common.HelperStatic.IsNullOrEmpty(text))
             {
-                string[] text2 = text.ToLower().Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
-                foreach (var item in text2)
+                string[] words = text.ToLower().Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
+                foreach (var item in words)
                 {
                     entities = entities.Where
                         (c =>
@@ -149,8 +149,8 @@ namespace ServiceLayer
                .OrderByDescending(c => c.DateTimeDisplayed);
             if (!Common.HelperStatic.IsNullOrEmpty(text))
             {
-                string[] text2 = text.ToLower().Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
-                foreach (var item in text2)
+                string[] words = text.ToLower().Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
+                foreach (var item in words)
                 {
                     entities = entities.Where
                         (c =>
@@ -195,8 +195,8 @@ namespace ServiceLayer
                     );
             if (!Common.HelperStatic.IsNullOrEmpty(text))
             {
-                string[] text2 = text.ToLower().Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
-                foreach (var item in text2)
+                string[] words = text.ToLower().Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
+                foreach (var item in words)
                 {
                     entities = entities.Where
                         (c =>
@@ -243,8 +243,8 @@ namespace ServiceLayer
                        );
                 if (!Common.HelperStatic.IsNullOrEmpty(text))
                 {
-                    string[] text2 = text.ToLower().Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
-                    foreach (var item in text2)
+                    string[] words = text.ToLower().Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
+                    foreach (var item in words)
                     {
                         entities = entities.Where
                             (c =>
@@ -343,8 +343,8 @@ namespace ServiceLayer
                        );
                 if (!Common.HelperStatic.IsNullOrEmpty(text))
                 {
-                    string[] text2 = text.ToLower().Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
-                    foreach (var item in text2)
+                    string[] words = text.ToLower().Replace("_", " ").Replace(".", " ").Replace("-", " ").Split(' ');
+                    foreach (var item in words)
                     {
                         entities = entities.Where
                             (c =>

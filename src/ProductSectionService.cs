@@ -41,12 +41,12 @@ public class ProductSectionService : IProductSectionService
                 // Only visible children are followed, so a hidden section cuts off its whole
                 // subtree even when deeper sections are visible.
                 if (productSectionDb?.Children != null)
-                    foreach (var db in productSectionDb.Children.Where(c => c.Show))
+                    foreach (var child in productSectionDb.Children.Where(c => c.Show))
                     {
-                        model.Add(db.Id);
+                        model.Add(child.Id);
                         // The same list is passed down and returned, so ids gather depth first:
                         // each child comes before its own descendants.
-                        model = ProductSectionChildren(db.Id, model);
+                        model = ProductSectionChildren(child.Id, model);
                     }
             }
 
@@ -89,30 +89,30 @@ public class ProductSectionService : IProductSectionService
                     ps.AddRange(productSectionDb.Where(c => c.ParentId == ps[i]).Select(c => (int?)c.Id));
                 foreach (var item in ps)
                 {
-                    var products = productSectionDb.FirstOrDefault(c => c.Id == item);
-                    if (products != null)
-                        productSectionDb.Remove(products);
+                    var section = productSectionDb.FirstOrDefault(c => c.Id == item);
+                    if (section != null)
+                        productSectionDb.Remove(section);
                 }
             }
 
-            foreach (var db in productSectionDb)
+            foreach (var section in productSectionDb)
             {
                 ComboBoxModel sectionAddModel = new ComboBoxModel()
                 {
-                    Id = db.Id,
-                    Title = ProductSectionComboBoxTitle(Convert.ToInt32(db.ParentId), db.Title)
+                    Id = section.Id,
+                    Title = ProductSectionComboBoxTitle(Convert.ToInt32(section.ParentId), section.Title)
                 };
                 // The built title runs child first, e.g. "Shoes > Men > Clothing"; splitting on
                 // '>' and prepending each part reverses it to "Clothing > Men > Shoes".
-                var titleMinus = sectionAddModel.Title?.Split('>');
+                var titleParts = sectionAddModel.Title?.Split('>');
                 sectionAddModel.Title = "";
-                if (titleMinus != null)
-                    foreach (var a in titleMinus)
+                if (titleParts != null)
+                    foreach (var part in titleParts)
                     {
                         if (sectionAddModel.Title == "")
-                            sectionAddModel.Title = a.Trim();
+                            sectionAddModel.Title = part.Trim();
                         else
-                            sectionAddModel.Title = a.Trim() + " > " + sectionAddModel.Title;
+                            sectionAddModel.Title = part.Trim() + " > " + sectionAddModel.Title;
                     }
 
                 model.Add(sectionAddModel);
@@ -142,34 +142,34 @@ public class ProductSectionService : IProductSectionService
         {
             if (id != 0 && id != null)
             {
-                IList<SectionTitleModel> model1 = new List<SectionTitleModel>();
+                IList<SectionTitleModel> titleList = new List<SectionTitleModel>();
                 var productSectionDb = _db.ProductSection.Include(c => c.Parent).FirstOrDefault(x => x.Id == id);
                 if (productSectionDb != null)
                 {
                     if (model.All(c => c.Id != productSectionDb.Id))
                     {
-                        SectionTitleModel db = new SectionTitleModel
+                        SectionTitleModel titleModel = new SectionTitleModel
                         {
                             TitleLink = productSectionDb.Title?.GenerateSlug(),
                             Title = productSectionDb.Title,
                             Id = productSectionDb.Id
                         };
-                        model1.Add(db);
+                        titleList.Add(titleModel);
                     }
 
                     // The new section goes first and the earlier entries follow, so the finished
                     // list reads from the root down to the starting section.
-                    foreach (var Model1 in model)
+                    foreach (var entry in model)
                     {
-                        model1.Add(Model1);
+                        titleList.Add(entry);
                     }
 
                     if (productSectionDb?.ParentId != null && model.All(c => c.Id != productSectionDb.ParentId))
                     {
-                        model1 = ProductSectionTitleList(productSectionDb.ParentId, model1);
+                        titleList = ProductSectionTitleList(productSectionDb.ParentId, titleList);
                     }
 
-                    model = model1;
+                    model = titleList;
                 }
             }
 
@@ -179,16 +179,16 @@ public class ProductSectionService : IProductSectionService
         public string ProductSectionTitle(int? id, string title)
         {
             var result = ProductSectionComboBoxTitle(id, title);
-            var result1 = result.Split('>');
+            var parts = result.Split('>');
             result = "";
             // Empty parts, such as those from an empty starting title, are dropped before the
             // order is reversed.
-            foreach (var titl in result1.Where(c => c.Trim() != ""))
+            foreach (var part in parts.Where(c => c.Trim() != ""))
             {
                 if (result == "")
-                    result = titl;
+                    result = part;
                 else
-                    result = titl + " > " + result;
+                    result = part + " > " + result;
             }
 
             return result;
@@ -204,7 +204,7 @@ public class ProductSectionService : IProductSectionService
                 if (productSectionIdL.Any(c => c == item.Id) &&
                     productSectionIdLr.All(c => c != item.Id))
                 {
-                    ProductPageSectionUserModel model1 = new ProductPageSectionUserModel
+                    ProductPageSectionUserModel sectionModel = new ProductPageSectionUserModel
                     {
                         Id = item.Id,
                         Title = item.Title,
@@ -213,15 +213,15 @@ public class ProductSectionService : IProductSectionService
                     };
                     // Sections whose ids appear in ps are marked as active filters.
                     if (ps != null && ps.Any(c => c == item.Id))
-                        model1.Filter = true;
+                        sectionModel.Filter = true;
                     var productSectionChildren = _db.ProductSection.Where(c => c.ParentId == item.Id).ToList();
-                    model1.Section = FillProductSection(new List<ProductPageSectionUserModel>(), productSectionIdL, ps,
+                    sectionModel.Section = FillProductSection(new List<ProductPageSectionUserModel>(), productSectionIdL, ps,
                         productSectionChildren, productSectionIdLr);
                     // Children are recorded only after their own subtree is built, so a section
                     // listed again under another branch later in this pass is skipped there.
-                    foreach (var productSectionLr in productSectionChildren)
-                        productSectionIdLr.Add(productSectionLr.Id);
-                    model.Add(model1);
+                    foreach (var child in productSectionChildren)
+                        productSectionIdLr.Add(child.Id);
+                    model.Add(sectionModel);
                 }
             }
 
